@@ -1,0 +1,256 @@
+using AutoMapper;
+using Porter.App.ViewModels.Departures;
+using Porter.App.ViewModels.Letters;
+using Porter.App.ViewModels.Persons;
+using Porter.App.ViewModels.Retentions;
+using Porter.App.ViewModels.Searches;
+using Porter.Data.Extensions;
+using Porter.Data.Models;
+using Porter.Data.Models.Constants;
+using Porter.Data.Models.StoredProcedureModels;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Porter.App.Data
+{
+	public partial class MappingProfile : Profile
+	{
+		public MappingProfile()
+		{
+			CreateMap<Search, SearchIndexViewModel.SearchRow>()
+				.ForMember(dest => dest.Offers, opt => opt.MapFrom(src => src.Milestones.Select(x => new SearchIndexViewModel.OfferRow()
+				{
+					Id = x.Id,
+					OfferStatus = x.OfferStatus,
+					PersonName = x.Person.GetDisplayName()
+				})));
+
+			CreateMap<SearchCommitteeMember, SearchCommitteeMembersDetailViewModel.SearchCommitteeMemberDetailRow>()
+				.ForMember(dest => dest.DateAcceptedToNominate, opt => opt.MapFrom((src, dest, destMember, context) =>
+				{
+					// Only discussions in the search's fall year count when FallOfYear is set;
+					// with no year, every discussion qualifies. The earliest remaining date wins,
+					// and no discussions leaves the member's date null.
+					return src.Person.InclusiveSearchDiscussions?
+						.Where(x =>
+							!src.Search.FallOfYear.HasValue ||
+							x.Date.IsInFallOfYear(src.Search.FallOfYear.Value))
+						?.OrderBy(x => x.Date)
+						.FirstOrDefault()?
+						.Date.GetDateDisplay();
+				}));
+			// Takes the applicant record for this milestone's search; a person with no applicant
+			// on that search makes FirstOrDefault return null and the .Id access fails.
+			CreateMap<Milestone, CandidateViewModel.Candidate>()
+				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Person.Applicants.FirstOrDefault(x => x.SearchId == src.SearchId).Id));
+
+			CreateMap<Milestone, OfferViewModel.Offer>()
+				.ForMember(dest => dest.TokenForLatestOffer, opt => opt.Ignore());
+
+			CreateMap<Retention, RetentionsIndexViewModel.Retention>()
+				.ConvertUsing(new RetentionsIndexViewModelConverter());
+
+			CreateMap<Departure, DeparturesIndexViewModel.Departure>()
+				.ConvertUsing(new DeparturesIndexViewModelConverter());
+
+			CreateMap<Letter, LetterData>()
+				.ForMember(dest => dest.Committee, opt => opt.MapFrom(src => src.LetterStakeholders.Where(s => s.StakeholderRole == LetterStakeholderRole.CommitteeMemberA.ToString()).Select(s => s.PersonId)))
+				.ForMember(dest => dest.Departments, opt => opt.MapFrom(src => src.LetterStakeholders.Where(s => s.StakeholderRole == LetterStakeholderRole.DepartmentChair.ToString()).Select(s => s.PersonId)))
+				.ForMember(dest => dest.Dean, opt => opt.Ignore());
+
+			// Each non-empty primary area across the person's appointments appears once.
+			CreateMap<Departure, DepartureData>()
+				.ForMember(dest => dest.AreaToRevoke, opt => opt.MapFrom(src => src.Milestone.Person.Appointments.Where(x => !string.IsNullOrEmpty(x.AcademicUnit.PrimaryArea)).Select(appt => appt.AcademicUnit.PrimaryArea).Distinct()));
+		}
+	}
+
+	public class SearchDetailCandidateViewModelConverter : ITypeConverter<Applicant, CandidateDetailRow>
+	{
+		public CandidateDetailRow Convert(Applicant source, CandidateDetailRow destination, ResolutionContext context)
+		{
+			// The milestone for the applicant's own search supplies case, offer and institution
+			// fields; with none, those stay null.
+			var milestone = source.Person.Milestones.FirstOrDefault(x => x.SearchId == source.SearchId);
+
+			return new CandidateDetailRow
+			{
+				CandidateId = source.Id,
+				CandidateName = source.FullLegalName,
+				PersonId = source.PersonId,
+				CaseId = milestone?.CaseId,
+				CurrentInstitution = milestone?.GetBeforeInstitutionName(),
+				RankAtBeforeInst = source.RankAtBeforeInst,
+				CaseNextStep = milestone?.Case?.NextStep,
+				ApplicationStatus = source.ApplicationStatus,
+				MilestoneId = milestone?.Id,
+				OfferStatus = milestone?.OfferStatus
+			};
+		}
+	}
+	
+	public class RetentionsIndexViewModelConverter : ITypeConverter<Retention, RetentionsIndexViewModel.Retention>
+	{
+		public RetentionsIndexViewModel.Retention Convert(Retention source, RetentionsIndexViewModel.Retention destination, ResolutionContext context)
+		{
+			// Department, rank and track all come from the appointments held on the status date,
+			// so they describe the person as of that date, not today.
+			var appointments = source.GetAppointmentsOnStatusDate();
+			return new RetentionsIndexViewModel.Retention
+			{
+				RetentionId = source.Id,
+				PersonName = source.Milestone.Person.GetMassiveName(),
+				DepartmentDisplay = appointments?.Select(x => x.AcademicUnit)?.GetDepartmentDisplayString(),
+				RankDisplay = appointments?.GetRankDisplayString(),
+				InitiationDate = source.InitiationDate,
+				RetentionStatus = source.Status,
+				StatusDate = source.StatusDate,
+				EffectiveDate = source.Milestone?.Letters?.Max(let => let.StartDate),
+				TrackTypeCategories = appointments?.Select(x=>x.TrackTypeCategory)
+			};
+		}
+	}
+
+	public class DeparturesIndexViewModelConverter : ITypeConverter<Departure, DeparturesIndexViewModel.Departure>
+	{
+		public DeparturesIndexViewModel.Departure Convert(Departure source, DeparturesIndexViewModel.Departure destination, ResolutionContext context)
+		{
+			// Appointments are read as of the departure date, so the row shows the department and
+			// rank the person left from.
+			var appointments = source.GetAppointmentsOnDepartureDate();
+			return new DeparturesIndexViewModel.Departure
+			{
+				Id = source.Id,
+				Name = source.Milestone.Person.GetMassiveName(),
+				DepartmentDisplay = appointments?.Select(x => x.AcademicUnit)?.GetDepartmentDisplayString(),
+				RankDisplay = appointments?.GetRankDisplayString(),
+				DepartureDate = source.DepartureDate,
+				InitiationDate = source.InitiationDate,
+				PhasedRetirementStartDate = source.PhasedRetirementStartDate,
+				Type = source.Type,
+				TrackTypeCategories = appointments?.Select(x => x.TrackTypeCategory)
+			};
+		}
+	}
+
+	public class RequiredDateToOptionalDateConverter : ITypeConverter<DateTime, DateTime?>
+	{
+		public DateTime? Convert(DateTime src, DateTime? dest, ResolutionContext context)
+		{
+			// DateTime.MinValue is treated as "no date", so an unset required date maps to null
+			// rather than showing year 1.
+			return src == DateTime.MinValue ? default(DateTime?) : src;
+		}
+	}
+
+	public class GetDivisionStringForSearch : IValueConverter<Search, string>
+	{
+		public string Convert(Search sea, ResolutionContext context)
+		{
+			// Primary units come first, then division sort order; units without a division name
+			// are dropped and repeated codes appear once, joined with "; ". No linked units gives
+			// null, not an empty string.
+			if (sea?.SearchesAcademicUnits?.Any() == true)
+				return string.Join("; ", sea.SearchesAcademicUnits
+						.Where(x => !string.IsNullOrEmpty(x.AcademicUnit.FASDivisionName))
+						.OrderByDescending(x => x.IsPrimary)
+						.ThenBy(x => x.AcademicUnit.DivisionSortOrder)
+						.Select(x => x.AcademicUnit.FASDivisionCodeOrName)
+						.Distinct());
+			return null;
+		}
+	}
+
+	public class GetDepartmentStringForSearch : IValueConverter<Search, string>
+	{
+		public string Convert(Search sea, ResolutionContext context)
+		{
+			// Same ordering as the division string but by unit name; a non-null search is assumed
+			// to have a non-null unit collection.
+			if (sea != null)
+				return string.Join("; ", sea.SearchesAcademicUnits.OrderByDescending(x => x.IsPrimary).ThenBy(x => x.AcademicUnit.AcademicUnitName).Select(x => x.AcademicUnit.GetCodeOrName()).Distinct());
+			return null;
+		}
+	}
+
+	public class GetDepartmentStringForCandidate : IValueConverter<Applicant, string>
+	{
+		public string Convert(Applicant app, ResolutionContext context)
+		{
+			// Units come from the candidate's milestone on this search; when they give no text,
+			// the search's own units are the fallback, so a candidate without an offer still shows
+			// departments.
+			var mil = app?.Person?.Milestones?.FirstOrDefault(m => m.SearchId == app?.SearchId);
+			// mil can be null here, so GetAcademicUnitsForCandidatesAndOffers is called with a
+			// null receiver.
+			string depts = mil.GetAcademicUnitsForCandidatesAndOffers()?.GetDepartmentDisplayString(addPrimaryArea: true);
+			if (string.IsNullOrEmpty(depts) && app?.Search?.SearchesAcademicUnits.IsNullOrEmpty() == false)
+				depts = app.Search.SearchesAcademicUnits.Select(x => x.AcademicUnit).GetDepartmentDisplayString(addPrimaryArea: true);
+			return depts;
+		}
+	}
+
+	public class GetDivisionStringForOffer : IValueConverter<Milestone, string>
+	{
+		public string Convert(Milestone mil, ResolutionContext context)
+		{
+			var depts = mil.GetAcademicUnitsForCandidatesAndOffers();
+			// No units for the offer yields null rather than an empty display string.
+			if (depts == null) return null;
+			return depts.GetDivisionDisplayString();
+		}
+	}
+
+	public class GetDepartmentStringForOffer : IValueConverter<Milestone, string>
+	{
+		public string Convert(Milestone mil, ResolutionContext context)
+		{
+			var depts = mil.GetAcademicUnitsForCandidatesAndOffers();
+			if (depts == null) return null;
+			return depts.GetDepartmentDisplayString(addPrimaryArea: true);
+		}
+	}
+
+	public class GetDepartmentStringForRetention : IValueConverter<Retention, string>
+	{
+		public string Convert(Retention ret, ResolutionContext context)
+		{
+			if (ret != null)
+			{
+				return ret.GetAppointmentsOnStatusDate().Select(x => x.AcademicUnit).GetDepartmentDisplayString();
+			}
+			return null;
+		}
+	}
+
+	public class VoteParticipantConverter : IValueConverter<IEnumerable<VoteParticipant>, Dictionary<string, string>>
+	{
+		public Dictionary<string, string> Convert(IEnumerable<VoteParticipant> source, ResolutionContext context)
+		{
+			var participants = new Dictionary<string, string>();
+			if (source == null) return participants;
+
+			// Each distinct participant type becomes one key, shortened when it appears here and
+			// kept as stored otherwise, so an unlisted type still shows under its full name.
+			var DATABASE_TYPE_MAP = new Dictionary<string, string>
+			{
+				{ "Chair", "C" },
+				{ "Presenter", "P" },
+				{ "Lead Reader", "LR" },
+				{ "Primary Reviewer", "PR" },
+				{ "Secondary Reviewer", "SR" },
+				{ "Reappointment Sub-Committee" , "SC" },
+				{ "Recused" , "R" }
+			};
+
+			// Iterating distinct types keeps Dictionary.Add from throwing on a duplicate key;
+			// names for one type join in source order, e.g. two chairs give "C" -> "Ann Lee, Bo
+			// Ray".
+			foreach (var type in source.Select(vp => vp.Type).Distinct())
+				participants.Add(DATABASE_TYPE_MAP.ContainsKey(type) ? DATABASE_TYPE_MAP[type] : type,
+								 string.Join(", ", source.Where(vp => vp.Type == type).Select(vp => vp.Person.PrefFirstName + " " + vp.Person.PrefLastName)));
+
+			return participants;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Porter.App.Extensions
+{
+    public enum ActionIcon
+    {
+        Create,
+        Edit,
+        View,
+        Delete
+    }
+}

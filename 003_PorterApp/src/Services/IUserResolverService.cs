@@ -1,0 +1,10 @@
+using Porter.Data.BusinessRules;
+using System.Security.Claims;
+
+namespace Porter.App.Services
+{
+    public interface IUserResolverService
+    {
+        ClaimsPrincipal User { get; }
+    }
+}
