@@ -59,6 +59,7 @@ public interface IPorterDbContext : IDbContext
    /// being offered again.
    /// </summary>
    DbSet<WorkdayCandidateMergeIgnore> WorkdayCandidateMergeIgnores { get; set; }
+   DbSet<WorkdayCandidateMatch> WorkDayCandidateMatches { get; set; }
    /// <summary>
    /// The Workday sets hold imported HR records kept separate from the application's own Person,
    /// Appointment and Degree tables.

@@ -63,6 +63,7 @@ public class PorterDbContext : DbContext, IPorterDbContext, IDbContext
     public virtual DbSet<VoteParticipant> VoteParticipants { get; set; } = null!;
     public virtual DbSet<Vote> Votes { get; set; } = null!;
     public virtual DbSet<WorkdayCandidateMergeIgnore> WorkdayCandidateMergeIgnores { get; set; } = null!;
+    public virtual DbSet<WorkdayCandidateMatch> WorkDayCandidateMatches { get; set; } = null!;
     public virtual DbSet<AppLog> AppLogs { get; set; } = null!;
     public virtual DbSet<ImportLog> ImportLogs { get; set; } = null!;
     public virtual DbSet<LookupValue> LookupValues { get; set; } = null!;
@@ -516,6 +517,14 @@ public class PorterDbContext : DbContext, IPorterDbContext, IDbContext
             entity.HasOne(e => e.CandidatePerson)
                 .WithMany(e => e.WorkdayCandidateMergeIgnores)
                 .HasForeignKey(e => e.CandidatePersonId);
+        });
+
+        modelBuilder.Entity<WorkdayCandidateMatch>(entity =>
+        {
+            entity.HasNoKey();
+            entity.ToView("WorkdayCandidateMatches", "dbo");
+            entity.HasOne(e => e.Candidate).WithMany().HasForeignKey(e => e.CandidateId);
+            entity.HasOne(e => e.Workday).WithMany().HasForeignKey(e => e.WorkdayId);
         });
     }
 }

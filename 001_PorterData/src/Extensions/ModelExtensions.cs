@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Porter.Data.Comparers;
-using Porter.Data.Extensions.ModelDisplayers;
 using Porter.Data.Models;
 
 namespace Porter.Data.Extensions;
@@ -274,18 +273,21 @@ public static class ModelExtensions
 
     #region Academic Unit Extensions
 
-    public static string GetDepartmentDisplayString(this IEnumerable<AcademicUnit> aus, bool showFullName = false)
+    public static string GetDepartmentDisplayString(this IEnumerable<AcademicUnit> aus, bool showFullName = false, bool addPrimaryArea = false)
     {
         // Returns null for a null or empty input, while the Person overloads return an empty
         // string.
         if (aus.IsNullOrEmpty()) return null;
 
+        // With addPrimaryArea, each unit is followed by its area, e.g. "HIST (HUM)".
+        string AreaOf(AcademicUnit au) => addPrimaryArea && !string.IsNullOrEmpty(au.PrimaryArea) ? $" ({au.DivisionCodeOrName})" : "";
+
         if (showFullName)
             return string.Join("; ", aus
-                .Select(au => au.AcademicUnitName).Distinct()
+                .Select(au => au.AcademicUnitName + AreaOf(au)).Distinct()
                 .OrderBy(a => a));
         return string.Join("; ", aus
-            .Select(au => au.CodeOrName).Distinct()
+            .Select(au => au.CodeOrName + AreaOf(au)).Distinct()
             .OrderBy(a => a));
     }
 

@@ -3,19 +3,15 @@ using AutoMapper.QueryableExtensions;
 using Porter.App.Repositories;
 using Porter.App.ViewModels.Admin;
 using Porter.App.ViewModels.Json;
-using Handlebars;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using Porter.App.Utility;
 using Porter.Data;
 using Porter.Data.Models;
-using Porter.Data.Models.Constants;
-using Porter.Data.Views;
+using static Porter.Data.Models.Constants;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using static Porter.App.Repositories.RepoBase;
 
 namespace Porter.App.Controllers
 {

@@ -2,27 +2,21 @@ using Porter.App.Repositories;
 using Porter.App.ViewModels.Json;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using Porter.Data.Models.Constants;
-using Porter.Data.Repositories;
-using GSS.Extensions;
+using static Porter.Data.Models.Constants;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Porter.App.ViewModels;
 using System;
-using HtmlToOpenXml;
 using ClosedXML.Excel;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Hyperlink = DocumentFormat.OpenXml.Drawing.Hyperlink;
-using Porter.App.Utility;
 using Porter.Data.Extensions;
 using Porter.Data.Models;
 using Microsoft.Extensions.Logging;
 using DocumentFormat.OpenXml.Bibliography;
 using System.Security.Claims;
-using ClaimTypes = Porter.Data.Models.Constants.ClaimTypes;
 using Person = Porter.Data.Models.Person;
-using Porter.Data.Repositories.Lookups;
 
 namespace Porter.App.Controllers
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Porter.App.Repositories;
-using Porter.Data.DataContext;
 
 namespace Porter.App.Controllers
 {

@@ -9,13 +9,14 @@ using Porter.App.Extensions;
 using Porter.App.Repositories;
 using Porter.App.ViewModels;
 using Porter.App.ViewModels.Cases;
-using Porter.Data.DataContext;
 using Porter.Data.Models;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
+using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using HtmlToOpenXml;
 using NLog;
+using ILogger = NLog.ILogger;
 
 namespace Porter.App.Controllers
 {
@@ -50,12 +51,12 @@ namespace Porter.App.Controllers
             // filters are reused, so a bare visit to Index restores the previous view.
             if(filters?.ReallyExists != true)
             {
-                var cookieFilters = HttpContext.Session.GetObjectFromJson<CaseIndexViewModel.CaseFilters>(CookieKey.Cases_IndexFilters.ToString());
+                var cookieFilters = HttpContext.Session.GetObjectFromJson<CaseIndexViewModel.CaseFilters>(CookieKey.CaseIndexFilters.ToString());
                 if(cookieFilters != null && cookieFilters.ReallyExists)
                     filters = cookieFilters;
             }
             else
-                HttpContext.Session.SetObjectAsJson(CookieKey.Cases_IndexFilters.ToString(), filters);
+                HttpContext.Session.SetObjectAsJson(CookieKey.CaseIndexFilters.ToString(), filters);
 
             var vm = await _repo.GetIndexAsync(filters);
             if(!message.IsNullOrEmpty())

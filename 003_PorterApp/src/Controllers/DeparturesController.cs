@@ -5,8 +5,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Porter.App.Repositories;
 using Porter.App.ViewModels.Departures;
-using Porter.Data.DataContext;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 using Porter.App.Extensions;
 
 namespace Porter.App.Controllers
@@ -30,12 +29,12 @@ namespace Porter.App.Controllers
             // reuses the saved ones.
             if(filters?.ReallyExists != true)
             {
-                var cookieFilters = HttpContext.Session.GetObjectFromJson<DeparturesIndexViewModel.DepartureFilters>(CookieKey.Departures_IndexFilters.ToString());
+                var cookieFilters = HttpContext.Session.GetObjectFromJson<DeparturesIndexViewModel.DepartureFilters>(CookieKey.DeparturesIndexFilters.ToString());
                 if(cookieFilters != null && cookieFilters.ReallyExists)
                     filters = cookieFilters;
             }
             else
-                HttpContext.Session.SetObjectAsJson(CookieKey.Departures_IndexFilters.ToString(), filters);
+                HttpContext.Session.SetObjectAsJson(CookieKey.DeparturesIndexFilters.ToString(), filters);
 
             var vm = await _repo.GetIndexAsync(filters);
 

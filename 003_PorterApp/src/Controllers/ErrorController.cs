@@ -1,5 +1,4 @@
 using Porter.App.Repositories;
-using Porter.Data.DataContext;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Mvc;

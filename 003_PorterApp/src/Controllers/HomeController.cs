@@ -5,7 +5,6 @@ using Porter.Data.Models.UI;
 using Porter.App.Repositories;
 using Porter.App.Models;
 using Porter.App.ViewModels.Home;
-using Porter.App.ViewModels.Messageable;
 using Porter.App.Models.Security;
 using Microsoft.AspNetCore.Identity;
 using Porter.App.Services;
@@ -49,7 +48,7 @@ namespace Porter.App.Controllers
             return RedirectToRoute(user.DefaultHomepage.ToLower());
         }
 
-        [HttpGet("fas")]
+        [HttpGet("fas", Name = "fas")]
         public async Task<IActionResult> Fas(Message message)
         {
             // The unit key passed here selects whose data fills the shared Dashboard view.
@@ -60,7 +59,7 @@ namespace Porter.App.Controllers
             return View("Dashboard", vm);
         }
 
-        [HttpGet("seas")]
+        [HttpGet("seas", Name = "seas")]
         public async Task<IActionResult> Seas(Message message)
         {
             var vm = await _repo.GetIndexAsync("seas");

@@ -6,7 +6,7 @@ using Porter.App.ViewModels.Letters;
 using Porter.App.Extensions;
 using Porter.Data;
 using Microsoft.AspNetCore.Authorization;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 
 namespace Porter.App.Controllers
 {
@@ -167,7 +167,7 @@ namespace Porter.App.Controllers
             // filters in session are reused, so the list keeps its state across visits.
             if (filters?.ReallyExists != true)
             {
-                var tmp = HttpContext.Session.GetObjectFromJson<OffersViewModel.OffersFilters>(CookieKey.CookieOffersList.ToString());
+                var tmp = HttpContext.Session.GetObjectFromJson<OffersViewModel.OffersFilters>(CookieKey.OffersIndexFilters.ToString());
                 if (tmp != null && tmp.ReallyExists)
                     filters = tmp;
             }
@@ -175,7 +175,7 @@ namespace Porter.App.Controllers
             {
                 // Explicitly submitted filters are saved to session for the next visit without
                 // filters.
-                HttpContext.Session.SetObjectAsJson(CookieKey.CookieOffersList.ToString(), filters);
+                HttpContext.Session.SetObjectAsJson(CookieKey.OffersIndexFilters.ToString(), filters);
             }
 
             // Invalid filter input is marked as not submitted before the list is loaded.

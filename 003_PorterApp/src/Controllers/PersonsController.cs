@@ -2,7 +2,7 @@ using Porter.App.Repositories;
 using Porter.Data.Models.UI;
 using Porter.App.ViewModels.Persons;
 using Porter.App.Extensions;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 
@@ -34,20 +34,20 @@ namespace Porter.App.Controllers
             // filters in session are reused, and submitted ones are saved for later.
             if (filters?.ReallyExists != true)
             {
-                var tmp = HttpContext.Session.GetObjectFromJson<CandidatesViewModel.CandidateFilters>(CookieKey.CookieCandidateList.ToString());
+                var tmp = HttpContext.Session.GetObjectFromJson<CandidatesViewModel.CandidateFilters>(CookieKey.CandidatesIndexFilters.ToString());
                 if (tmp != null && tmp.ReallyExists)
                     filters = tmp;
             }
             else
             {
-                HttpContext.Session.SetObjectAsJson(CookieKey.CookieCandidateList.ToString(), filters);
+                HttpContext.Session.SetObjectAsJson(CookieKey.CandidatesIndexFilters.ToString(), filters);
             }
 
             var vm = await _repo.GetCandidatesAsync(filters);
 
             // A success message from the redirect after a save is shown on the list.
             if (!string.IsNullOrEmpty(message))
-                vm.AddMessage(Data.Models.Constants.MessageType.SUCCESS, message);
+                vm.AddMessage(Porter.Data.Models.Constants.MessageType.Success, message);
             return View(vm);
         }
 
@@ -186,7 +186,7 @@ namespace Porter.App.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { messageType = MessageType.INFO.ToString(), message = "Person has been " + (vm.Form.Id == 0 ? "created" : "updated") + " successfully." });
+                    return RedirectToAction("Index", "Home", new { messageType = MessageType.Info.ToString(), message = "Person has been " + (vm.Form.Id == 0 ? "created" : "updated") + " successfully." });
                 }
             }
 

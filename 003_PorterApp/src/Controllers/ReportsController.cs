@@ -10,7 +10,7 @@ using Porter.App.ViewModels.Reports;
 using Porter.App.ViewModels.Reports.Validation;
 using Porter.App.ViewModels.Reports.Workday;
 using Porter.Data.Models;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 using Porter.Reports;
 using System;
 using System.Linq;

@@ -5,12 +5,10 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using CryptoLib.Builders;
 using Porter.Data.Models;
 using Porter.App.ViewModels.Letters;
-using Porter.Data.Filtering;
 using Porter.App.ViewModels.Retentions;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 using Porter.App.Extensions;
 
 namespace Porter.App.Controllers
@@ -45,7 +43,7 @@ namespace Porter.App.Controllers
                 // With no usable filters in the request, the ones last saved in session are
                 // reused. The list then keeps its filtering when the user comes back from another
                 // page.
-                var sessionFilters = HttpContext.Session.GetObjectFromJson<RetentionsIndexViewModel.RetentionFilters>(CookieKey.filters_Retentions.ToString());
+                var sessionFilters = HttpContext.Session.GetObjectFromJson<RetentionsIndexViewModel.RetentionFilters>(CookieKey.RetentionsIndexFilters.ToString());
                 if (sessionFilters?.ReallyExists == true)
                 {
                     filters = sessionFilters;
@@ -55,7 +53,7 @@ namespace Porter.App.Controllers
             {
                 // Only filters that really exist are saved, so an empty request never overwrites
                 // filters already stored.
-                HttpContext.Session.SetObjectAsJson(CookieKey.filters_Retentions.ToString(), filters);
+                HttpContext.Session.SetObjectAsJson(CookieKey.RetentionsIndexFilters.ToString(), filters);
             }
 
             var vm = await _repo.GetIndexAsync(filters);

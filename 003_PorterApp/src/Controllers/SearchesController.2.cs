@@ -2,7 +2,7 @@ using Porter.App.Extensions;
 using Porter.App.Repositories;
 using Porter.App.ViewModels.Json;
 using Porter.App.ViewModels.Searches;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

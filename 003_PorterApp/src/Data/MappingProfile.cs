@@ -4,10 +4,11 @@ using Porter.App.ViewModels.Letters;
 using Porter.App.ViewModels.Persons;
 using Porter.App.ViewModels.Retentions;
 using Porter.App.ViewModels.Searches;
+using Porter.App.ViewModels.Users;
+using Porter.App.Models.Security;
 using Porter.Data.Extensions;
 using Porter.Data.Models;
-using Porter.Data.Models.Constants;
-using Porter.Data.Models.StoredProcedureModels;
+using static Porter.Data.Models.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +20,7 @@ namespace Porter.App.Data
 		public MappingProfile()
 		{
 			CreateMap<Search, SearchIndexViewModel.SearchRow>()
-				.ForMember(dest => dest.Offers, opt => opt.MapFrom(src => src.Milestones.Select(x => new SearchIndexViewModel.OfferRow()
+				.ForMember(dest => dest.OfferRows, opt => opt.MapFrom(src => src.Milestones.Select(x => new SearchIndexViewModel.OfferRow()
 				{
 					Id = x.Id,
 					OfferStatus = x.OfferStatus,
@@ -27,7 +28,7 @@ namespace Porter.App.Data
 				})));
 
 			CreateMap<SearchCommitteeMember, SearchCommitteeMembersDetailViewModel.SearchCommitteeMemberDetailRow>()
-				.ForMember(dest => dest.DateAcceptedToNominate, opt => opt.MapFrom((src, dest, destMember, context) =>
+				.ForMember(dest => dest.InclusiveSearchDiscussionDateString, opt => opt.MapFrom((src, dest, destMember, context) =>
 				{
 					// Only discussions in the search's fall year count when FallOfYear is set;
 					// with no year, every discussion qualifies. The earliest remaining date wins,
@@ -42,11 +43,19 @@ namespace Porter.App.Data
 				}));
 			// Takes the applicant record for this milestone's search; a person with no applicant
 			// on that search makes FirstOrDefault return null and the .Id access fails.
+			CreateMap<ApplicationUser, UserEditViewModel>();
+			CreateMap<ApplicationUser, UserEditViewModel.Data>();
+
+			CreateMap<Applicant, CandidateDetailRow>()
+				.ConvertUsing(new SearchDetailCandidateViewModelConverter());
+
+			CreateMap<Milestone, OfferDetailRow>()
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetDisplayName()));
+
 			CreateMap<Milestone, CandidateViewModel.Candidate>()
 				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Person.Applicants.FirstOrDefault(x => x.SearchId == src.SearchId).Id));
 
-			CreateMap<Milestone, OfferViewModel.Offer>()
-				.ForMember(dest => dest.TokenForLatestOffer, opt => opt.Ignore());
+			CreateMap<Milestone, OfferViewModel.Milestone>();
 
 			CreateMap<Retention, RetentionsIndexViewModel.Retention>()
 				.ConvertUsing(new RetentionsIndexViewModelConverter());
@@ -55,13 +64,12 @@ namespace Porter.App.Data
 				.ConvertUsing(new DeparturesIndexViewModelConverter());
 
 			CreateMap<Letter, LetterData>()
-				.ForMember(dest => dest.Committee, opt => opt.MapFrom(src => src.LetterStakeholders.Where(s => s.StakeholderRole == LetterStakeholderRole.CommitteeMemberA.ToString()).Select(s => s.PersonId)))
-				.ForMember(dest => dest.Departments, opt => opt.MapFrom(src => src.LetterStakeholders.Where(s => s.StakeholderRole == LetterStakeholderRole.DepartmentChair.ToString()).Select(s => s.PersonId)))
-				.ForMember(dest => dest.Dean, opt => opt.Ignore());
+				.ForMember(dest => dest.LetterSignatories, opt => opt.MapFrom(src => src.LetterStakeholders.Where(s => s.StakeholderRole == LetterStakeholderRole.Signatory.ToString()).Select(s => s.PersonId)))
+				.ForMember(dest => dest.LetterCCs, opt => opt.MapFrom(src => src.LetterStakeholders.Where(s => s.StakeholderRole == LetterStakeholderRole.CC.ToString()).Select(s => s.PersonId)));
 
 			// Each non-empty primary area across the person's appointments appears once.
 			CreateMap<Departure, DepartureData>()
-				.ForMember(dest => dest.AreaToRevoke, opt => opt.MapFrom(src => src.Milestone.Person.Appointments.Where(x => !string.IsNullOrEmpty(x.AcademicUnit.PrimaryArea)).Select(appt => appt.AcademicUnit.PrimaryArea).Distinct()));
+				.ForMember(dest => dest.Divisions, opt => opt.MapFrom(src => src.Milestone.Person.Appointments.Where(x => !string.IsNullOrEmpty(x.AcademicUnit.PrimaryArea)).Select(appt => appt.AcademicUnit.PrimaryArea).Distinct()));
 		}
 	}
 

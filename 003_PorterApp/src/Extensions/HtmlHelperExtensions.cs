@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using System.Net;
 using System.Text.RegularExpressions;
 using Porter.Data.Extensions;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 
 namespace Porter.App.Extensions
 {
@@ -135,11 +135,11 @@ namespace Porter.App.Extensions
             return new HtmlString(link);
         }
 
-        public static IHtmlContent GetSortIcon(this IHtmlHelper html, SortOrder sortOrder = SortOrder.Asc, int? orderNumber = null)
+        public static IHtmlContent GetSortIcon(this IHtmlHelper html, SortOrder sortOrder = SortOrder.Ascending, int? orderNumber = null)
         {
             // orderNumber appears as a superscript, giving the column's position in a multi-column
             // sort.
-            return new HtmlString("<i class=\"fa fa-chevron-" + (sortOrder == SortOrder.Asc ? "up" : "down") + "\"></i>" + (orderNumber.HasValue ? $"<sup>{orderNumber.Value}</sup>" : ""));
+            return new HtmlString("<i class=\"fa fa-chevron-" + (sortOrder == SortOrder.Ascending ? "up" : "down") + "\"></i>" + (orderNumber.HasValue ? $"<sup>{orderNumber.Value}</sup>" : ""));
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System.Net;
 using HandlebarsDotNet;
 using Porter.Data.Extensions;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 
 namespace Porter.App.Helpers
 {
@@ -35,7 +35,7 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("a", (writer, context, parameters) =>
             {
-                string href = parameters[0];
+                string href = (string)parameters[0];
                 // Text defaults to the address itself when no second argument is given.
                 string text = href;
 
@@ -46,7 +46,7 @@ namespace Porter.App.Helpers
 
                 if (parameters.Length > 1)
                 {
-                    text = parameters[1];
+                    text = (string)parameters[1];
                 }
 
                 // Both values are encoded, so quotes in the href cannot break out of the
@@ -55,9 +55,9 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("casetypewithrank", (writer, context, parameters) =>
             {
-                string caseType = context["casetype"];
-                string fromRank = context["fromrank"];
-                string toRank = context["torank"];
+                string caseType = (string)context["casetype"];
+                string fromRank = (string)context["fromrank"];
+                string toRank = (string)context["torank"];
 
                 // Codes not in the local table go to GetLongRank. Null or empty ranks are left as
                 // they are and print as empty text.
@@ -108,13 +108,13 @@ namespace Porter.App.Helpers
                     return;
                 }
 
-                string urlType = parameters[0];
+                string urlType = (string)parameters[0];
 
                 // Any case type other than reappointment, including null, gets the promotions
                 // checklist; any system other than "FASTAP 2016" gets the 2007 guidance.
                 if (urlType == "checklist")
                 {
-                    string caseType = context["casetype"];
+                    string caseType = (string)context["casetype"];
 
                     if (caseType == "Internal Reappointment")
                     {
@@ -127,7 +127,7 @@ namespace Porter.App.Helpers
                 }
                 else
                 {
-                    string fastapSystem = context["fastapsystem"];
+                    string fastapSystem = (string)context["fastapsystem"];
 
                     if (fastapSystem == "FASTAP 2016")
                     {
@@ -141,8 +141,8 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("clockyear", (writer, context, parameters) =>
             {
-                DateTime? dueDate = context["duedate"];
-                DateTime? endDate = context["futureapptenddate"];
+                DateTime? dueDate = (DateTime?)context["duedate"];
+                DateTime? endDate = (DateTime?)context["futureapptenddate"];
 
                 if (dueDate == null || endDate == null)
                 {
@@ -160,8 +160,8 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("clockyearlongform", (writer, context, parameters) =>
             {
-                DateTime? dueDate = context["duedate"];
-                DateTime? endDate = context["futureapptenddate"];
+                DateTime? dueDate = (DateTime?)context["duedate"];
+                DateTime? endDate = (DateTime?)context["futureapptenddate"];
 
                 if (dueDate == null || endDate == null)
                 {
@@ -182,7 +182,7 @@ namespace Porter.App.Helpers
             Handlebars.RegisterHelper("date", (writer, context, parameters) =>
             {
                 // With no argument today's date is used; a null argument writes nothing.
-                DateTime? currDate = parameters.Length < 1 ? DateTime.Now : parameters[0];
+                DateTime? currDate = parameters.Length < 1 ? DateTime.Now : (DateTime?)parameters[0];
 
                 if(currDate != null)
                 {
@@ -196,14 +196,14 @@ namespace Porter.App.Helpers
                     return;
                 }
 
-                string dateType = parameters[0];
+                string dateType = (string)parameters[0];
                 DateTime itemDate = DateTime.Now;
 
                 if (parameters.Length > 1)
                 {
                     // DateTime.Parse uses the current culture and throws on text it cannot read.
                     // An unknown part name writes an empty string.
-                    itemDate = DateTime.Parse(parameters[1]);
+                    itemDate = DateTime.Parse((string)parameters[1]);
                 }
 
                 string dateReplacement = string.Empty;
@@ -225,7 +225,7 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("departments", (writer, context, parameters) =>
             {
-                List<Porter.App.Models.LetterTemplates.LetterTemplateAcademicUnit> aus = context["aus"];
+                List<Porter.App.Models.LetterTemplates.LetterTemplateAcademicUnit> aus = (List<Porter.App.Models.LetterTemplates.LetterTemplateAcademicUnit>)context["aus"];
 
                 if (aus != null && aus.Any())
                 {
@@ -267,7 +267,7 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("deptorprog", (writer, context, parameters) =>
             {
-                int[] auTypes = context["autypes"];
+                int[] auTypes = (int[])context["autypes"];
                 string result = string.Empty;
 
                 // Index 0 is read as a department count and index 1 as a program count; the array
@@ -295,8 +295,8 @@ namespace Porter.App.Helpers
                     return;
                 }
 
-                string separator = parameters[0];
-                List<string> strings = parameters[1];
+                string separator = (string)parameters[0];
+                List<string> strings = (List<string>)parameters[1];
 
                 // Each item is encoded but the separator is written as given, so the separator may
                 // hold markup.
@@ -304,7 +304,7 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("lettermonth", (writer, context, parameters) =>
             {
-                DateTime? currDate = context["duedate"];
+                DateTime? currDate = (DateTime?)context["duedate"];
 
                 if (currDate != null)
                 {
@@ -319,8 +319,8 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("mrlinstreviewtype", (writer, context, parameters) =>
             {
-                string caseType = context["casetype"];
-                bool isFullReview = context["isfullreview"];
+                string caseType = (string)context["casetype"];
+                bool isFullReview = (bool)context["isfullreview"];
 
                 if (caseType == "Internal Reappointment")
                 {
@@ -360,13 +360,13 @@ namespace Porter.App.Helpers
 
                 if (parameters.Count() > 0)
                 {
-                    showfirstname = parameters[0];
+                    showfirstname = (bool)parameters[0];
                 }
 
-                int personId = context["personid"];
-                string caseType = context["casetype"];
-                string fromrank = context["fromrank"];
-                Porter.App.Models.LetterTemplates.LetterTemplateCandidate candidate = context["candidate"];
+                int personId = (int)context["personid"];
+                string caseType = (string)context["casetype"];
+                string fromrank = (string)context["fromrank"];
+                Porter.App.Models.LetterTemplates.LetterTemplateCandidate candidate = (Porter.App.Models.LetterTemplates.LetterTemplateCandidate)context["candidate"];
                 string rankatcurrent = candidate?.rankatcurrent;
 
                 // && binds tighter than ||, so this reads as (external and current rank contains
@@ -413,9 +413,9 @@ namespace Porter.App.Helpers
                     return;
                 }
 
-                string type = parameters[0];
-                bool casing = parameters.Length > 1 ? parameters[1] : false;
-                Porter.App.Models.LetterTemplates.LetterTemplateCandidate candidate = context["candidate"];
+                string type = (string)parameters[0];
+                bool casing = parameters.Length > 1 ? (bool)parameters[1] : false;
+                Porter.App.Models.LetterTemplates.LetterTemplateCandidate candidate = (Porter.App.Models.LetterTemplates.LetterTemplateCandidate)context["candidate"];
                 // A missing candidate or gender falls back to "Non-binary", giving
                 // they/them/their.
                 string gender = candidate?.gender ?? "Non-binary";
@@ -440,12 +440,12 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("rank", (writer, context, parameters) =>
             {
-                if (parameters.Length < 1 || string.IsNullOrEmpty(parameters[0]))
+                if (parameters.Length < 1 || string.IsNullOrEmpty((string?)parameters[0]))
                 {
                     return;
                 }
 
-                string rank = parameters[0];
+                string rank = (string)parameters[0];
 
                 // Known codes are written from the fixed table unencoded; any other rank is
                 // HTML-encoded, since it comes from data.
@@ -460,7 +460,7 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("responsedeadline", (writer, context, parameters) =>
             {
-                bool isAcademicYear = context["isacademicyear"];
+                bool isAcademicYear = (bool)context["isacademicyear"];
 
                 // The deadline is always shown as red placeholder text; only the suggested months
                 // change.
@@ -468,7 +468,7 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("rilfastapstandard", (writer, context, parameters) =>
             {
-                string fastapSystem = context["actingfastapsystem"];
+                string fastapSystem = (string)context["actingfastapsystem"];
                 // "N/A" produces a red placeholder for the writer to fill in by hand.
                 Dictionary<string, string> standards = new Dictionary<string, string>
                 {
@@ -483,7 +483,7 @@ namespace Porter.App.Helpers
             });
             Handlebars.RegisterHelper("signatory", (writer, context, parameters) =>
             {
-                List<Porter.App.Models.LetterTemplates.LetterTemplateAcademicUnit> aus = context["aus"];
+                List<Porter.App.Models.LetterTemplates.LetterTemplateAcademicUnit> aus = (List<Porter.App.Models.LetterTemplates.LetterTemplateAcademicUnit>)context["aus"];
 
                 if (aus == null || aus.Count == 0)
                 {

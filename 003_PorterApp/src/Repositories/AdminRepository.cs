@@ -2,10 +2,8 @@ using AutoMapper;
 using HandlebarsDotNet;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.EntityFrameworkCore;
-using Porter.App.Configuration;
 using Porter.App.Extensions;
 using Porter.App.Models;
-using Porter.App.Repositories.Interfaces;
 using Porter.App.Services;
 using Porter.App.ViewModels;
 using Porter.App.ViewModels.Admin;
@@ -16,7 +14,7 @@ using Porter.Data.Extensions;
 using Porter.Data.Import;
 using Porter.Data.Lookups;
 using Porter.Data.Models;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -24,7 +22,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using static Porter.App.ViewModels.Letters.LetterPaginationViewModel;
 
 namespace Porter.App.Repositories
 {
@@ -505,6 +502,60 @@ namespace Porter.App.Repositories
                 vm.Message = "Exception while cleaning up Committee Members: " + e.Message;
             }
 
+
+            return vm;
+        }
+
+        public async Task<CommitteeMembersViewModel> GetCommitteeMembers(CommitteeMembersViewModel.CommitteeMembersFilters filters)
+        {
+            var vm = new CommitteeMembersViewModel();
+
+            if (filters == null)
+            {
+                filters = new CommitteeMembersViewModel.CommitteeMembersFilters();
+            }
+
+            // An unsubmitted filter shows the current academic year.
+            if (!filters.ReallyExists)
+            {
+                filters.ActiveFallOfYear = DateTime.Now.GetFallOfYear();
+            }
+
+            vm.Filters = filters;
+
+            var watch = new Stopwatch();
+            watch.Start();
+
+            var yearStartDate = new DateTime(filters.ActiveFallOfYear, 7, 1);
+            var yearEndDate = new DateTime(filters.ActiveFallOfYear + 1, 6, 30);
+
+            var models = await _db.CommitteeMembers
+                .Include(r => r.Person.Appointments)
+                .ThenInclude(app => app.AcademicUnit)
+                .Include(r => r.Committee)
+                .Where(r => r.StartDate <= yearEndDate && r.EndDate >= yearStartDate)
+                .WhereIf(!filters.CommitteeIds.IsNullOrEmpty(), r => filters.CommitteeIds.Contains(r.CommitteeId))
+                .WhereIf(!filters.Roles.IsNullOrEmpty(), r => filters.Roles.Contains(r.Role))
+                .ToListAsync();
+
+            vm.Rows = _mapper.Map<List<CommitteeMembersViewModel.CommitteeMember>>(models)
+                .OrderBy(r => r.CommitteeName)
+                .ThenBy(r => r.PersonName)
+                .ToList();
+            vm.Rows.ForEach(r => r.FallOfYear = filters.ActiveFallOfYear);
+
+            // Selects: the years run from the earliest membership (or this year) to next year.
+            var firstYear = (await _db.CommitteeMembers.MinAsync(c => c.StartDate)).GetFallOfYear() ?? DateTime.Now.GetFallOfYear();
+            for (int i = DateTime.Now.GetFallOfYear() + 1; i >= Math.Min(firstYear, filters.ActiveFallOfYear); i--)
+            {
+                vm.AcademicYears.Add(new SelectListItem(i.ToString() + "-" + (i + 1).ToString().Substring(2, 2), i.ToString()));
+            }
+            vm.Committees = await _db.Committees.OrderBy(c => c.Name).Select(c => new SelectListItem(c.Name, c.Id.ToString())).ToListAsync();
+            vm.CommitteeMemberRoles = await GetLookupSelectListItemsAsync(LookupType.CommitteeMemberRole);
+
+            watch.Stop();
+
+            FillReportData(vm, watch, vm.Rows.Count);
 
             return vm;
         }
@@ -1092,7 +1143,7 @@ namespace Porter.App.Repositories
             {
                 filters = new LogViewModel.LogFilters
                 {
-                    LogType = LogType.App,
+                    LogType = LogType.AppLog,
                     StartDate = DateTime.Now.AddDays(-30)
                 };
             }
@@ -1101,7 +1152,7 @@ namespace Porter.App.Repositories
             vm.LogTypes = GetLogTypes();
             vm.Levels = GetLogLevels();
 
-            if (filters.LogType == LogType.Import)
+            if (filters.LogType == LogType.ImportLog)
             {
                 var models = await _db.ImportLogs
                     .WhereIf(!filters.Levels.IsNullOrEmpty(), l => filters.Levels.Contains(l.Level))
@@ -1160,9 +1211,9 @@ namespace Porter.App.Repositories
                                     LookupType.LetterType.ToString(),
                                     LookupType.SearchApprovalSubmissionType.ToString(),
                                     LookupType.RetentionStatus.ToString(),
-                                    LookupType.StakeholderRole.ToString(),
+                                    LookupType.LetterStakeholderRole.ToString(),
                                     LookupType.CaseType.ToString(),
-                                    LookupType.VoteType.ToString()
+                                    LookupType.VotingBodyType.ToString()
             }.Contains(filters.Type);
 
             vm.Filters = filters;
@@ -1229,8 +1280,8 @@ namespace Porter.App.Repositories
                 new SelectListItem("Letters - Funding Frequencies", LookupType.LetterFundingFrequency.ToString()),
                 new SelectListItem("Letters - Funding Types", LookupType.LetterFundingType.ToString()),
                 new SelectListItem("Letters - Letter Status *", LookupType.LetterStatus.ToString()),
-                new SelectListItem("Letters - Stakeholder Roles *", LookupType.StakeholderRole.ToString()),
-                new SelectListItem("Letters - Appointment Rank", LookupType.PromotionAppointmentRank.ToString()),
+                new SelectListItem("Letters - Stakeholder Roles *", LookupType.LetterStakeholderRole.ToString()),
+                new SelectListItem("Letters - Appointment Rank", LookupType.LetterAppointmentRank.ToString()),
 
                 new SelectListItem("Persons - Gender", LookupType.Gender.ToString()),
 
@@ -1241,7 +1292,7 @@ namespace Porter.App.Repositories
                 new SelectListItem("Searches - Search Committee Member Role", LookupType.SearchCommitteeMemberRole.ToString()),
                 new SelectListItem("Searches - Search Levels *", LookupType.SearchLevel.ToString()),
                 new SelectListItem("Searches - Search Status *", LookupType.SearchStatus.ToString()),
-                new SelectListItem("Searches - West Campus Institute", LookupType.WCInstitute.ToString()),
+                new SelectListItem("Searches - West Campus Institute", LookupType.WestCampusInstitute.ToString()),
             }.OrderBy(sli => sli.Text);
         }
 

@@ -17,7 +17,6 @@ using Porter.Data;
 using Porter.Data.Models;
 using Porter.Data.Extensions;
 using Porter.App.Extensions;
-using Porter.App.Models.AppConfigurations;
 using Microsoft.Data.SqlClient;
 using System.Data.Common;
 using AutoMapper;
@@ -295,7 +294,7 @@ namespace Porter.App.Repositories
 
             if (milestone != null)
             {
-                vm.AddMessage(Constants.MessageType.warning, $"<strong>WARNING:</strong> This person already has a case entered for this or the prior initiation year. <a href=\"/Cases/{milestone.CaseId}\">View it here</a>");
+                vm.AddMessage(Constants.MessageType.Warning, $"<strong>WARNING:</strong> This person already has a case entered for this or the prior initiation year. <a href=\"/Cases/{milestone.CaseId}\">View it here</a>");
             }
 
             if (!vm.IsCaseTypeExternal)
@@ -351,7 +350,7 @@ namespace Porter.App.Repositories
                         vm.Form.SearchId = existingMilestone.SearchId;
                         vm.Form.SearchDisplay = existingMilestone.Search.GetSearchString();
 
-                        vm.AddMessage(Constants.MessageType.info, "<strong>INFO:</strong> <span id=\"association-message\">There is a Search already associated with this person. If you proceed this case will be associated with the current milestone.<br /><a href=\"#\" onclick=\"removeMilestone(); return false;\">Click here to remove this case from being attached to the current milestone entry.</a></span>");
+                        vm.AddMessage(Constants.MessageType.Info, "<strong>INFO:</strong> <span id=\"association-message\">There is a Search already associated with this person. If you proceed this case will be associated with the current milestone.<br /><a href=\"#\" onclick=\"removeMilestone(); return false;\">Click here to remove this case from being attached to the current milestone entry.</a></span>");
                     }
                 }
                 else

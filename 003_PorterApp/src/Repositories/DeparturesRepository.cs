@@ -35,8 +35,8 @@ public class DeparturesRepository(PorterDbContext db, IMapper mapper, IUserResol
 
 		// Apply filters
 		rows = rows
-			.Where(d => filters.Divisions.IsNullOrEmpty() || d.Milestone.Person.GetActivePrimaryAppointments(onlyFaculty: false)?.Any(app => filters.Divisions.Contains(app.AcademicUnit.FASDivisionName)) == true)
-			.Where(d => filters.DepartmentIds.IsNullOrEmpty() || d.Milestone.Person.GetActivePrimaryAppointments(onlyFaculty: false)?.Any(app => filters.DepartmentIds.Contains(app.AcademicUnitId)) == true)
+			.Where(d => filters.Divisions.IsNullOrEmpty() || d.Milestone.Person.GetActivePrimaryAppointments()?.Any(app => filters.Divisions.Contains(app.AcademicUnit.FASDivisionName)) == true)
+			.Where(d => filters.DepartmentIds.IsNullOrEmpty() || d.Milestone.Person.GetActivePrimaryAppointments()?.Any(app => filters.DepartmentIds.Contains(app.AcademicUnitId)) == true)
 			.Where(d => string.IsNullOrEmpty(filters.InitiationDate) || new DateRangeFilter(filters.InitiationDate).Matches(d.InitiationDate))
 			.Where(d => string.IsNullOrEmpty(filters.DepartureDate) || new DateRangeFilter(filters.DepartureDate).Matches(d.DepartureDate))
 			.Where(d => string.IsNullOrEmpty(filters.PhasedRetirementStartDate) || new DateRangeFilter(filters.PhasedRetirementStartDate).Matches(d.PhasedRetirementStartDate))

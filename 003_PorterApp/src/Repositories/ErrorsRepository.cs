@@ -1,5 +1,6 @@
 using System;
 using NLog;
+using ILogger = NLog.ILogger;
 using Porter.Data;
 
 namespace Porter.App.Repositories

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using NLog;
+using ILogger = NLog.ILogger;
 using Porter.App.Services;
 using Porter.App.ViewModels.Home;
 using Porter.Data;

@@ -11,8 +11,11 @@ using Porter.App.ViewModels.Persons;
 using Porter.Data;
 using Porter.Data.Extensions;
 using Porter.Data.Models;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 using static Porter.App.Repositories.RepoResult;
+using LetterStakeholder = Porter.Data.Models.LetterStakeholder;
+using LetterFunding = Porter.Data.Models.LetterFunding;
+using LetterAppointment = Porter.Data.Models.LetterAppointment;
 
 namespace Porter.App.Repositories;
 
@@ -59,8 +62,8 @@ public class LettersRepository : Repository {
 		vm.Form = await GetNewLetterByMilestone(mil);
 
 		if (vm.Form.ConfirmOnSave) {
-			vm.AddMessage(MessageType.INFO, "<strong>Note:</strong> This new Letter has been pre-populated with values from the existing active Letter. Please double-check all values carefully.");
-			vm.AddMessage(MessageType.WARNING, "<strong>Warning:</strong> There are other letters associated with this Milestone. Clicking <strong>SAVE</strong> will set all previous letters to a Superseded status.");
+			vm.AddMessage(MessageType.Info, "<strong>Note:</strong> This new Letter has been pre-populated with values from the existing active Letter. Please double-check all values carefully.");
+			vm.AddMessage(MessageType.Warning, "<strong>Warning:</strong> There are other letters associated with this Milestone. Clicking <strong>SAVE</strong> will set all previous letters to a Superseded status.");
 		}
 
 		await FillEditLookupValues(vm);
@@ -79,7 +82,7 @@ public class LettersRepository : Repository {
 		// Superseded letters still open for editing; the warning is only a hint that the active
 		// letter is the one to change.
 		if (vm?.Form?.Status == "Superseded") {
-			vm.AddMessage(MessageType.WARNING, "<strong>WARNING:</strong> This letter has been superseded. If current data is being entered please edit the active letter.");
+			vm.AddMessage(MessageType.Warning, "<strong>WARNING:</strong> This letter has been superseded. If current data is being entered please edit the active letter.");
 		}
 		await FillEditLookupValues(vm);
 
@@ -204,14 +207,14 @@ public class LettersRepository : Repository {
 		if (form.LetterType == "Retention" && form.Status == "Declined") {
 			// Requires Departure
 			if (let.Milestone.DepartureId == null) {
-				redirectTo = GetRedirectUrl("/Departures/Edit/0", MessageType.INFO, $"Due to the unsuccessful Retention, please enter a Departure.",new Dictionary<string, string> { { "milestoneId", let.MilestoneId.ToString() } });
+				redirectTo = GetRedirectUrl("/Departures/Edit/0", MessageType.Info, $"Due to the unsuccessful Retention, please enter a Departure.",new Dictionary<string, string> { { "milestoneId", let.MilestoneId.ToString() } });
 			}
 		}
 
 		if (form.LetterType == "Ladder Offer" && form.Status == "Declined") {
 			// Requires After Institution
 			if (let.Milestone.AfterInstitutionId == null && string.IsNullOrEmpty(let.Milestone.AfterInstitutionOther)) {
-				redirectTo = GetRedirectUrl($"/Letters/EditOffer/{let.MilestoneId}", MessageType.INFO, $"Due to this offer being declined, please enter an after institution.",null);
+				redirectTo = GetRedirectUrl($"/Letters/EditOffer/{let.MilestoneId}", MessageType.Info, $"Due to this offer being declined, please enter an after institution.",null);
 			}
 		}
 
@@ -410,7 +413,7 @@ public class LettersRepository : Repository {
 	private async Task FillOffersLookups(OffersViewModel vm) {
 		vm.Divisions = await GetFASDivisionSelectsAsync();
 		vm.Departments = await GetDepartmentsLOVAsync();
-		vm.Ranks = await GetLookupSelectListItemsAsync(LookupType.FacultyRank);
+		vm.Ranks = await GetLookupSelectListItemsAsync(LookupType.LetterAppointmentRank);
 		vm.OfferStatuses = await GetOfferStatusesAsync(false);
 	}
 
@@ -657,8 +660,8 @@ public class LettersRepository : Repository {
 		vm.CoursesPerYearOptions = GetCoursesPerYearOptions();
 		vm.LetterFundingTypes = await GetLookupSelectListItemsAsync(LookupType.LetterFundingType);
 		vm.LetterFundingFrequencies = await GetLookupSelectListItemsAsync(LookupType.LetterFundingFrequency);
-		vm.LetterApptRanks = await GetLookupSelectListItemsAsync(LookupType.FacultyRank);
-		vm.LetterApptTypes = await GetLookupSelectListItemsAsync(LookupType.AppointmentType);
+		vm.LetterApptRanks = await GetLookupSelectListItemsAsync(LookupType.LetterAppointmentRank);
+		vm.LetterApptTypes = await GetLookupSelectListItemsAsync(LookupType.LetterAppointmentType);
 
 		vm.Departments = await GetDepartmentsLOVAsync();
 

@@ -1,15 +1,15 @@
 using AutoMapper;
-using GSS.Authentication.CAS.AspNetCore;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.EntityFrameworkCore;
 using Porter.App.Extensions;
 using Porter.App.Services;
 using Porter.App.ViewModels;
 using Porter.App.ViewModels.Persons;
+using Porter.App.ViewModels.Milestones;
 using Porter.Data;
 using Porter.Data.Extensions;
 using Porter.Data.Models;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 
 namespace Porter.App.Repositories
 {
@@ -194,7 +194,7 @@ namespace Porter.App.Repositories
             await FillCandidateLookupValuesAsync(vm);
 
             // The search is non-null here because the null case threw above.
-            vm.OfferStatuses = await base.GetAvailableOfferStatuses(search!);
+            vm.OfferStatuses = await base.GetAvailableOfferStatuses(search!, null, null);
 
             return vm;
         }
@@ -687,7 +687,7 @@ namespace Porter.App.Repositories
         {
             var vm = new PersonViewModel();
 
-            vm.Genders = await GetLookupSelectListItemsAsync(LookupType.Genders);
+            vm.Genders = await GetLookupSelectListItemsAsync(LookupType.Gender);
 
             vm.Form = new PersonViewModel.Person();
 
@@ -701,7 +701,7 @@ namespace Porter.App.Repositories
         {
             var vm = new PersonViewModel();
 
-            vm.Genders = await GetLookupSelectListItemsAsync(LookupType.Genders);
+            vm.Genders = await GetLookupSelectListItemsAsync(LookupType.Gender);
 
             // An unknown id gives a null person to the mapper.
             var dbPerson = await _db.Persons.FirstOrDefaultAsync(x => x.Id == id);
@@ -814,7 +814,7 @@ namespace Porter.App.Repositories
             vm.Degrees = GetDegrees();
             vm.Disabilities = GetDisabilities();
             vm.VeteranStatuses = GetVeteranStatuses();
-            vm.Genders = await GetLookupSelectListItemsAsync(LookupType.Genders);
+            vm.Genders = await GetLookupSelectListItemsAsync(LookupType.Gender);
         }
 
         public async Task<Search?> GetSearchByFASSearchId(int? fasSearchId)

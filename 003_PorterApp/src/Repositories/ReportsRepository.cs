@@ -6,12 +6,9 @@ using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Porter.App.Services;
 using Porter.App.ViewModels;
-using Porter.App.ViewModels.Edit;
 using Porter.App.ViewModels.Reports;
-using Porter.App.ViewModels.Reports.Helpers;
 using Porter.App.ViewModels.Reports.Validation;
 using Porter.App.ViewModels.Reports.Workday;
-using Porter.App.ViewModels.View;
 using Porter.Data;
 using Porter.Data.Extensions;
 using Porter.Data.Models;
@@ -52,37 +49,33 @@ public class ReportsRepository : Repository
         var watch = new Stopwatch();
         watch.Start();
 
-        // Inner join on WorkdayId = Upi, limited to persons that have a PersonNumber. Matches
-        // whose Workday person lacks a number are left out of the merge screen.
+        // Each row pairs a candidate person with the Workday person the view matched it to; the
+        // pairs marked ignored are listed apart on the page.
         var workday = await _db.WorkDayCandidateMatches
-                .Join(_db.Persons.Where(p => p.PersonNumber != null), m => m.WorkdayId, p => p.Upi,
-                (m, p) => new WorkdayCandidateMergeViewModel.WorkdayCandidateMatch
+                .Select(m => new WorkdayCandidateMergeViewModel.WorkdayCandidateMatch
                 {
-                    WorkdayId = m.WorkdayId,
-                    CandidateId = m.CandidateId,
-                    PersonId = p.Upi,
-                    PersonNumber = p.PersonNumber,
-                    CanLastName = m.Candidate.LastName,
-                    CanFirstName = m.Candidate.FirstName,
-                    PorLastName = p.LastName,
-                    PorFirstName = p.FirstName,
-                    CanNetId = m.Candidate.NetId,
-                    PorNetId = p.NetId,
-                    CanEmplId = m.Candidate.EmployeeId,
-                    PorEmplId = p.EmployeeId,
-                    CanBirthDate = m.Candidate.Birthdate,
-                    PorBirthDate = p.Birthdate
+                    CanId = m.CandidateId,
+                    CanName = m.Candidate.FullLegalName,
+                    CanIsInWorkday = m.Candidate.IsInWorkday,
+                    CanSearchId = m.Candidate.Applicants.Select(a => (int?)a.SearchId).FirstOrDefault(),
+                    CanFASSearchId = m.Candidate.Applicants.Select(a => a.Search.FASSearchId).FirstOrDefault(),
+                    CanIFPositionId = m.Candidate.Applicants.Select(a => a.Search.IFPositionId).FirstOrDefault(),
+                    WdId = m.WorkdayId,
+                    WdName = m.Workday.FullLegalName,
+                    WdIsInWorkday = m.Workday.IsInWorkday,
+                    WdIFPositionId = m.Workday.Applicants.Select(a => a.Search.IFPositionId).FirstOrDefault(),
+                    IsIgnored = m.Candidate.WorkdayCandidateMergeIgnores.Any(i => i.WorkdayPersonId == m.WorkdayId)
                 })
                 .ToListAsync();
 
         var vm = new WorkdayCandidateMergeViewModel
         {
-            WorkdayCandidateMatches = workday
+            Matches = workday
         };
 
         watch.Stop();
             
-        FillReportData(vm, watch, vm.WorkdayCandidateMatches.Count);
+        FillReportData(vm, watch, vm.Matches.Count);
 
         return vm;
     }

@@ -494,7 +494,7 @@ public class ApiRepository(PorterDbContext db) : Repository(db)
     {
         switch (logType)
         {
-            case Constants.LogType.App:
+            case Constants.LogType.AppLog:
                 var actionLog = await _db.AppLogs.FirstOrDefaultAsync(l => l.Id == id);
                 if (actionLog == null)
                 {
@@ -503,7 +503,7 @@ public class ApiRepository(PorterDbContext db) : Repository(db)
 
                 _db.AppLogs.Remove(actionLog);
                 break;
-            case Constants.LogType.Import:
+            case Constants.LogType.ImportLog:
                 var importLog = await _db.ImportLogs.FirstOrDefaultAsync(l => l.Id == id);
                 if (importLog == null)
                 {

@@ -1,7 +1,3 @@
-using GSS;
-using GSS.Authentication.CAS.AspNetCore;
-using Handlebars;
-using HtmlToOpenXml;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.EntityFrameworkCore;
@@ -12,8 +8,6 @@ using Porter.App.Extensions;
 using Porter.App.Models;
 using Porter.App.ViewModels;
 using Porter.App.ViewModels.Admin;
-using Porter.App.ViewModels.AdminEditable;
-using Porter.App.ViewModels.Form;
 using Porter.App.ViewModels.Home;
 using Porter.App.ViewModels.Letters;
 using Porter.App.ViewModels.Reports;
@@ -21,7 +15,7 @@ using Porter.Data;
 using Porter.Data.Extensions;
 using Porter.Data.Lookups;
 using Porter.Data.Models;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -312,14 +306,14 @@ namespace Porter.App.Repositories
         }
         protected async Task PopulateAURoleSortOrder(List<AcademicUnitRolesViewModel.AcademicUnitRoleRow> auRoles)
         {
-            var auRoleLookups = await _db.LookupValues.Where(x => x.Type == LookupType.AcademicUnitRoleType.ToString()).ToListAsync();
+            var auRoleLookups = await _db.LookupValues.Where(x => x.Type == LookupType.AcademicUnitRole.ToString()).ToListAsync();
             // Roles with no matching lookup name get sort order 99, so they sort after the listed
             // ones.
             auRoles.ForEach(x => x.RoleSortOrder = auRoleLookups.FirstOrDefault(y => y.Name == x.Role)?.SortOrder ?? 99);
         }
         protected async Task PopulateAURoleSortOrder(List<AcademicUnitRoleLookupViewModel.AURole> auRoles)
         {
-            var auRoleLookups = await _db.LookupValues.Where(x => x.Type == LookupType.AcademicUnitRoleType.ToString()).ToListAsync();
+            var auRoleLookups = await _db.LookupValues.Where(x => x.Type == LookupType.AcademicUnitRole.ToString()).ToListAsync();
             auRoles.ForEach(x => x.RoleSortOrder = auRoleLookups.FirstOrDefault(y => y.Name == x.Role)?.SortOrder ?? 99);
         }
         /// <summary>
@@ -724,7 +718,7 @@ namespace Porter.App.Repositories
         {
             return await GetAvailableOfferStatuses(mil.Search, mil, mil.PersonId);
         }
-        public async Task<IEnumerable<SelectListItem>> GetAvailableOfferStatuses(int searchId, int? personId, int? milestoneId)
+        public async Task<IEnumerable<SelectListItem>> GetAvailableOfferStatuses(int searchId, int? personId, int? milestoneId = null)
         {
             var search = await this._db.Searches.Include(s => s.Milestones).Include(s => s.SearchApprovals).FirstOrDefaultAsync(s => s.Id == searchId);
 
@@ -1051,7 +1045,7 @@ namespace Porter.App.Repositories
         }
         protected async Task<IEnumerable<SelectListItem>> GetRanksAsync()
         {
-            return await this.GetLookupSelectListItemsAsync(LookupType.Rank);
+            return await this.GetLookupSelectListItemsAsync(LookupType.LetterAppointmentRank);
         }
         protected async Task<IEnumerable<SelectListItem>> GetLetterAppointmentRanksAsync()
         {
@@ -1059,7 +1053,7 @@ namespace Porter.App.Repositories
         }
         protected async Task<IEnumerable<SelectListItem>> GetTrackTypeCategoriesAsync()
         {
-            return await this.GetLookupSelectListItemsAsync(LookupType.TrackTypeVoteCategory);
+            return await this.GetLookupSelectListItemsAsync(LookupType.TrackTypeCategory);
         }
         private IQueryable<AcademicUnit> GetDepartmentsQuery()
         {

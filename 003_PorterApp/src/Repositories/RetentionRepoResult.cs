@@ -1,5 +1,3 @@
-using Porter.Data.Sql;
-using Porter.App.Common;
 using NLog;
 using Porter.Data.Models;
 using Porter.App.Models;

@@ -23,7 +23,7 @@ namespace Porter.App.Repositories
 		private readonly AutoMapper.IMapper _mapper;
 		private readonly IUserResolverService _userService;
 
-		public RetentionsRepository(Data.PorterDbContext db,
+		public RetentionsRepository(Porter.Data.PorterDbContext db,
 			IMapper mapper, IUserResolverService userService) : base(db)
 		{
 			_mapper = mapper;
@@ -167,9 +167,9 @@ namespace Porter.App.Repositories
 			vm.ConfidenceDegrees = await GetConfidenceDegreesAsync();
 			vm.Priorities = await GetPrioritiesAsync();
 
-			vm.LetterFundingTypes = await GetLookupSelectListItemsAsync(Data.Models.Constants.LookupType.LetterFunding);
-			vm.LetterStatuses = await GetLookupSelectListItemsAsync(Data.Models.Constants.LookupType.LetterStatus);
-			vm.LetterStakeholderRoles = await GetLookupSelectListItemsAsync(Data.Models.Constants.LookupType.LetterStakeholderRole);
+			vm.LetterFundingTypes = await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.LetterFundingType);
+			vm.LetterStatuses = await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.LetterStatus);
+			vm.LetterStakeholderRoles = await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.LetterStakeholderRole);
 
 		}
 
@@ -236,11 +236,11 @@ namespace Porter.App.Repositories
 			}
 			else
 			{
-				ret.Milestone = new Data.Models.Milestone
+				ret.Milestone = new Porter.Data.Models.Milestone
 				{
 					PersonId = form.PersonId.Value,
 					InitiationYear = DateTime.Now.GetInitiationYear(),
-					BeforeInstitutionId = Data.Models.Constants.FensaniaSchoolId
+					BeforeInstitutionId = Porter.Data.Models.Constants.FensaniaSchoolId
 				};
 			}
 
@@ -328,7 +328,7 @@ namespace Porter.App.Repositories
 			{
 				if (ret.Milestone.DepartureId == null)
 				{
-					resTyped.RedirectTo = GetRedirectUrl("/Departures/Edit/0", Data.Models.Constants.MessageType.Warning
+					resTyped.RedirectTo = GetRedirectUrl("/Departures/Edit/0", Porter.Data.Models.Constants.MessageType.Warning
 						, "Due to the unsuccessful Retention, please enter a Departure."
 						, new Dictionary<string, string>()
 						{
@@ -439,7 +439,7 @@ namespace Porter.App.Repositories
 		/// <returns></returns>
 		public async Task<IEnumerable<SelectListItem>> GetRetentionStatusesAsync()
 		{
-			var lov = await GetLookupSelectListItemsAsync(Data.Models.Constants.LookupType.RetentionStatus);
+			var lov = await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.RetentionStatus);
 			return lov;
 		}
 
@@ -449,7 +449,7 @@ namespace Porter.App.Repositories
 		/// <returns></returns>
 		public async Task<IEnumerable<SelectListItem>> GetPrioritiesAsync()
 		{
-			var lov = await GetLookupSelectListItemsAsync(Data.Models.Constants.LookupType.RetentionPriority);
+			var lov = await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.RetentionPriority);
 			return lov;
 		}
 
@@ -459,7 +459,7 @@ namespace Porter.App.Repositories
 		/// <returns></returns>
 		public async Task<IEnumerable<SelectListItem>> GetConfidenceDegreesAsync()
 		{
-			var lov = await GetLookupSelectListItemsAsync(Data.Models.Constants.LookupType.RetentionConfidence);
+			var lov = await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.RetentionConfidenceDegree);
 			return lov;
 		}
 

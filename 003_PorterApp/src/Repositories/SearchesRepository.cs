@@ -10,7 +10,7 @@ using Porter.Data;
 using Porter.Data.Extensions;
 using Porter.Data.Lookups;
 using Porter.Data.Models;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -967,7 +967,7 @@ namespace Porter.App.Repositories
             // available list. vm.Form must be non-null here, unlike the lines around it.
             vm.SearchStatuses = vm.SearchStatuses.UnionCurrentValue(vm.Form.SearchStatus);
             vm.WestCampusInstitutes = (await GetLookupSelectListItemsAsync(LookupType.WestCampusInstitute)).UnionCurrentValue(vm.Form?.WestCampusInstitute);
-            vm.SearchCommitteeRoles = await GetLookupSelectListItemsAsync(LookupType.SearchCommitteeRole);
+            vm.SearchCommitteeRoles = await GetLookupSelectListItemsAsync(LookupType.SearchCommitteeMemberRole);
         }
 
         private IEnumerable<SelectListItem> GetNewAcademicSearchYears()

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Porter.App.Data;
+using Porter.App.Extensions;
 using Porter.App.Models.Security;
 using Porter.App.Services;
 using Porter.App.ViewModels.Users;
@@ -28,6 +29,27 @@ public class UsersRepository : SecurityRepository
         _roleManager = roleManager;
         _userService = userService;
         _mapper = mapper;
+    }
+
+    public async Task<UserIndexViewModel> GetIndexAsync()
+    {
+        var vm = new UserIndexViewModel();
+        foreach (var user in await _db.Users.OrderBy(u => u.LastName).ThenBy(u => u.FirstName).ToListAsync())
+        {
+            vm.Users.Add(new UserIndexViewModel.User
+            {
+                Id = user.Id,
+                UserName = user.UserName,
+                SortName = user.SortName,
+                Email = user.Email,
+                DefaultHomepage = user.DefaultHomepage,
+                Roles = string.Join(", ", (await GetUserRolesAsync(user)).Select(r => r.Name)),
+                Claims = string.Join(", ", (await GetUserClaimsAsync(user)).Select(c => $"{c.Type}: {c.Value}")),
+                IsLockedOut = user.IsLockedOut()
+            });
+        }
+
+        return vm;
     }
 
     public async Task<UserEditViewModel> GetCreateAsync()

@@ -1,4 +1,3 @@
-using Porter.Data.BusinessRules;
 using System.Security.Claims;
 
 namespace Porter.App.Services

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Http;
 using Porter.App.Validation;
 using Porter.Data.Extensions;
 using Porter.Data.Models;
-using Porter.Data.Types;
 using System;
 using System.Text.Encodings.Web;
 using System.Text.RegularExpressions;

@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Porter.App.Services;
-using Porter.Data.Models.Constants;
+using static Porter.Data.Models.Constants;
 
 namespace Porter.App.ViewModels.Admin
 {

@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using Porter.App.ViewModels.Milestones;
 
 namespace Porter.App.ViewModels.Persons
 {

@@ -1,5 +1,4 @@
 using Porter.Data.Services;
-using Porter.App.ViewModels.ActionPlans;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.Collections.Generic;
 

@@ -7,7 +7,7 @@ namespace Porter.App.ViewModels.Reports.Workday
     /// Input and results for merging candidates with HR records. The Can fields describe the
     /// candidate and the Wd fields describe the matching HR record.
     /// </summary>
-    public class WorkdayCandidateMergeViewModel : Messageable
+    public class WorkdayCandidateMergeViewModel : ReportViewModel
     {
         [Required]
         public string CandidatesToMerge { get; set; }

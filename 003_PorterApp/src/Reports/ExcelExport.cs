@@ -1,0 +1,25 @@
+using System.Data;
+using ClosedXML.Excel;
+
+namespace Porter.Reports
+{
+    /// <summary>
+    /// Writes a DataSet to an Excel workbook: one worksheet for each table, named after it, with
+    /// the column names as the header row.
+    /// </summary>
+    public static class ExcelExport
+    {
+        public static MemoryStream ExportDataSetAsExcel(DataSet ds)
+        {
+            using (var workbook = new XLWorkbook())
+            {
+                foreach (DataTable table in ds.Tables)
+                    workbook.Worksheets.Add(table);
+
+                var stream = new MemoryStream();
+                workbook.SaveAs(stream);
+                return stream;
+            }
+        }
+    }
+}

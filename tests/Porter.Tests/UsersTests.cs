@@ -1,0 +1,98 @@
+using System.Net;
+using static Porter.Tests.PorterApp;
+
+namespace Porter.Tests;
+
+[Collection("app")]
+public class UsersTests(PorterApp app)
+{
+    [Fact]
+    public async Task SeedingIsRepeatableAndReportsWhatExists()
+    {
+        var page = await app.CreateClient().GetStringAsync("/Users/CreateRoles");
+        Assert.Contains("Role Exists: FAS Dean Writer", page);
+    }
+
+    [Fact]
+    public async Task SignInThroughCasShowsTheProfile()
+    {
+        var client = await app.SignInAsync("usr003");
+        var profile = await client.GetStringAsync("/Identity/Account/Manage");
+        Assert.Contains("value=\"usr003\"", profile);
+        Assert.Contains("usr003@example.edu", profile);
+    }
+
+    [Fact]
+    public async Task AnonymousUserIsSentToSignIn()
+    {
+        var client = app.CreateClient(new() { AllowAutoRedirect = false });
+        var response = await client.GetAsync("/Users");
+        Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+        Assert.Contains("/Identity/Account/Login", response.Headers.Location!.ToString());
+    }
+
+    [Fact]
+    public async Task OnlyAdminsManageUsers()
+    {
+        var reader = await app.SignInAsync("usr007");
+        var response = await reader.GetAsync("/Users");
+        Assert.Contains("AccessDenied", response.RequestMessage!.RequestUri!.ToString());
+    }
+
+    [Fact]
+    public async Task AdminCreatesEditsDeactivatesAndReactivatesAUser()
+    {
+        var admin = await app.SignInAsync("usr001");
+
+        var missing = await admin.PostAsync("/Users/Create", Form(("Username", ""), ("Email", "x@university.example"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Reader")));
+        Assert.Contains("The Username field is required.", await missing.Content.ReadAsStringAsync());
+
+        var created = await admin.PostAsync("/Users/Create", Form(("Username", "NewUser1"), ("Email", "new1@university.example"), ("FirstName", "Nia"), ("LastName", "Newman"), ("DefaultHomepage", "SEAS"), ("Role", "FAS Dean Reader")));
+        var list = await created.Content.ReadAsStringAsync();
+        Assert.Contains("User Created.", list);
+        Assert.Contains("newuser1", list);
+
+        var id = System.Text.RegularExpressions.Regex.Match(list, "/Users/Deactivate/(\\d+)\"[^>]*>Deactivate</a>\\s*<a href=\"/Users/Emulate/newuser1\"").Groups[1].Value;
+        var edited = await admin.PostAsync("/Users/Edit", Form(("Id", id), ("Username", "newuser1"), ("Email", "new1@university.example"), ("FirstName", "Nia"), ("LastName", "Newer"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Writer")));
+        list = await edited.Content.ReadAsStringAsync();
+        Assert.Contains("Newer, Nia", list);
+        Assert.Contains("FAS Dean Writer", list);
+
+        list = await admin.GetStringAsync($"/Users/Deactivate/{id}");
+        Assert.Contains("User Deactivated Successfully.", list);
+        Assert.Contains($"/Users/Reactivate/{id}", list);
+        list = await admin.GetStringAsync($"/Users/Reactivate/{id}");
+        Assert.Contains("User Reactivated Successfully.", list);
+    }
+
+    [Fact]
+    public async Task AdminEmulatesAUserAndEndsTheEmulation()
+    {
+        var admin = await app.SignInAsync("usr002");
+        await admin.GetAsync("/Users/Emulate/usr008");
+        Assert.Contains("value=\"usr008\"", await admin.GetStringAsync("/Identity/Account/Manage"));
+
+        var back = await admin.GetAsync("/Users/EndEmulation");
+        Assert.EndsWith("/users?EmulationEnded", back.RequestMessage!.RequestUri!.ToString());
+        Assert.Contains("value=\"usr002\"", await admin.GetStringAsync("/Identity/Account/Manage"));
+    }
+
+    [Fact]
+    public async Task NobodyMayEmulateTheFirstAdmin()
+    {
+        var admin = await app.SignInAsync("usr002");
+        var page = await admin.GetStringAsync("/Users/Emulate/usr001");
+        Assert.Contains("usr002 is being naughty!", page);
+    }
+
+    [Fact]
+    public async Task UnknownPagesShowTheNotFoundErrorPage()
+    {
+        var client = await app.SignInAsync("usr003");
+        var missing = await client.GetAsync("/NoSuchPage");
+        Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+        Assert.Contains("HTTP 404", await missing.Content.ReadAsStringAsync());
+
+        Assert.Contains("HTTP 500", await client.GetStringAsync("/Error/500"));
+    }
+}
