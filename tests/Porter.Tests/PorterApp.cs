@@ -9,19 +9,20 @@ namespace Porter.Tests;
 
 /// <summary>
 /// The web app as Program.cs starts it, with the development settings, on a fresh PostgreSQL
-/// database (porter_test on 127.0.0.1, as .ci/run and the README start it). Roles and users are
+/// database (porter_test, or PORTER_TEST_DB, on 127.0.0.1, as .ci/run and the README start it). Roles and users are
 /// seeded through the app's own /Users/CreateRoles and /Users/CreateUsers.
 /// </summary>
 public class PorterApp : WebApplicationFactory<Program>, IAsyncLifetime
 {
     private const string DbServer = "Host=127.0.0.1;Port=5432;Username=porter;Password=porter";
+    private static readonly string Database = Environment.GetEnvironmentVariable("PORTER_TEST_DB") ?? "porter_test";
 
     public PorterApp()
     {
         using (var connection = new NpgsqlConnection(DbServer + ";Database=postgres"))
         {
             connection.Open();
-            using var command = new NpgsqlCommand("DROP DATABASE IF EXISTS porter_test WITH (FORCE)", connection);
+            using var command = new NpgsqlCommand($"DROP DATABASE IF EXISTS {Database} WITH (FORCE)", connection);
             command.ExecuteNonQuery();
         }
     }
@@ -29,7 +30,7 @@ public class PorterApp : WebApplicationFactory<Program>, IAsyncLifetime
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseEnvironment("Development");
-        builder.UseSetting("ConnectionStrings:PorterConnection", Crypto.Encrypt(DbServer + ";Database=porter_test", "porter-local-development-key"));
+        builder.UseSetting("ConnectionStrings:PorterConnection", Crypto.Encrypt(DbServer + ";Database=" + Database, "porter-local-development-key"));
     }
 
     public async Task InitializeAsync()

@@ -147,6 +147,7 @@ namespace Porter.DataImporter.Workday.AcademicUnitService {
 
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="urn:com.workday/bsvc", ConfigurationName="AcademicUnitService.ReportPort")]
     public interface ReportPort {
         
         /// <remarks/>

@@ -62,7 +62,7 @@ namespace Porter.DataImporter.Workday.LeavesService {
     public partial class Execute_ReportOutput {
         
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="urn:com.workday.report/No_Academic_Department_Leaves", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute("Report_Data", IsNullable=true)]
+        [System.Xml.Serialization.XmlArrayItemAttribute("Report_Entry", IsNullable=false)]
         public Report_EntryType[] Report_Data;
     }
 
@@ -142,6 +142,7 @@ namespace Porter.DataImporter.Workday.LeavesService {
 
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="urn:com.workday/bsvc", ConfigurationName="LeavesService.ReportPort")]
     public interface ReportPort {
         
         /// <remarks/>
