@@ -50,7 +50,7 @@ namespace Porter.DataImporter.Workday.LeavesService {
     public partial class Execute_ReportInput {
         
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="urn:com.workday/bsvc", Order=0)]
-        [System.Xml.Serialization.XmlElementAttribute("Execute_Report", IsNullable=true)]
+        [System.Xml.Serialization.XmlElementAttribute("Execute_Report", Namespace="urn:com.workday/bsvc", IsNullable=true)]
         public Execute_ReportType Execute_Report;
     }
 
@@ -62,7 +62,8 @@ namespace Porter.DataImporter.Workday.LeavesService {
     public partial class Execute_ReportOutput {
         
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="urn:com.workday.report/No_Academic_Department_Leaves", Order=0)]
-        [System.Xml.Serialization.XmlArrayItemAttribute("Report_Entry", IsNullable=false)]
+        [System.Xml.Serialization.XmlArrayAttribute(Namespace="urn:com.workday.report/No_Academic_Department_Leaves")]
+        [System.Xml.Serialization.XmlArrayItemAttribute("Report_Entry", Namespace="urn:com.workday.report/No_Academic_Department_Leaves", IsNullable=false)]
         public Report_EntryType[] Report_Data;
     }
 
