@@ -1,4 +1,10 @@
 using AutoMapper;
+using Porter.App.Repositories;
+using Porter.App.ViewModels.Admin;
+using Porter.App.ViewModels.Json;
+using Porter.Data.Import;
+using Porter.Data.Logs;
+using Porter.Data.Lookups;
 using Porter.App.ViewModels.Departures;
 using Porter.App.ViewModels.Letters;
 using Porter.App.ViewModels.Persons;
@@ -45,6 +51,28 @@ namespace Porter.App.Data
 			// on that search makes FirstOrDefault return null and the .Id access fails.
 			CreateMap<ApplicationUser, UserEditViewModel>();
 			CreateMap<ApplicationUser, UserEditViewModel.Data>();
+
+			CreateMap<RepoResult, JsonBase>().ConvertUsing(src => new JsonBase(src));
+			CreateMap<LetterStakeholderLookup, SignatoryLookupViewModel.SignatoryLookup>()
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetMassiveName()))
+				.ForMember(dest => dest.AcademicUnitId, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => (int?)r.AcademicUnitId).FirstOrDefault()))
+				.ForMember(dest => dest.AcademicUnitName, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => r.AcademicUnit.AcademicUnitName).FirstOrDefault()))
+				.ForMember(dest => dest.AcademicUnitRole, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => r.Role).FirstOrDefault()))
+				.ForMember(dest => dest.StartDate, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => r.StartDate).FirstOrDefault()))
+				.ForMember(dest => dest.EndDate, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => r.EndDate).FirstOrDefault()));
+			CreateMap<AcademicUnitRole, AcademicUnitRolesViewModel.AcademicUnitRoleRow>()
+				.ForMember(dest => dest.AcademicUnitRoleId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.AcademicUnitName, opt => opt.MapFrom(src => src.AcademicUnit.AcademicUnitName))
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetMassiveName()))
+				.ForMember(dest => dest.Email, opt => opt.MapFrom(src => src.Person.PrimaryWorkEmail))
+				.ForMember(dest => dest.Phone, opt => opt.MapFrom(src => src.Person.HomePhone));
+			CreateMap<CommitteeMember, CommitteeMembersViewModel.CommitteeMember>()
+				.ForMember(dest => dest.CommitteeMemberId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetMassiveName()));
+			CreateMap<LookupValue, LookupValueIndexViewModel.LookupValue>();
+			CreateMap<ImportSearch, ValidateSearchCommitteeMembersViewModel.SearchRow>();
+			CreateMap<AppLog, LogViewModel.LogEntry>();
+			CreateMap<ImportLog, LogViewModel.LogEntry>();
 
 			CreateMap<Applicant, CandidateDetailRow>()
 				.ConvertUsing(new SearchDetailCandidateViewModelConverter());

@@ -542,7 +542,14 @@ namespace Porter.App.Repositories
                 .OrderBy(r => r.CommitteeName)
                 .ThenBy(r => r.PersonName)
                 .ToList();
-            vm.Rows.ForEach(r => r.FallOfYear = filters.ActiveFallOfYear);
+            // Each row tells which terms of the year it covers; the form posts the year's dates for
+            // the ticked terms, which PostCommitteeMemberAsync bridges or splits on.
+            vm.Rows.ForEach(r =>
+            {
+                r.FallOfYear = filters.ActiveFallOfYear;
+                r.IsFall = r.StartDate < new DateTime(filters.ActiveFallOfYear + 1, 1, 1);
+                r.IsSpring = r.EndDate > new DateTime(filters.ActiveFallOfYear, 12, 31);
+            });
 
             // Selects: the years run from the earliest membership (or this year) to next year.
             var firstYear = (await _db.CommitteeMembers.MinAsync(c => c.StartDate)).GetFallOfYear() ?? DateTime.Now.GetFallOfYear();
