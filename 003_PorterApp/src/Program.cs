@@ -76,6 +76,7 @@ builder.Services.AddRazorPages();
 HandlebarsHelpers.RegisterHandlebarsHelpers();
 
 var app = builder.Build();
+AppLogWriter.Services = app.Services;
 
 if (usePostgreSql)
 {
