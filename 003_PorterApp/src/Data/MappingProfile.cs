@@ -2,6 +2,7 @@ using AutoMapper;
 using Porter.App.ViewModels.Departures;
 using Porter.App.ViewModels.Letters;
 using Porter.App.ViewModels.Persons;
+using Porter.App.ViewModels.Reports.Validation;
 using Porter.App.ViewModels.Retentions;
 using Porter.App.ViewModels.Searches;
 using Porter.App.ViewModels.Users;
@@ -70,6 +71,66 @@ namespace Porter.App.Data
 			// Each non-empty primary area across the person's appointments appears once.
 			CreateMap<Departure, DepartureData>()
 				.ForMember(dest => dest.Divisions, opt => opt.MapFrom(src => src.Milestone.Person.Appointments.Where(x => !string.IsNullOrEmpty(x.AcademicUnit.PrimaryArea)).Select(appt => appt.AcademicUnit.PrimaryArea).Distinct()));
+
+			// Validation reports
+			CreateMap<Milestone, ValidationReportRowBase>()
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetDisplayName()))
+				.ForMember(dest => dest.PersonDepartment, opt => opt.MapFrom(src => src.Person.GetDepartmentString(false)));
+			CreateMap<Milestone, AcceptedOffersWithoutCasesViewModel.ReportRow>().IncludeBase<Milestone, ValidationReportRowBase>()
+				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.PersonDepartment, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.GetDepartmentString()))
+				.ForMember(dest => dest.Rank, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.GetRankString()))
+				.ForMember(dest => dest.AcademicYear, opt => opt.MapFrom(src => src.GetAcademicYearForOffer()))
+				.ForMember(dest => dest.LetterResponseDate, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.ResponseDate));
+			CreateMap<Search, SearchFlowViewModel.ReportRow>()
+				.ForMember(dest => dest.Department, opt => opt.ConvertUsing(new GetDepartmentStringForSearch(), src => src))
+				.ForMember(dest => dest.DivRepId, opt => opt.MapFrom((src, dest) => src.SearchCommitteeMembers?.FirstOrDefault(x => x.Role == "Diversity Rep")?.PersonId))
+				.ForMember(dest => dest.DivRepName, opt => opt.MapFrom((src, dest) => src.SearchCommitteeMembers?.FirstOrDefault(x => x.Role == "Diversity Rep")?.Person?.GetDisplayName()));
+			CreateMap<Search, PendingSearchApprovalsViewModel.ReportRow>()
+				.ForMember(dest => dest.Department, opt => opt.ConvertUsing(new GetDepartmentStringForSearch(), src => src));
+			CreateMap<Milestone, CaseAndLetterStatusViewModel.ReportRow>().IncludeBase<Milestone, ValidationReportRowBase>()
+				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.LetterStatus, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.Status))
+				.ForMember(dest => dest.LetterDate, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.LetterDate))
+				.ForMember(dest => dest.LetterType, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.LetterType))
+				.ForMember(dest => dest.OfferDate, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.StartDate));
+			CreateMap<Letter, LetterDateViewModel.ReportRow>()
+				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Milestone.PersonId))
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Milestone.Person.GetDisplayName()))
+				.ForMember(dest => dest.PersonDepartment, opt => opt.MapFrom(src => src.GetDepartmentString()));
+			CreateMap<Letter, OverdueResponsesViewModel.ReportRow>()
+				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Milestone.PersonId))
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Milestone.Person.GetDisplayName()))
+				.ForMember(dest => dest.PersonDepartment, opt => opt.MapFrom(src => src.GetDepartmentString()));
+			CreateMap<Milestone, RetentionDepartureCheckViewModel.ReportRow>().IncludeBase<Milestone, ValidationReportRowBase>()
+				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id));
+			CreateMap<Case, CasesAndVotesViewModel.ReportRow>()
+				.ForMember(dest => dest.CaseId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Milestone.PersonId))
+				.ForMember(dest => dest.InitiationYear, opt => opt.MapFrom(src => src.Milestone.InitiationYear))
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Milestone.Person.GetDisplayName()))
+				.ForMember(dest => dest.PersonDepartment, opt => opt.MapFrom(src => src.GetDepartmentString()))
+				.ForMember(dest => dest.FirstDivision, opt => opt.MapFrom(src => src.GetFirstDivision()))
+				.ForMember(dest => dest.DivisionCodeDisplay, opt => opt.MapFrom(src => src.GetDivisionCodeString()))
+				.ForMember(dest => dest.FromRankTenure, opt => opt.MapFrom(src => src.FromRank.GetTenureType()))
+				.ForMember(dest => dest.ToRankTenure, opt => opt.MapFrom(src => src.ToRank.GetTenureType()))
+				.ForMember(dest => dest.TacDate, opt => opt.MapFrom((src, dest) => src.Votes.FirstOrDefault(v => v.VotingBodyType == "TAC")?.VoteDate))
+				.ForMember(dest => dest.FinalStatus, opt => opt.MapFrom(src => src.GetFinalStatus()))
+				.ForMember(dest => dest.Votes, opt => opt.MapFrom(src => src.Votes.OrderBy(v => v.VotingBodyTypeSortOrder)));
+			CreateMap<Vote, CasesAndVotesViewModel.Vote>()
+				.ForMember(dest => dest.VoteTalliesDisplay, opt => opt.MapFrom(src => src.GetVoteTalliesDisplay()));
+			CreateMap<Milestone, DepartureComparisonDateViewModel.ReportRow>().IncludeBase<Milestone, ValidationReportRowBase>()
+				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.PorterDepartureDate, opt => opt.MapFrom(src => src.Departure.DepartureDate));
+			CreateMap<Milestone, DepartureComparisonReasonViewModel.ReportRow>().IncludeBase<Milestone, ValidationReportRowBase>()
+				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.LeavingReason, opt => opt.MapFrom(src => src.Person.LeavingReason));
+			CreateMap<Milestone, MissingInstitutionViewModel.ReportRow>().IncludeBase<Milestone, ValidationReportRowBase>()
+				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.CandidateId, opt => opt.MapFrom((src, dest) => src.Person.Applicants.FirstOrDefault(a => a.SearchId == src.SearchId)?.Id))
+				.ForMember(dest => dest.LetterStatus, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.Status))
+				.ForMember(dest => dest.TerminationDate, opt => opt.MapFrom(src => src.Person.TerminationDate))
+				.ForMember(dest => dest.TrackEndDate, opt => opt.MapFrom(src => src.Person.HighestTermEndDate));
 		}
 	}
 

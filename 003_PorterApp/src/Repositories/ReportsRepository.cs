@@ -2,7 +2,6 @@ using AutoMapper;
 using CryptoLib;
 using DocumentFormat.OpenXml.EMMA;
 using Microsoft.AspNetCore.Mvc.Rendering;
-using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Porter.App.Services;
 using Porter.App.ViewModels;
@@ -22,7 +21,6 @@ public class ReportsRepository : Repository
 {
     private readonly IMapper _mapper;
     private readonly IUserResolverService _userService;
-    private readonly string _connString;
     private readonly NLog.ILogger _logger = NLog.LogManager.GetCurrentClassLogger();
     /// <summary>
     /// Matches zero or more "[digits:digits]" pairs back to back, e.g. "[12:345][13:346]". Because
@@ -36,10 +34,6 @@ public class ReportsRepository : Repository
     {
         _mapper = mapper;
         _userService = userService;
-        // The connection string in configuration is stored encrypted and is decrypted with the
-        // "CKey" setting. The merge uses this raw ADO.NET string instead of the EF context.
-        var key = configuration.GetValue<string>("CKey");
-        _connString = Crypto.Decrypt(configuration.GetConnectionString("PorterConnection"), key);   
     }
 
     #region Workday Reports
@@ -63,7 +57,7 @@ public class ReportsRepository : Repository
                     WdId = m.WorkdayId,
                     WdName = m.Workday.FullLegalName,
                     WdIsInWorkday = m.Workday.IsInWorkday,
-                    WdIFPositionId = m.Workday.Applicants.Select(a => a.Search.IFPositionId).FirstOrDefault(),
+                    WdIFPositionId = m.Workday.WDIFPositionId,
                     IsIgnored = m.Candidate.WorkdayCandidateMergeIgnores.Any(i => i.WorkdayPersonId == m.WorkdayId)
                 })
                 .ToListAsync();
@@ -101,9 +95,12 @@ public class ReportsRepository : Repository
         {
             if (matches?.Any() ?? false) 
             {
-                using (SqlConnection connection = new SqlConnection(_connString)) 
+                // The merge runs on the context's own connection, so it reaches whichever database
+                // is configured.
+                var database = ((DbContext)_db).Database;
+                var connection = database.GetDbConnection();
                 {
-                    connection.Open();
+                    await database.OpenConnectionAsync();
                     int x = 0;
                     while(x < matches.Count())
                     { 
@@ -112,19 +109,23 @@ public class ReportsRepository : Repository
                         // candidate id first, then the Workday id, matching the
                         // "[candidate:workday]" order the parameters below expect.
                         string[] ids = matches[x].Replace("[", "").Replace("]", "").Split(':');
-                        using (SqlCommand command = connection.CreateCommand()) {
+                        using (var command = connection.CreateCommand()) {
 
                             command.CommandType = CommandType.StoredProcedure;
                             command.CommandText = "dbo.spMergeWorkdayCandidate";
-                            command.Parameters.Add(new SqlParameter("@canId", ids[0]));
-                            command.Parameters.Add(new SqlParameter("@wdId", ids[1]));
-                            command.Parameters.Add(new SqlParameter("@userName", username));
+                            foreach (var (name, value) in new (string, object)[] { ("@canId", int.Parse(ids[0])), ("@wdId", int.Parse(ids[1])), ("@userName", username) })
+                            {
+                                var parameter = command.CreateParameter();
+                                parameter.ParameterName = name;
+                                parameter.Value = value;
+                                command.Parameters.Add(parameter);
+                            }
 
                             // Each pair runs as its own stored procedure call on the shared open
                             // connection. The reader must be closed before the next command can
                             // run on the same connection, which is why Close is called at the end
                             // of each pass.
-                            SqlDataReader reader = await command.ExecuteReaderAsync();
+                            var reader = await command.ExecuteReaderAsync();
                             await reader.ReadAsync();
 
                             // The procedure is expected to return one row with a success flag in
@@ -519,7 +520,7 @@ public class ReportsRepository : Repository
             .Include(l => l.Person.Appointments)
             .ThenInclude(app => app.AcademicUnit)
             .Where(m => m.DepartureId.HasValue && m.Departure.DepartureDate <= DateTime.Now)
-            .Where(m => m.Departure.DepartureDate.GetDateOnly() != m.Person.TerminationDate.GetDateOnly())
+            .Where(m => m.Departure.DepartureDate.Date != m.Person.TerminationDate.Value.Date)
             .WhereIf(!fasDivisionNames.IsNullOrEmpty(), x => x.Person.Appointments.Any(y => fasDivisionNames.Contains(y.AcademicUnit.FASDivisionName)))
             .ToListAsync();
 

@@ -9,7 +9,7 @@ namespace Porter.App.ViewModels.Reports
     public class ReportViewModel : Messageable
     {
         public DateTime ReportRunAt { get; set; }
-        public string ReportRunTime { get; set; }
+        public string? ReportRunTime { get; set; }
         public int ReportRowCount { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace Porter.App.ViewModels.Reports.Workday
     {
         [Required]
         public string CandidatesToMerge { get; set; }
-        public List<WorkdayCandidateMatch> Matches { get; set; }
+        public List<WorkdayCandidateMatch>? Matches { get; set; }
 
         public class WorkdayCandidateMatch
         {
