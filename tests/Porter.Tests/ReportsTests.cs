@@ -128,6 +128,7 @@ public class ReportsTests(PorterApp app)
         await SeedAsync();
         var reader = await app.SignInAsync("usr008");
         var page = await reader.GetStringAsync("/Reports/Validation/CasesAndVotes");
+        Assert.Contains("Department RECON:", page);
         var other = await reader.PostAsync("/Reports/Validation/CasesAndVotes", Form(("ActiveFallOfYear", "2001"), ("__RequestVerificationToken", Token(page))));
         var html = await other.Content.ReadAsStringAsync();
         Assert.DoesNotContain("Di Evans", html);

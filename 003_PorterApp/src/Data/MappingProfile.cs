@@ -118,6 +118,7 @@ namespace Porter.App.Data
 				.ForMember(dest => dest.FinalStatus, opt => opt.MapFrom(src => src.GetFinalStatus()))
 				.ForMember(dest => dest.Votes, opt => opt.MapFrom(src => src.Votes.OrderBy(v => v.VotingBodyTypeSortOrder)));
 			CreateMap<Vote, CasesAndVotesViewModel.Vote>()
+				.ForMember(dest => dest.Code, opt => opt.MapFrom(src => src.AcademicUnit.Code))
 				.ForMember(dest => dest.VoteTalliesDisplay, opt => opt.MapFrom(src => src.GetVoteTalliesDisplay()));
 			CreateMap<Milestone, DepartureComparisonDateViewModel.ReportRow>().IncludeBase<Milestone, ValidationReportRowBase>()
 				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id))

@@ -1,5 +1,4 @@
 using AutoMapper;
-using CryptoLib;
 using DocumentFormat.OpenXml.EMMA;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.EntityFrameworkCore;
