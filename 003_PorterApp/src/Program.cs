@@ -27,8 +27,10 @@ var connectionString = Crypto.Decrypt(builder.Configuration.GetConnectionString(
 var usePostgreSql = builder.Configuration["DatabaseProvider"] == "PostgreSQL";
 void UseDatabase(DbContextOptionsBuilder options)
 {
+    // JIT off: on a new database without statistics, PostgreSQL costs the wide include queries
+    // (search detail) so high that compiling them outlasts the command timeout.
     if (usePostgreSql)
-        options.UseNpgsql(connectionString);
+        options.UseNpgsql(new Npgsql.NpgsqlConnectionStringBuilder(connectionString) { Options = "-c jit=off" }.ConnectionString);
     else
         options.UseSqlServer(connectionString);
 }
@@ -70,7 +72,8 @@ builder.Services.AddScoped<ReportsRepository>();
 builder.Services.AddScoped<RetentionsRepository>();
 builder.Services.AddScoped<SearchesRepository>();
 builder.Services.AddScoped<UsersRepository>();
-builder.Services.AddControllersWithViews();
+// The view models predate nullable reference types: only [Required] makes a field required.
+builder.Services.AddControllersWithViews(o => o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
 builder.Services.AddRazorPages();
 
 HandlebarsHelpers.RegisterHandlebarsHelpers();
@@ -98,6 +101,7 @@ app.UseAuthentication();
 app.UseAuthorization();
 
 app.MapGet("/Account/Login", () => Results.Redirect("/Identity/Account/Login")).AllowAnonymous();
+app.MapControllerRoute("searchDetail", "Searches/{id:int}", new { controller = "Searches", action = "Detail" });
 app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
 app.MapRazorPages();
 

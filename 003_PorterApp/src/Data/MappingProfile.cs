@@ -6,6 +6,8 @@ using Porter.App.ViewModels.Retentions;
 using Porter.App.ViewModels.Searches;
 using Porter.App.ViewModels.Users;
 using Porter.App.Models.Security;
+using Porter.App.Repositories;
+using Porter.App.ViewModels.Json;
 using Porter.Data.Extensions;
 using Porter.Data.Models;
 using static Porter.Data.Models.Constants;
@@ -25,9 +27,25 @@ namespace Porter.App.Data
 					Id = x.Id,
 					OfferStatus = x.OfferStatus,
 					PersonName = x.Person.GetDisplayName()
-				})));
+				})))
+				.ForMember(dest => dest.Division, opt => opt.ConvertUsing(new GetDivisionStringForSearch(), src => src))
+				.ForMember(dest => dest.Department, opt => opt.ConvertUsing(new GetDepartmentStringForSearch(), src => src));
+
+			CreateMap<Search, SearchData>()
+				.ForMember(dest => dest.SearchStatus, opt => opt.MapFrom(src => src.Status))
+				.ForMember(dest => dest.Departments, opt => opt.MapFrom(src => src.SearchesAcademicUnits));
+			CreateMap<SearchesAcademicUnits, SearchData.SearchDepartment>()
+				.ForMember(dest => dest.DepartmentName, opt => opt.MapFrom(src => src.AcademicUnit.GetDisplayName()));
+			CreateMap<Search, SearchDetailViewModel.SearchLineageEntry>()
+				.ForMember(dest => dest.SearchId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.DepartmentDisplay, opt => opt.ConvertUsing(new GetDepartmentStringForSearch(), src => src));
+			CreateMap<SearchApproval, SearchApprovalDetailViewModel.SearchApprovalDetailRow>()
+				.ForMember(dest => dest.ApprovalId, opt => opt.MapFrom(src => src.Id));
+			CreateMap<RepoResult, JsonBase>()
+				.ConvertUsing(src => new JsonBase(src) { Id = src.NewId });
 
 			CreateMap<SearchCommitteeMember, SearchCommitteeMembersDetailViewModel.SearchCommitteeMemberDetailRow>()
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetDisplayName()))
 				.ForMember(dest => dest.InclusiveSearchDiscussionDateString, opt => opt.MapFrom((src, dest, destMember, context) =>
 				{
 					// Only discussions in the search's fall year count when FallOfYear is set;

@@ -930,14 +930,10 @@ namespace Porter.App.Repositories
         public async Task<int> GetNewFasSearchIdAsync()
         {
             // Only IDs below 7000 are considered, so imported IDs in a higher range do not push
-            // new IDs upward. The method throws when no search has an ID below 7000.
+            // new IDs upward. With no search below 7000 yet, the first ID is 1.
             var maxSearchId = await _db.Searches.Where(x => x.FASSearchId < 7000).MaxAsync(x => x.FASSearchId);
-            if (!maxSearchId.HasValue)
-            {
-                throw new Exception("Unable to calculate New Fensania Search Id.");
-            }
 
-            return maxSearchId.Value + 1;
+            return (maxSearchId ?? 0) + 1;
         }
 
         /// <summary>
