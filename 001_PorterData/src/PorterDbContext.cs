@@ -76,6 +76,15 @@ public class PorterDbContext : DbContext, IPorterDbContext, IDbContext
     public virtual DbSet<ImportSearch> ImportSearches { get; set; } = null!;
 
     /// <summary>
+    /// Strings are optional unless marked [Required], as in the SQL Server schema; the nullable
+    /// annotations of this project do not make columns NOT NULL.
+    /// </summary>
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+    {
+        configurationBuilder.Conventions.Remove(typeof(Microsoft.EntityFrameworkCore.Metadata.Conventions.NonNullableReferencePropertyConvention));
+    }
+
+    /// <summary>
     /// Relationships left unconfigured here are found by EF Core convention from navigation and FK
     /// property names, so renaming those properties can change or drop a mapping without any error.
     /// </summary>

@@ -70,7 +70,9 @@ builder.Services.AddScoped<ReportsRepository>();
 builder.Services.AddScoped<RetentionsRepository>();
 builder.Services.AddScoped<SearchesRepository>();
 builder.Services.AddScoped<UsersRepository>();
-builder.Services.AddControllersWithViews();
+// The app was written without nullable annotations: a non-nullable property is not required unless
+// it says [Required].
+builder.Services.AddControllersWithViews(o => o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
 builder.Services.AddRazorPages();
 
 HandlebarsHelpers.RegisterHandlebarsHelpers();
