@@ -1,4 +1,5 @@
 using AutoMapper;
+using Porter.App.ViewModels.Cases;
 using Porter.App.ViewModels.Departures;
 using Porter.App.ViewModels.Letters;
 using Porter.App.ViewModels.Persons;
@@ -56,6 +57,24 @@ namespace Porter.App.Data
 				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Person.Applicants.FirstOrDefault(x => x.SearchId == src.SearchId).Id));
 
 			CreateMap<Milestone, OfferViewModel.Milestone>();
+
+			CreateMap<Case, CaseBaseViewModel.Case>()
+				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Milestone.PersonId))
+				.ForMember(dest => dest.SearchId, opt => opt.MapFrom(src => src.Milestone.SearchId))
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Milestone.Person.GetSortName()))
+				.ForMember(dest => dest.DepartmentIds, opt => opt.MapFrom(src => src.Votes.Where(v => v.VotingBodyType == "Department" && v.AcademicUnitId != null).Select(v => v.AcademicUnitId.Value)))
+				.ForMember(dest => dest.AcademicFallOfYear, opt => opt.MapFrom(src => src.GetAcademicFallOfYear()))
+				.ForMember(dest => dest.TacDate, opt => opt.MapFrom(src => src.Votes.Where(v => v.VotingBodyType == "TAC").Max(v => v.VoteDate)))
+				.ForMember(dest => dest.FinalStatus, opt => opt.MapFrom(src => src.GetFinalStatus()));
+			CreateMap<Vote, CaseBaseViewModel.Vote>()
+				.ForMember(dest => dest.VoteParticipants, opt => opt.ConvertUsing(new VoteParticipantConverter(), src => src.VoteParticipants));
+			CreateMap<Vote, VoteViewModel.Vote>()
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Case.Milestone.Person.GetSortName()))
+				.ForMember(dest => dest.FromRank, opt => opt.MapFrom(src => src.Case.FromRank))
+				.ForMember(dest => dest.ToRank, opt => opt.MapFrom(src => src.Case.ToRank))
+				.ForMember(dest => dest.NextStep, opt => opt.MapFrom(src => src.Case.NextStep));
+			CreateMap<VoteParticipant, VoteViewModel.VoteParticipant>()
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.PrefFirstName + " " + src.Person.PrefLastName));
 
 			CreateMap<Retention, RetentionsIndexViewModel.Retention>()
 				.ConvertUsing(new RetentionsIndexViewModelConverter());

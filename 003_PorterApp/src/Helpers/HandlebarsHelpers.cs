@@ -201,9 +201,10 @@ namespace Porter.App.Helpers
 
                 if (parameters.Length > 1)
                 {
-                    // DateTime.Parse uses the current culture and throws on text it cannot read.
-                    // An unknown part name writes an empty string.
-                    itemDate = DateTime.Parse((string)parameters[1]);
+                    // A date value from the model is used as it is; text goes to DateTime.Parse,
+                    // which uses the current culture and throws on text it cannot read. An
+                    // unknown part name writes an empty string.
+                    itemDate = parameters[1] is DateTime date ? date : DateTime.Parse((string)parameters[1]);
                 }
 
                 string dateReplacement = string.Empty;

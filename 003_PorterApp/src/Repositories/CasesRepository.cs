@@ -294,7 +294,7 @@ namespace Porter.App.Repositories
 
             if (milestone != null)
             {
-                vm.AddMessage(Constants.MessageType.Warning, $"<strong>WARNING:</strong> This person already has a case entered for this or the prior initiation year. <a href=\"/Cases/{milestone.CaseId}\">View it here</a>");
+                vm.AddMessage(Constants.MessageType.Warning, $"<strong>WARNING:</strong> This person already has a case entered for this or the prior initiation year. <a href=\"/Cases/View/{milestone.CaseId}\">View it here</a>");
             }
 
             if (!vm.IsCaseTypeExternal)
@@ -1799,8 +1799,9 @@ namespace Porter.App.Repositories
             }
             else
             {
-                // With no id, every case is recalculated, each one with its own save.
-                foreach (var cId in _db.Cases.Select(c => c.Id))
+                // With no id, every case is recalculated, each one with its own save. The ids are
+                // read first, as PostgreSQL runs one command at a time on a connection.
+                foreach (var cId in _db.Cases.Select(c => c.Id).ToList())
                 {
                     await UpdateCaseNextStepAsync(cId);
                 }
