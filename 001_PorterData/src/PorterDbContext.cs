@@ -76,6 +76,15 @@ public class PorterDbContext : DbContext, IPorterDbContext, IDbContext
     public virtual DbSet<ImportSearch> ImportSearches { get; set; } = null!;
 
     /// <summary>
+    /// The model was written without nullable reference types: a string column is required only
+    /// where [Required] says so, not because the project has Nullable on.
+    /// </summary>
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+    {
+        configurationBuilder.Conventions.Remove(typeof(Microsoft.EntityFrameworkCore.Metadata.Conventions.NonNullableReferencePropertyConvention));
+    }
+
+    /// <summary>
     /// Relationships left unconfigured here are found by EF Core convention from navigation and FK
     /// property names, so renaming those properties can change or drop a mapping without any error.
     /// </summary>

@@ -70,7 +70,7 @@ builder.Services.AddScoped<ReportsRepository>();
 builder.Services.AddScoped<RetentionsRepository>();
 builder.Services.AddScoped<SearchesRepository>();
 builder.Services.AddScoped<UsersRepository>();
-builder.Services.AddControllersWithViews();
+builder.Services.AddControllersWithViews(o => o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
 builder.Services.AddRazorPages();
 
 HandlebarsHelpers.RegisterHandlebarsHelpers();

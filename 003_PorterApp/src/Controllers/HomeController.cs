@@ -36,13 +36,11 @@ namespace Porter.App.Controllers
         {
             ClaimsPrincipal data = _userService.User;
             var user = await _userManager.GetUserAsync(data);
-            // A message with text is passed along as a route value so the target dashboard can
-            // show it; without text the redirect carries nothing extra.
+            // A message with text is passed along as route values (MessageType, MessageText,
+            // Title) so the target dashboard can bind it; without text the redirect carries
+            // nothing extra.
             if (message != null && !string.IsNullOrEmpty(message.MessageText))
-                return RedirectToRoute(user.DefaultHomepage.ToLower(), new
-                {
-                    message = message
-                });
+                return RedirectToRoute(user.DefaultHomepage.ToLower(), message);
             // The route name is lower-cased to match the route names "fas" and "seas" declared by
             // the actions below.
             return RedirectToRoute(user.DefaultHomepage.ToLower());

@@ -186,7 +186,7 @@ namespace Porter.App.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { messageType = MessageType.Info.ToString(), message = "Person has been " + (vm.Form.Id == 0 ? "created" : "updated") + " successfully." });
+                    return RedirectToAction("Index", "Home", new { messageType = MessageType.Info.ToString(), messageText = "Person has been " + (vm.Form.Id == 0 ? "created" : "updated") + " successfully." });
                 }
             }
 

@@ -1,6 +1,7 @@
 using AutoMapper;
 using Porter.App.ViewModels.Departures;
 using Porter.App.ViewModels.Letters;
+using Porter.App.ViewModels.Milestones;
 using Porter.App.ViewModels.Persons;
 using Porter.App.ViewModels.Retentions;
 using Porter.App.ViewModels.Searches;
@@ -53,7 +54,41 @@ namespace Porter.App.Data
 				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetDisplayName()));
 
 			CreateMap<Milestone, CandidateViewModel.Candidate>()
-				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Person.Applicants.FirstOrDefault(x => x.SearchId == src.SearchId).Id));
+				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Person.Applicants.FirstOrDefault(x => x.SearchId == src.SearchId).Id))
+				.ForMember(dest => dest.Milestone, opt => opt.MapFrom(src => src))
+				.ForMember(dest => dest.FirstName, opt => opt.MapFrom(src => src.Person.FirstName))
+				.ForMember(dest => dest.MiddleName, opt => opt.MapFrom(src => src.Person.MiddleName))
+				.ForMember(dest => dest.LastName, opt => opt.MapFrom(src => src.Person.LastName))
+				.ForMember(dest => dest.FullLegalName, opt => opt.MapFrom(src => src.Person.FullLegalName))
+				.ForMember(dest => dest.Email, opt => opt.MapFrom(src => src.Person.PrimaryWorkEmail))
+				.ForMember(dest => dest.SearchDisplay, opt => opt.MapFrom(src => src.Search == null ? null : src.Search.GetSearchString()))
+				.ForMember(dest => dest.IFPositionId, opt => opt.MapFrom(src => src.Search.IFPositionId));
+
+			CreateMap<Milestone, MilestoneViewModel>();
+
+			// The milestone on the applicant's own search carries the offer status; with none the
+			// candidate is shortlisted.
+			CreateMap<Applicant, CandidateViewModel.Candidate>()
+				.ForMember(dest => dest.ApplicantId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.Milestone, opt => opt.MapFrom(src => src.Person.Milestones.FirstOrDefault(m => m.SearchId == src.SearchId)))
+				.ForMember(dest => dest.OfferStatus, opt => opt.MapFrom(src => src.Person.Milestones.Where(m => m.SearchId == src.SearchId).Select(m => m.OfferStatus).FirstOrDefault() ?? "Shortlisted"))
+				.ForMember(dest => dest.SearchDisplay, opt => opt.MapFrom(src => src.Search.GetSearchString()))
+				.ForMember(dest => dest.IFPositionId, opt => opt.MapFrom(src => src.Search.IFPositionId));
+
+			CreateMap<Applicant, CandidatesViewModel.Candidate>()
+				.ForMember(dest => dest.ApplicantId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetSortName()))
+				.ForMember(dest => dest.FASSearchId, opt => opt.MapFrom(src => src.Search.FASSearchId))
+				.ForMember(dest => dest.SearchDepartment, opt => opt.ConvertUsing(new GetDepartmentStringForCandidate(), src => src))
+				.ForMember(dest => dest.FieldOfSpecialization, opt => opt.MapFrom(src => src.Search.FieldOfSpecialization))
+				.ForMember(dest => dest.IFPositionId, opt => opt.MapFrom(src => src.Search.IFPositionId))
+				.ForMember(dest => dest.OfferStatus, opt => opt.MapFrom(src => src.Person.Milestones.Where(m => m.SearchId == src.SearchId).Select(m => m.OfferStatus).FirstOrDefault() ?? "Shortlisted"));
+
+			CreateMap<Person, PersonsViewModel.PersonRow>()
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.GetSortName()))
+				.ForMember(dest => dest.Applicants, opt => opt.Ignore());
+			CreateMap<Person, PersonViewModel.Person>();
+			CreateMap<PersonViewModel.Person, Person>();
 
 			CreateMap<Milestone, OfferViewModel.Milestone>();
 

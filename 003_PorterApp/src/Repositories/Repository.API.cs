@@ -277,7 +277,7 @@ public class ApiRepository(PorterDbContext db) : Repository(db)
     public async Task<string> GetDivisions(List<int> academicUnitIds)
     {
         var units = await _db.AcademicUnits
-            .Where(a => academicUnitIds.Contains(a.Id) && !a.PrimaryArea.IsNullOrEmpty())
+            .Where(a => academicUnitIds.Contains(a.Id) && !string.IsNullOrEmpty(a.PrimaryArea))
             .OrderBy(a => a.PrimaryArea)
             .ToListAsync();
 
