@@ -70,7 +70,8 @@ builder.Services.AddScoped<ReportsRepository>();
 builder.Services.AddScoped<RetentionsRepository>();
 builder.Services.AddScoped<SearchesRepository>();
 builder.Services.AddScoped<UsersRepository>();
-builder.Services.AddControllersWithViews();
+// The view models were written without nullable annotations: only [Required] makes a field required.
+builder.Services.AddControllersWithViews(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
 builder.Services.AddRazorPages();
 
 HandlebarsHelpers.RegisterHandlebarsHelpers();
