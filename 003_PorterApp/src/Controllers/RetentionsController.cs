@@ -119,7 +119,7 @@ namespace Porter.App.Controllers
                     // requested redirect or the view page.
                     if (createOrEditResult.CreateLetter)
                     {
-                        return RedirectToAction(nameof(LettersController.Create), "Letters", new { milestoneId = createOrEditResult.MilestoneId });
+                        return RedirectToAction(nameof(LettersController.Create), "Letters", new { milId = createOrEditResult.MilestoneId });
                     }
                     else if (!string.IsNullOrEmpty(createOrEditResult.RedirectTo))
                     {

@@ -88,6 +88,16 @@ namespace Porter.App.Data
 			CreateMap<Retention, RetentionsIndexViewModel.Retention>()
 				.ConvertUsing(new RetentionsIndexViewModelConverter());
 
+			// The person and the competing institution are held on the retention's milestone.
+			CreateMap<Retention, RetentionData>()
+				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Milestone.PersonId))
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Milestone.Person.GetMassiveName()))
+				.ForMember(dest => dest.DepartmentDisplay, opt => opt.ConvertUsing(new GetDepartmentStringForRetention(), src => src))
+				.ForMember(dest => dest.HasLetters, opt => opt.MapFrom(src => src.Milestone.Letters.Any()))
+				.ForMember(dest => dest.CompetingInstitutionId, opt => opt.MapFrom(src => src.Milestone.AfterInstitutionId))
+				.ForMember(dest => dest.CompetingInstitutionName, opt => opt.MapFrom(src => src.Milestone.AfterInstitution.DisplayName))
+				.ForMember(dest => dest.CompetingInstitutionOther, opt => opt.MapFrom(src => src.Milestone.AfterInstitutionOther));
+
 			CreateMap<Departure, DeparturesIndexViewModel.Departure>()
 				.ConvertUsing(new DeparturesIndexViewModelConverter());
 
@@ -97,7 +107,19 @@ namespace Porter.App.Data
 
 			// Each non-empty primary area across the person's appointments appears once.
 			CreateMap<Departure, DepartureData>()
-				.ForMember(dest => dest.Divisions, opt => opt.MapFrom(src => src.Milestone.Person.Appointments.Where(x => !string.IsNullOrEmpty(x.AcademicUnit.PrimaryArea)).Select(appt => appt.AcademicUnit.PrimaryArea).Distinct()));
+				.ForMember(dest => dest.Divisions, opt => opt.MapFrom(src => src.Milestone.Person.Appointments.Where(x => !string.IsNullOrEmpty(x.AcademicUnit.PrimaryArea)).Select(appt => appt.AcademicUnit.PrimaryArea).Distinct()))
+				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Milestone.PersonId))
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Milestone.Person.GetMassiveName()))
+				.ForMember(dest => dest.AfterInstitutionId, opt => opt.MapFrom(src => src.Milestone.AfterInstitutionId))
+				.ForMember(dest => dest.AfterInstitutionName, opt => opt.MapFrom(src => src.Milestone.AfterInstitution.DisplayName))
+				.ForMember(dest => dest.AfterInstitutionOther, opt => opt.MapFrom(src => src.Milestone.AfterInstitutionOther))
+				.ForMember(dest => dest.LeavingReason, opt => opt.MapFrom(src => src.Milestone.Person.LeavingReason))
+				.ForMember(dest => dest.TerminationDate, opt => opt.MapFrom(src => src.Milestone.Person.TerminationDate))
+				.ForMember(dest => dest.RetirementDate, opt => opt.MapFrom(src => src.Milestone.Person.RetirementDate));
+
+			// A departure begun from a milestone has no departure date yet; it shows as empty.
+			CreateMap<DateTime, DateTime?>()
+				.ConvertUsing(new RequiredDateToOptionalDateConverter());
 		}
 	}
 
@@ -253,7 +275,7 @@ namespace Porter.App.Data
 		{
 			if (ret != null)
 			{
-				return ret.GetAppointmentsOnStatusDate().Select(x => x.AcademicUnit).GetDepartmentDisplayString();
+				return ret.GetAppointmentsOnStatusDate()?.Select(x => x.AcademicUnit).GetDepartmentDisplayString();
 			}
 			return null;
 		}
