@@ -151,7 +151,7 @@ public class DeparturesTests(PorterApp app)
 
 /// <summary>
 /// People and schools come from Workday, and no page makes them: they are written through the
-/// app's DbContext. The developer is made through the Users page.
+/// app's DbContext. The developer is made through the Users page, as an admin the way AdminTests makes it (whichever test runs first makes it).
 /// </summary>
 internal static class DepRetData
 {
@@ -192,7 +192,7 @@ internal static class DepRetData
     public static async Task<HttpClient> DeveloperAsync(PorterApp app)
     {
         var admin = await app.SignInAsync("usr001");
-        await admin.PostAsync("/Users/Create", Form(("Username", "devuser1"), ("Email", "devuser1@university.example"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Writer")));
+        await admin.PostAsync("/Users/Create", Form(("Username", "devuser1"), ("Email", "dev@university.example"), ("FirstName", "Dev"), ("LastName", "User"), ("DefaultHomepage", "FAS"), ("Role", "Admin")));
         return await app.SignInAsync("devuser1");
     }
 }
