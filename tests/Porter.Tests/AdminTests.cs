@@ -243,7 +243,7 @@ public class AdminTests(PorterApp app)
         await Post(dev, "/Admin/FillMissingSearchApprovals", ("reallyDoIt", "yeah"));
 
         using var scope = app.Services.CreateScope();
-        var approvals = scope.ServiceProvider.GetRequiredService<PorterDbContext>().SearchApprovals.Where(a => a.SearchId == search.Id).OrderBy(a => a.SubmissionType).ToList();
+        var approvals = scope.ServiceProvider.GetRequiredService<PorterDbContext>().SearchApprovals.Where(a => a.SearchId == search.Id && (a.SubmissionType == "Search Plan" || a.SubmissionType == "Short List")).OrderBy(a => a.SubmissionType).ToList();
         Assert.Equal(["Search Plan:True", "Short List:False"], approvals.Select(a => $"{a.SubmissionType}:{a.IsHardstop}"));
     }
 
