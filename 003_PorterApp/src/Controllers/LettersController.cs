@@ -221,7 +221,7 @@ namespace Porter.App.Controllers
                     // has no letter yet, sends the user straight to letter creation, with referral
                     // data pointing back to the offer.
                     if (new[] { "Offer Out", "Offer Accepted", "Offer Declined" }.Contains(vm.Form.OfferStatus) && vm.Form.LetterCount < 1)
-                        return RedirectToAction("Create", new { id = result.NewId, referredBy = "Offer", referralId = result.NewId, referralUrl = "/Letters/Offer/" + result.NewId.ToString()});
+                        return RedirectToAction("Create", new { milId = result.NewId, referredBy = "Offer", referralId = result.NewId, referralUrl = "/Letters/Offer/" + result.NewId.ToString()});
                     else
                         return RedirectToAction("Offer", new { id = result.NewId.Value });
                 }
@@ -260,7 +260,7 @@ namespace Porter.App.Controllers
                     // Same rule as on create: a sent or settled offer without a letter goes on to
                     // letter creation.
                     if (new[] { "Offer Out", "Offer Accepted", "Offer Declined" }.Contains(vm.Form.OfferStatus) && vm.Form.LetterCount <1)
-                        return RedirectToAction("Create", new { id = vm.Form.Id, referredBy = "Offer", referralId = vm.Form.Id, referralUrl = "/Letters/Offer/"+ vm.Form.Id.ToString() });
+                        return RedirectToAction("Create", new { milId = vm.Form.Id, referredBy = "Offer", referralId = vm.Form.Id, referralUrl = "/Letters/Offer/"+ vm.Form.Id.ToString() });
                     else
                         return RedirectToAction("Offer", new { id = vm.Form.Id });
                 }
