@@ -135,7 +135,34 @@ namespace Porter.App.Data
 			CreateMap<Person, PersonViewModel.Person>();
 			CreateMap<PersonViewModel.Person, Person>();
 
-			CreateMap<Milestone, OfferViewModel.Milestone>();
+			CreateMap<Milestone, OfferViewModel.Milestone>()
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetMassiveName()))
+				.ForMember(dest => dest.SearchDisplay, opt => opt.MapFrom((src, dest) => src.Search?.GetSearchString()))
+				.ForMember(dest => dest.BeforeInstitutionName, opt => opt.MapFrom(src => src.GetBeforeInstitutionName()))
+				.ForMember(dest => dest.AfterInstitutionName, opt => opt.MapFrom(src => src.GetAfterInstitutionName()))
+				.ForMember(dest => dest.LetterCount, opt => opt.MapFrom(src => src.Letters.Count))
+				.ForMember(dest => dest.DepartmentDisplay, opt => opt.ConvertUsing(new GetDepartmentStringForOffer(), src => src));
+
+			CreateMap<Letter, OfferViewModel.Letter>()
+				.ForMember(dest => dest.LetterStatus, opt => opt.MapFrom(src => src.Status))
+				.ForMember(dest => dest.Salary, opt => opt.MapFrom(src => src.LetterFunding.Where(f => f.Type == LetterFundingType.Salary).Sum(f => f.Amount)))
+				.ForMember(dest => dest.ResearchFunds, opt => opt.MapFrom(src => src.LetterFunding.Where(f => f.Type == LetterFundingType.ResearchFunds).Sum(f => f.Amount)));
+
+			// The list shows each offer by its active letter; ranks keep the lookup's long names,
+			// which the rank filter compares against.
+			CreateMap<Milestone, OffersViewModel.Offer>()
+				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id))
+				.ForMember(dest => dest.Name, opt => opt.MapFrom(src => src.Person.GetMassiveName()))
+				.ForMember(dest => dest.DivisionDisplay, opt => opt.ConvertUsing(new GetDivisionStringForOffer(), src => src))
+				.ForMember(dest => dest.DepartmentDisplay, opt => opt.ConvertUsing(new GetDepartmentStringForOffer(), src => src))
+				.ForMember(dest => dest.Rank, opt => opt.MapFrom((src, dest) => string.Join("; ", src.GetActiveLetter()?.LetterAppointments.Select(x => x.Rank).Distinct() ?? new List<string>())))
+				.ForMember(dest => dest.AcademicYear, opt => opt.MapFrom(src => src.GetAcademicYearForOffer()))
+				.ForMember(dest => dest.LetterDate, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.LetterDate))
+				.ForMember(dest => dest.ResponseDate, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.ResponseDate))
+				.ForMember(dest => dest.ResponseDeadline, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.ResponseDeadline))
+				.ForMember(dest => dest.StartDate, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.StartDate))
+				.ForMember(dest => dest.DeptIds, opt => opt.MapFrom((src, dest) => src.GetDepartmentIds()?.ToList() ?? new List<int>()))
+				.ForMember(dest => dest.IsDeletable, opt => opt.MapFrom(src => src.RetentionId == null && src.DepartureId == null && src.CaseId == null));
 
 			CreateMap<Case, CaseBaseViewModel.Case>()
 				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Milestone.PersonId))
@@ -174,6 +201,11 @@ namespace Porter.App.Data
 			CreateMap<Letter, LetterData>()
 				.ForMember(dest => dest.LetterSignatories, opt => opt.MapFrom(src => src.LetterStakeholders.Where(s => s.StakeholderRole == LetterStakeholderRole.Signatory.ToString()).Select(s => s.PersonId)))
 				.ForMember(dest => dest.LetterCCs, opt => opt.MapFrom(src => src.LetterStakeholders.Where(s => s.StakeholderRole == LetterStakeholderRole.CC.ToString()).Select(s => s.PersonId)));
+			CreateMap<Porter.Data.Models.LetterFunding, Porter.App.ViewModels.Letters.LetterFunding>();
+			CreateMap<Porter.Data.Models.LetterAppointment, Porter.App.ViewModels.Letters.LetterAppointment>()
+				.ForMember(dest => dest.AcademicUnitName, opt => opt.MapFrom(src => src.AcademicUnit.AcademicUnitName));
+			CreateMap<Porter.Data.Models.LetterStakeholder, Porter.App.ViewModels.Letters.LetterStakeholder>()
+				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetMassiveName()));
 
 			// Each non-empty primary area across the person's appointments appears once.
 			CreateMap<Departure, DepartureData>()
