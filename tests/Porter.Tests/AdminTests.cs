@@ -28,12 +28,6 @@ public class AdminTests(PorterApp app)
     private AcademicUnit Unit(string name) => Add(new AcademicUnit { AcademicUnitName = name, Code = name[..4], Subtype = "Department", FASDivisionName = "Science", IsFAS = true });
     private Committee Committee(string name) => Add(new Committee { Name = name });
 
-    private async Task<HttpClient> Developer()
-    {
-        var admin = await app.SignInAsync("usr001");
-        await admin.PostAsync("/Users/Create", Form(("Username", "devuser1"), ("Email", "dev@university.example"), ("FirstName", "Dev"), ("LastName", "User"), ("DefaultHomepage", "FAS"), ("Role", "Admin")));
-        return await app.SignInAsync("devuser1");
-    }
 
     private static async Task<JsonElement> Post(HttpClient client, string url, params (string, string)[] fields)
     {
@@ -64,7 +58,7 @@ public class AdminTests(PorterApp app)
         var admin = await (await app.SignInAsync("usr002")).GetStringAsync("/Admin");
         Assert.Contains("/Admin/SignatoryLookups", admin);
         Assert.DoesNotContain("/Admin/Logs", admin);
-        Assert.Contains("/Admin/Logs", await (await Developer()).GetStringAsync("/Admin"));
+        Assert.Contains("/Admin/Logs", await (await app.DeveloperAsync()).GetStringAsync("/Admin"));
         var reader = await (await app.SignInAsync("usr007")).GetAsync("/Admin");
         Assert.Contains("AccessDenied", reader.RequestMessage!.RequestUri!.ToString());
     }
@@ -161,7 +155,7 @@ public class AdminTests(PorterApp app)
     public async Task IntegrityChecksListRepeatedRolesAndMergeAdjacentOnesForDevelopers()
     {
         var writer = await app.SignInAsync("usr006");
-        var dev = await Developer();
+        var dev = await app.DeveloperAsync();
         var grace = Person("icgrace");
         var unit = Unit("IcPhysics");
         await AuRole(writer, 0, grace.Id, unit.Id, "Chair", "2080-07-01", "2081-06-30");
@@ -209,7 +203,7 @@ public class AdminTests(PorterApp app)
     [Fact]
     public async Task SearchCommitteeMembersAreValidatedThenImportedOnce()
     {
-        var dev = await Developer();
+        var dev = await app.DeveloperAsync();
         var chair = Person("scchair");
         var other = Person("scother");
         var search = Add(new Search { Status = "Open" });
@@ -232,7 +226,7 @@ public class AdminTests(PorterApp app)
     public async Task MissingSearchApprovalsAreFilledFromTheSubmissionTypes()
     {
         var admin = await app.SignInAsync("usr001");
-        var dev = await Developer();
+        var dev = await app.DeveloperAsync();
         await admin.PostAsync("/Admin/EditLookup", Form(("Id", "0"), ("Type", "SearchApprovalSubmissionType"), ("Name", "Search Plan"), ("BitFlag", "true")));
         await admin.PostAsync("/Admin/EditLookup", Form(("Id", "0"), ("Type", "SearchApprovalSubmissionType"), ("Name", "Short List"), ("BitFlag", "false")));
         var search = Add(new Search { Status = "Open" });
@@ -250,7 +244,7 @@ public class AdminTests(PorterApp app)
     [Fact]
     public async Task LogsAreListedByTypeAndLevelAndDeleted()
     {
-        var dev = await Developer();
+        var dev = await app.DeveloperAsync();
         var error = Add(new AppLog { Timestamp = DateTime.Now.AddDays(-1), Level = "ERROR", Message = "admin test failure" });
         Add(new AppLog { Timestamp = DateTime.Now.AddDays(-2), Level = "INFO", Message = "admin test start" });
         Add(new AppLog { Timestamp = DateTime.Now.AddDays(-40), Level = "INFO", Message = "admin test old" });

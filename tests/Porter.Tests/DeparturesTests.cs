@@ -80,7 +80,7 @@ public class DeparturesTests(PorterApp app)
         var denied = await writer.PostAsync("/Departures/Delete", Form(("id", id.ToString())));
         Assert.Contains("AccessDenied", denied.RequestMessage!.RequestUri!.ToString());
 
-        var developer = await DepRetData.DeveloperAsync(app);
+        var developer = await app.DeveloperAsync();
         Assert.Contains("delete-departure", await developer.GetStringAsync("/Departures?Filters.ReallyExists=true&Filters.Name=Del"));
         var deleted = await developer.PostAsync("/Departures/Delete", Form(("id", id.ToString())));
         Assert.Equal("true", await deleted.Content.ReadAsStringAsync());
@@ -189,10 +189,4 @@ internal static class DepRetData
         return school.Id;
     }
 
-    public static async Task<HttpClient> DeveloperAsync(PorterApp app)
-    {
-        var admin = await app.SignInAsync("usr001");
-        await admin.PostAsync("/Users/Create", Form(("Username", "devuser1"), ("Email", "dev@university.example"), ("FirstName", "Dev"), ("LastName", "User"), ("DefaultHomepage", "FAS"), ("Role", "Admin")));
-        return await app.SignInAsync("devuser1");
-    }
 }

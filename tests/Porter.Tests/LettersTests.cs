@@ -133,7 +133,7 @@ public class LettersTests(PorterApp app)
         var admin = await app.SignInAsync("usr001");
         var milId = await CreateOfferAsync(admin, personId, searchId);
         await admin.PostAsync("/Letters/Create", Form([.. LetterForm(milId)]));
-        await admin.PostAsync("/Users/Create", Form(("Username", "devuser1"), ("Email", "dev@university.example"), ("FirstName", "Dev"), ("LastName", "User"), ("DefaultHomepage", "FAS"), ("Role", "Admin")));
+        await app.DeveloperAsync();
 
         var denied = await (await app.SignInAsync("usr003")).PostAsync("/Letters/DeleteOffer", Form(("id", $"{milId}")));
         Assert.Contains("AccessDenied", denied.RequestMessage!.RequestUri!.ToString());
@@ -234,7 +234,7 @@ public class LettersTests(PorterApp app)
         var admin = await app.SignInAsync("usr001");
         var milId = await CreateOfferAsync(admin, personId, searchId);
         var letId = await CreateLetterAsync(admin, LetterForm(milId, more: [.. Fund(0, 0, "C", "Salary", "1")]));
-        await admin.PostAsync("/Users/Create", Form(("Username", "devuser1"), ("Email", "dev@university.example"), ("FirstName", "Dev"), ("LastName", "User"), ("DefaultHomepage", "FAS"), ("Role", "Admin")));
+        await app.DeveloperAsync();
 
         var denied = await (await app.SignInAsync("usr003")).PostAsync("/Letters/DeleteLetter", Form(("id", $"{letId}")));
         Assert.Contains("AccessDenied", denied.RequestMessage!.RequestUri!.ToString());

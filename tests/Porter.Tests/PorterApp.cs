@@ -56,6 +56,16 @@ public class PorterApp : WebApplicationFactory<Program>, IAsyncLifetime
         return client;
     }
 
+    /// <summary>
+    /// Signs in as devuser1, the developer user (an admin), made through the Users screen if missing.
+    /// </summary>
+    public async Task<HttpClient> DeveloperAsync()
+    {
+        var admin = await SignInAsync("usr001");
+        await admin.PostAsync("/Users/Create", Form(("Username", "devuser1"), ("Email", "dev@university.example"), ("FirstName", "Dev"), ("LastName", "User"), ("DefaultHomepage", "FAS"), ("Role", "Admin")));
+        return await SignInAsync("devuser1");
+    }
+
     public static string Token(string html) =>
         Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
 

@@ -159,7 +159,7 @@ public class ReportsTests(PorterApp app)
     {
         await SeedAsync();
         var admin = await app.SignInAsync("usr001");
-        await admin.PostAsync("/Users/Create", Form(("Username", "devuser1"), ("Email", "dev@example.edu"), ("FirstName", "Dev"), ("LastName", "User"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Reader")));
+        await app.DeveloperAsync();
         Assert.Contains("AccessDenied", (await admin.GetAsync("/Reports/CurrentExport")).RequestMessage!.RequestUri!.ToString());
 
         var dev = await app.SignInAsync("devuser1");

@@ -148,7 +148,7 @@ public class RetentionsTests(PorterApp app)
         var denied = await writer.PostAsync("/Retentions/Delete", Form(("id", alone.ToString())));
         Assert.Contains("AccessDenied", denied.RequestMessage!.RequestUri!.ToString());
 
-        var developer = await DepRetData.DeveloperAsync(app);
+        var developer = await app.DeveloperAsync();
         Assert.Contains("id=\"delete-retention\"", await developer.GetStringAsync($"/Retentions/View/{alone}"));
         foreach (var id in new[] { alone, withDeparture })
             Assert.Equal("true", await (await developer.PostAsync("/Retentions/Delete", Form(("id", id.ToString())))).Content.ReadAsStringAsync());
