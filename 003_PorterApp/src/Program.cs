@@ -22,7 +22,7 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Logging.ClearProviders();
 builder.Host.UseNLog();
 
-// The connection string is kept encrypted in the settings, as ReportsRepository reads it.
+// The connection string is kept encrypted in the settings; CKey decrypts it.
 var connectionString = Crypto.Decrypt(builder.Configuration.GetConnectionString("PorterConnection"), builder.Configuration["CKey"]);
 var usePostgreSql = builder.Configuration["DatabaseProvider"] == "PostgreSQL";
 void UseDatabase(DbContextOptionsBuilder options)
