@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Microsoft.Extensions.DependencyInjection;
 using Porter.Data;
 using Porter.Data.Import;
@@ -245,7 +246,7 @@ public class AdminTests(PorterApp app)
     public async Task LogsAreListedByTypeAndLevelAndDeleted()
     {
         var dev = await app.DeveloperAsync();
-        var error = Add(new AppLog { Timestamp = DateTime.Now.AddDays(-1), Level = "ERROR", Message = "admin test failure" });
+        Assert.Contains("HTTP 500", await (await dev.GetAsync("/Error/Test500")).Content.ReadAsStringAsync());   // logged by the app
         Add(new AppLog { Timestamp = DateTime.Now.AddDays(-2), Level = "INFO", Message = "admin test start" });
         Add(new AppLog { Timestamp = DateTime.Now.AddDays(-40), Level = "INFO", Message = "admin test old" });
         Add(new ImportLog { Timestamp = DateTime.Now, Level = "INFO", Message = "admin test import" });
@@ -253,11 +254,14 @@ public class AdminTests(PorterApp app)
         var page = await dev.GetStringAsync("/Admin/Logs");
         Assert.Contains("admin test start", page);
         Assert.DoesNotContain("admin test old", page);
-        Assert.DoesNotContain("admin test start", await dev.GetStringAsync("/Admin/Logs?Filters.ReallyExists=true&Filters.LogType=AppLog&Filters.Levels=ERROR"));
+        var errors = await dev.GetStringAsync("/Admin/Logs?Filters.ReallyExists=true&Filters.LogType=AppLog&Filters.Levels=ERROR");
+        var errorId = Regex.Match(errors, "data-id=\"(\\d+)\">(?:(?!</tr>)[\\s\\S])*Route: /Error/Test500").Groups[1].Value;
+        Assert.NotEqual("", errorId);
+        Assert.DoesNotContain("admin test start", errors);
         Assert.Contains("admin test import", await dev.GetStringAsync("/Admin/Logs?Filters.ReallyExists=true&Filters.LogType=ImportLog"));
 
-        Assert.True((await Post(dev, "/Api/DeleteLogEntry", ("logType", "AppLog"), ("id", error.Id.ToString()))).GetProperty("success").GetBoolean());
-        Assert.False((await Post(dev, "/Api/DeleteLogEntry", ("logType", "AppLog"), ("id", error.Id.ToString()))).GetProperty("success").GetBoolean());
-        Assert.DoesNotContain("admin test failure", await dev.GetStringAsync("/Admin/Logs"));
+        Assert.True((await Post(dev, "/Api/DeleteLogEntry", ("logType", "AppLog"), ("id", errorId))).GetProperty("success").GetBoolean());
+        Assert.False((await Post(dev, "/Api/DeleteLogEntry", ("logType", "AppLog"), ("id", errorId))).GetProperty("success").GetBoolean());
+        Assert.DoesNotContain($"data-id=\"{errorId}\"", await dev.GetStringAsync("/Admin/Logs"));
     }
 }

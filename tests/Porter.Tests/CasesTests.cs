@@ -109,7 +109,8 @@ public class CasesTests(PorterApp app)
         Assert.Contains("Moved to April", await saved.Content.ReadAsStringAsync());
         Assert.Equal(new DateTime(2027, 4, 1), Case(id).DueDate);
 
-        var list = await writer.GetStringAsync("/Cases?ReallyExists=true&Name=Quill");
+        var reallyExists = Regex.Match(await writer.GetStringAsync("/Cases"), "<input type=\"hidden\" name=\"([^\"]+)\" value=\"true\"").Groups[1].Value;   // as the filter form sends it
+        var list = await writer.GetStringAsync($"/Cases?{reallyExists}=true&Filters.Name=Quill");
         Assert.Contains($"/Cases/View/{id}", list);
         Assert.DoesNotContain("Other, Bea", list);
         Assert.Contains("Quill, Ada", await writer.GetStringAsync("/Cases"));   // the saved filters come back

@@ -54,17 +54,17 @@ public class DeparturesTests(PorterApp app)
     public async Task ListFiltersAndKeepsTheFiltersInTheSession()
     {
         await CreateAsync(await DepRetData.PersonAsync(app, "Lia", "Lister"), "Resigned", "2026-09-01", "2027-06-30");
-        await CreateAsync(await DepRetData.PersonAsync(app, "Leo", "Lister"), "Retired", "2026-10-01", "2027-05-31");
+        await CreateAsync(await DepRetData.PersonAsync(app, "Neo", "Lister"), "Retired", "2026-10-01", "2027-05-31");
         var reader = await app.SignInAsync("usr007");
 
         var list = await reader.GetStringAsync("/Departures?Filters.ReallyExists=true&Filters.Name=Lister");
         Assert.Contains("Lister, Lia", list);
-        Assert.Contains("Lister, Leo", list);
+        Assert.Contains("Lister, Neo", list);
         Assert.DoesNotContain("/Departures/Edit/", list);
 
         await reader.GetStringAsync("/Departures?Filters.ReallyExists=true&Filters.Name=Lister&Filters.DepartureTypes=Retired&Filters.DepartureDate=05/01/2027-05/31/2027");
         list = await reader.GetStringAsync("/Departures");
-        Assert.Contains("Lister, Leo", list);
+        Assert.Contains("Lister, Neo", list);
         Assert.DoesNotContain("Lister, Lia", list);
 
         list = await reader.GetStringAsync("/Departures?Filters.ReallyExists=true&Filters.InitiationDate=nonsense");

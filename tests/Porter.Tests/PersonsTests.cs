@@ -97,6 +97,9 @@ public class PersonsTests(PorterApp app)
         var milestoneId = Regex.Match(offer.RequestMessage!.RequestUri!.Query, "milId=(\\d+)").Groups[1].Value;
         Assert.Equal("/Letters/Create", offer.RequestMessage.RequestUri.AbsolutePath);
         Assert.NotEqual("", milestoneId);
+        var hidden = Regex.Matches(await offer.Content.ReadAsStringAsync(), "<input type=\"hidden\"[^>]* name=\"(Form\\.(?:Milestone\\.)?[A-Za-z]+)\" value=\"([^\"]*)\"").Select(m => (m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
+        var letter = await writer.PostAsync("/Letters/Create", Form([.. hidden, ("Form.Status", "Draft Letter"), ("Form.LetterDate", "2026-11-02"), ("Form.StartDate", "2027-07-01")]));
+        Assert.Matches(@"^/Letters/View/\d+$", letter.RequestMessage!.RequestUri!.AbsolutePath);
 
         // From the offer's milestone the form starts with its person, and the candidate joins that person.
         var fromMilestone = await writer.GetStringAsync($"/Persons/CreateCandidate/{milestoneId}");
@@ -178,6 +181,10 @@ public class PersonsTests(PorterApp app)
         Assert.Contains("Person has been updated successfully.", await edited.Content.ReadAsStringAsync());
         Assert.Contains("value=\"Personnage\"", await admin.GetStringAsync($"/Persons/Edit/{id}"));
         Assert.Contains("Personnage, Quinn", await admin.GetStringAsync("/Persons/?PersonName=quinn"));
+        await admin.PostAsync("/Persons/Edit/0", Form(Person("0", "987002", "qp2", "Personne")));
+        var otherId = Regex.Match(await admin.GetStringAsync("/Persons/?ReallyExists=true&UPI=987002"), "/Persons/Edit/([1-9]\\d*)\"").Groups[1].Value;
+        var taken = await admin.PostAsync($"/Persons/Edit/{otherId}", Form(Person(otherId, "987001", "qp2", "Personne")));
+        Assert.Contains("Database Error: ", await taken.Content.ReadAsStringAsync());
 
         var writer = await app.SignInAsync("usr003");
         Assert.Contains("AccessDenied", (await writer.GetAsync("/Persons/")).RequestMessage!.RequestUri!.ToString());

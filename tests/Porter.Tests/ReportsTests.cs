@@ -69,6 +69,7 @@ public class ReportsTests(PorterApp app)
         eve.Applicants.Add(new() { Search = s1, FirstName = "Eve", LastName = "Fox", FullLegalName = "Eve Fox" });
         var eveWd1 = P("Eve", "Fox", true); eveWd1.WDIFPositionId = 4242;
         var eveWd2 = P("EVE", "FOX", true);
+        eveWd1.PrimaryWorkEmail = eveWd2.PrimaryWorkEmail = null;   // work e-mails are unique
         var gus = P("Gus", "Hale", false);
         gus.Applicants.Add(new() { Search = s2, FirstName = "Gus", LastName = "Hale", FullLegalName = "Gus Hale" });
         var gusWd = P("Gustav", "Hale", true); gusWd.WDIFPositionId = 7777;
@@ -105,12 +106,12 @@ public class ReportsTests(PorterApp app)
     [InlineData("AcceptedOffersWithoutCases?Filters.ReallyExists=true&Filters.Tracks=Instructional&Filters.LetterResponseDate=", "No records found", "Cy Diaz")]
     [InlineData("SearchFlow", ">501<", ">502<")]
     [InlineData("PendingSearchApprovals", "Initial Search Materials", ">501<")]
-    [InlineData("CaseAndLetterStatus", "Di Evans", "Cy Diaz")]
+    [InlineData("CaseAndLetterStatus", "<td>AP</td>\n                <td>PROF</td>", "Cy Diaz")]
     [InlineData("LetterDate", "Di Evans", "Cy Diaz")]
     [InlineData("OverdueResponses", "Di Evans", "Cy Diaz")]
     [InlineData("RetentionDepartureCheck", "Bo Chen", "Ada Lovelace")]
     [InlineData("CasesAndVotes", "Di Evans", "Ada Lovelace")]
-    [InlineData("DepartureComparisonDate", "Ada Lovelace", "Bo Chen")]
+    [InlineData("DepartureComparisonDate", "06/30/2025", "Bo Chen")]
     [InlineData("DepartureComparisonReason", "Retired", "Bo Chen")]
     [InlineData("MissingInstitution?FasDivisionNames=Science", "Bo Chen", "Ada Lovelace")]
     public async Task ValidationReportListsItsRows(string report, string listed, string notListed)

@@ -117,17 +117,17 @@ public class RetentionsTests(PorterApp app)
     {
         var writer = await app.SignInAsync("usr003");
         await CreateAsync(writer, await DepRetData.PersonAsync(app, "Sue", "Seeker"), "Active");
-        await CreateAsync(writer, await DepRetData.PersonAsync(app, "Sam", "Seeker"), "Successful");
+        await CreateAsync(writer, await DepRetData.PersonAsync(app, "Tam", "Seeker"), "Successful");
         var reader = await app.SignInAsync("usr008");
 
         var list = await reader.GetStringAsync("/Retentions?Filters.ReallyExists=true&Filters.Name=Seeker");
         Assert.Contains("Seeker, Sue", list);
-        Assert.Contains("Seeker, Sam", list);
+        Assert.Contains("Seeker, Tam", list);
         Assert.DoesNotContain("/Retentions/Edit/", list);
 
         await reader.GetStringAsync("/Retentions?Filters.ReallyExists=true&Filters.Name=Seeker&Filters.RetentionStatuses=Successful&Filters.StatusDate=12/01/2026");
         list = await reader.GetStringAsync("/Retentions");
-        Assert.Contains("Seeker, Sam", list);
+        Assert.Contains("Seeker, Tam", list);
         Assert.DoesNotContain("Seeker, Sue", list);
 
         var denied = await reader.GetAsync("/Retentions/Edit/0");

@@ -18,7 +18,7 @@ namespace Porter.App.Controllers
         }
 
         [AllowAnonymous]
-        [Route("Error/{statusCode}")]
+        [Route("Error/{statusCode:int}")]
         [ResponseCache(Duration = 0, Location = ResponseCacheLocation.None, NoStore = true)]
         public IActionResult HandleErrorCode(int statusCode)
         {

@@ -130,7 +130,7 @@ namespace Porter.App.Controllers
                     // declined goes on to letter creation for its milestone before any referral
                     // redirect.
                     if (new[] { "Offer Out", "Offer Accepted", "Offer Declined" }.Contains(vm.Form.OfferStatus))
-                        return RedirectToAction("Create", "Letters", new { milId = vm.Form.Milestone.Id, referredBy = "/Persons/Candidates/" });
+                        return RedirectToAction("Create", "Letters", new { milId = vm.Form.Milestone.Id, referralUrl = "/Persons/Candidates/" });
                     if (!string.IsNullOrEmpty(vm.ReferralUrl) && Url.IsLocalUrl(vm.ReferralUrl))
                         return Redirect(vm.ReferralUrl);
                     return RedirectToAction("Candidates", new { message = "Candidate has been created successfully." });

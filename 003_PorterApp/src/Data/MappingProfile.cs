@@ -244,7 +244,9 @@ namespace Porter.App.Data
 				.ForMember(dest => dest.LetterStatus, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.Status))
 				.ForMember(dest => dest.LetterDate, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.LetterDate))
 				.ForMember(dest => dest.LetterType, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.LetterType))
-				.ForMember(dest => dest.OfferDate, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.StartDate));
+				.ForMember(dest => dest.OfferDate, opt => opt.MapFrom((src, dest) => src.GetActiveLetter()?.StartDate))
+				.ForMember(dest => dest.FromRank, opt => opt.MapFrom(src => src.Case.FromRank))
+				.ForMember(dest => dest.ToRank, opt => opt.MapFrom(src => src.Case.ToRank));
 			CreateMap<Letter, LetterDateViewModel.ReportRow>()
 				.ForMember(dest => dest.PersonId, opt => opt.MapFrom(src => src.Milestone.PersonId))
 				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Milestone.Person.GetDisplayName()))
@@ -273,7 +275,8 @@ namespace Porter.App.Data
 				.ForMember(dest => dest.VoteTalliesDisplay, opt => opt.MapFrom(src => src.GetVoteTalliesDisplay()));
 			CreateMap<Milestone, DepartureComparisonDateViewModel.ReportRow>().IncludeBase<Milestone, ValidationReportRowBase>()
 				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id))
-				.ForMember(dest => dest.PorterDepartureDate, opt => opt.MapFrom(src => src.Departure.DepartureDate));
+				.ForMember(dest => dest.PorterDepartureDate, opt => opt.MapFrom(src => src.Departure.DepartureDate))
+				.ForMember(dest => dest.TerminationDate, opt => opt.MapFrom(src => src.Person.TerminationDate));
 			CreateMap<Milestone, DepartureComparisonReasonViewModel.ReportRow>().IncludeBase<Milestone, ValidationReportRowBase>()
 				.ForMember(dest => dest.MilestoneId, opt => opt.MapFrom(src => src.Id))
 				.ForMember(dest => dest.LeavingReason, opt => opt.MapFrom(src => src.Person.LeavingReason));

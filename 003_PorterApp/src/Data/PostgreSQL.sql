@@ -39,3 +39,9 @@ EXCEPTION WHEN OTHERS THEN
     message := SQLERRM;
 END
 $$;
+
+-- A person's UPI, NetId and work e-mail are unique (PersonsRepository.PostEditPerson leaves this to
+-- the database). Persons without one (NULL) may be many.
+ALTER TABLE "Persons" ADD CONSTRAINT "UQ_Persons_UPI" UNIQUE ("UPI"),
+    ADD CONSTRAINT "UQ_Persons_NetId" UNIQUE ("NetId"),
+    ADD CONSTRAINT "UQ_Persons_PrimaryWorkEmail" UNIQUE ("PrimaryWorkEmail");
