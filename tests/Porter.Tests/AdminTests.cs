@@ -77,7 +77,7 @@ public class AdminTests(PorterApp app)
 
         var page = await writer.GetStringAsync("/Admin/SignatoryLookups");
         Assert.Contains("Test, sigada (sigada)", page);
-        var id = System.Text.RegularExpressions.Regex.Match(page, "Test, sigalan \\(sigalan\\)</td>(?s:.*?)data-id=\"(\\d+)\"").Groups[1].Value;
+        var id = Regex.Match(page, "Test, sigalan \\(sigalan\\)</td>(?s:.*?)data-id=\"(\\d+)\"").Groups[1].Value;
         Assert.Equal("true", await (await writer.PostAsync("/Admin/DeleteSignatoryLookup", Form(("id", id)))).Content.ReadAsStringAsync());
         Assert.DoesNotContain("sigalan", await writer.GetStringAsync("/Admin/SignatoryLookups"));
     }
@@ -190,7 +190,7 @@ public class AdminTests(PorterApp app)
         Assert.Contains("Database Error", await empty.Content.ReadAsStringAsync());
 
         var page = await admin.GetStringAsync(list);
-        var id = System.Text.RegularExpressions.Regex.Match(page, "name=\"Id\" value=\"(\\d+)\" /><input type=\"hidden\" name=\"Type\" value=\"RetentionPriority\" /><input name=\"Name\" value=\"Low\"").Groups[1].Value;
+        var id = Regex.Match(page, "name=\"Id\" value=\"(\\d+)\" /><input type=\"hidden\" name=\"Type\" value=\"RetentionPriority\" /><input name=\"Name\" value=\"Low\"").Groups[1].Value;
         await admin.PostAsync("/Admin/EditLookup", Form(("Id", id), ("Type", "RetentionPriority"), ("Name", "Lowest"), ("SortOrder", "3"), ("BitFlag", "true"), ("Code", "L")));
         page = await admin.GetStringAsync(list);
         Assert.Contains("value=\"High\"", page);

@@ -73,11 +73,16 @@ namespace Porter.App.Data
 
 			CreateMap<LetterStakeholderLookup, SignatoryLookupViewModel.SignatoryLookup>()
 				.ForMember(dest => dest.PersonName, opt => opt.MapFrom(src => src.Person.GetMassiveName()))
-				.ForMember(dest => dest.AcademicUnitId, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => (int?)r.AcademicUnitId).FirstOrDefault()))
-				.ForMember(dest => dest.AcademicUnitName, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => r.AcademicUnit.AcademicUnitName).FirstOrDefault()))
-				.ForMember(dest => dest.AcademicUnitRole, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => r.Role).FirstOrDefault()))
-				.ForMember(dest => dest.StartDate, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => r.StartDate).FirstOrDefault()))
-				.ForMember(dest => dest.EndDate, opt => opt.MapFrom(src => src.Person.AcademicUnitRoles.OrderByDescending(r => r.StartDate).Select(r => r.EndDate).FirstOrDefault()));
+				// The unit, role and dates are those of the person's latest unit role.
+				.AfterMap((src, dest) =>
+				{
+					var role = src.Person?.AcademicUnitRoles.OrderByDescending(r => r.StartDate).FirstOrDefault();
+					dest.AcademicUnitId = role?.AcademicUnitId;
+					dest.AcademicUnitName = role?.AcademicUnit?.AcademicUnitName;
+					dest.AcademicUnitRole = role?.Role;
+					dest.StartDate = role?.StartDate;
+					dest.EndDate = role?.EndDate;
+				});
 			CreateMap<AcademicUnitRole, AcademicUnitRolesViewModel.AcademicUnitRoleRow>()
 				.ForMember(dest => dest.AcademicUnitRoleId, opt => opt.MapFrom(src => src.Id))
 				.ForMember(dest => dest.AcademicUnitName, opt => opt.MapFrom(src => src.AcademicUnit.AcademicUnitName))

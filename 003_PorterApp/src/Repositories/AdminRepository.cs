@@ -555,7 +555,7 @@ namespace Porter.App.Repositories
             var firstYear = (await _db.CommitteeMembers.MinAsync(c => c.StartDate)).GetFallOfYear() ?? DateTime.Now.GetFallOfYear();
             for (int i = DateTime.Now.GetFallOfYear() + 1; i >= Math.Min(firstYear, filters.ActiveFallOfYear); i--)
             {
-                vm.AcademicYears.Add(new SelectListItem(i.ToString() + "-" + (i + 1).ToString().Substring(2, 2), i.ToString()));
+                vm.AcademicYears.Add(new SelectListItem(i.GetAcademicYear(), i.ToString()));
             }
             vm.Committees = await _db.Committees.OrderBy(c => c.Name).Select(c => new SelectListItem(c.Name, c.Id.ToString())).ToListAsync();
             vm.CommitteeMemberRoles = await GetLookupSelectListItemsAsync(LookupType.CommitteeMemberRole);
