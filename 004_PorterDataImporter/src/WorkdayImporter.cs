@@ -170,6 +170,7 @@ namespace Porter.DataImporter
 
             PopulateServiceCreds(port.ClientCredentials);
             AcademicUnitService.Report_EntryType[] data = port.Execute_Report(args);
+            port.Close();
             // A null response counts as 0 for the log line only. The else branch below then
             // throws, so nothing is merged.
             var dataCount = data?.Count() ?? 0;
@@ -295,6 +296,7 @@ namespace Porter.DataImporter
 
             PopulateServiceCreds(port.ClientCredentials);
             PersonService.Report_EntryType[] data = port.Execute_Report(args);
+            port.Close();
             var dataCount = data?.Count() ?? 0;
 
             _log.Info("{2} - Processing {0} items returned from web service. Run Time: {1}", dataCount, GetStopWatchValue(timer), objName);
@@ -525,6 +527,7 @@ namespace Porter.DataImporter
 
             PopulateServiceCreds(port.ClientCredentials);
             NonFasPersonService.Report_EntryType[] data = port.Execute_Report(args);
+            port.Close();
             var dataCount = data?.Count() ?? 0;
 
             _log.Info("{2} - Processing {0} items returned from web service. Run Time: {1}", dataCount, GetStopWatchValue(timer), objName);
@@ -734,6 +737,7 @@ namespace Porter.DataImporter
             
             PopulateServiceCreds(port.ClientCredentials);
             LeavesService.Report_EntryType[] data = port.Execute_Report(args);
+            port.Close();
             var dataCount = data?.Count() ?? 0;
 
             _log.Info("{2} - Processing {0} items returned from web service. Run Time: {1}", dataCount, GetStopWatchValue(timer), objName);
@@ -825,6 +829,7 @@ namespace Porter.DataImporter
             
             PopulateServiceCreds(port.ClientCredentials);
             SchoolsService.Report_EntryType[] data = port.Execute_Report(args);
+            port.Close();
             var dataCount = data?.Count() ?? 0;
 
             _log.Info("{2} - Processing {0} items returned from web service. Run Time: {1}", dataCount, GetStopWatchValue(timer), objName);

@@ -95,4 +95,20 @@ public class DashboardTests(PorterApp app)
         Assert.Matches("Chair</td>\\s*<td>Rita Roleholder[\\s\\S]*Lead Administrator</td>\\s*<td>Rolf Roleholder", partial);
         Assert.DoesNotContain("Ruth", partial);
     }
+
+    [Fact]
+    public async Task RetentionLookupListsAPersonWithoutAppointments()
+    {
+        var personId = await DepRetData.PersonAsync(app, "Nora", "Unappointed");
+        var writer = await app.SignInAsync("usr003");
+        await RetentionsTests.CreateAsync(writer, personId, "Active");
+        using (var scope = app.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<PorterDbContext>();
+            db.Appointments.RemoveRange(db.Appointments.Where(a => a.PersonId == personId));
+            await db.SaveChangesAsync();
+        }
+
+        Assert.Contains("Unappointed, Nora", await writer.GetStringAsync("/Api/TinyDashboardRetentions?names=Unappointed"));
+    }
 }

@@ -70,6 +70,10 @@ public class DeparturesTests(PorterApp app)
         list = await reader.GetStringAsync("/Departures?Filters.ReallyExists=true&Filters.InitiationDate=nonsense");
         Assert.Contains("Enter a valid date range", list);
         Assert.Contains("Lister, Lia", list);
+
+        // Accents in the typed name match the same accents in the stored name.
+        await CreateAsync(await DepRetData.PersonAsync(app, "Zoë", "Lister"), "Resigned", "2026-09-01", "2027-06-30");
+        Assert.Contains("Lister, Zo&#xEB;", await reader.GetStringAsync("/Departures?Filters.ReallyExists=true&Filters.Name=Zo%C3%AB"));
     }
 
     [Fact]

@@ -7,10 +7,16 @@ namespace Porter.Tests;
 public class UsersTests(PorterApp app)
 {
     [Fact]
-    public async Task SeedingIsRepeatableAndReportsWhatExists()
+    public async Task SeedingIsRepeatableByAnAdminAndReportsWhatExists()
     {
-        var page = await app.CreateClient().GetStringAsync("/Users/CreateRoles");
+        var page = await (await app.SignInAsync("usr001")).GetStringAsync("/Users/CreateRoles");
         Assert.Contains("Role Exists: FAS Dean Writer", page);
+
+        foreach (var seed in new[] { "/Users/CreateRoles", "/Users/CreateUsers" })
+        {
+            var refused = await app.CreateClient().GetAsync(seed);
+            Assert.Contains("AccessDenied", refused.RequestMessage!.RequestUri!.ToString());
+        }
     }
 
     [Fact]
@@ -52,16 +58,17 @@ public class UsersTests(PorterApp app)
         Assert.Contains("User Created.", list);
         Assert.Contains("newuser1", list);
 
-        var id = System.Text.RegularExpressions.Regex.Match(list, "/Users/Deactivate/(\\d+)\"[^>]*>Deactivate</a>\\s*<a href=\"/Users/Emulate/newuser1\"").Groups[1].Value;
+        var id = System.Text.RegularExpressions.Regex.Match(list, "/Users/Deactivate/(\\d+)\"[^<]*<button[^>]*>Deactivate</button></form>\\s*<a href=\"/Users/Emulate/newuser1\"").Groups[1].Value;
         var edited = await admin.PostAsync("/Users/Edit", Form(("Id", id), ("Username", "newuser1"), ("Email", "new1@university.example"), ("FirstName", "Nia"), ("LastName", "Newer"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Writer")));
         list = await edited.Content.ReadAsStringAsync();
         Assert.Contains("Newer, Nia", list);
         Assert.Contains("FAS Dean Writer", list);
 
-        list = await admin.GetStringAsync($"/Users/Deactivate/{id}");
+        Assert.Equal(HttpStatusCode.MethodNotAllowed, (await admin.GetAsync($"/Users/Deactivate/{id}")).StatusCode);
+        list = await (await admin.PostAsync($"/Users/Deactivate/{id}", Form(("__RequestVerificationToken", Token(list))))).Content.ReadAsStringAsync();
         Assert.Contains("User Deactivated Successfully.", list);
         Assert.Contains($"/Users/Reactivate/{id}", list);
-        list = await admin.GetStringAsync($"/Users/Reactivate/{id}");
+        list = await (await admin.PostAsync($"/Users/Reactivate/{id}", Form(("__RequestVerificationToken", Token(list))))).Content.ReadAsStringAsync();
         Assert.Contains("User Reactivated Successfully.", list);
     }
 

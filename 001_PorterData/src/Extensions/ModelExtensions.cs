@@ -216,6 +216,7 @@ public static class ModelExtensions
     public static bool IsNameMatch(this Person person, string nameMatch)
     {
         if (string.IsNullOrEmpty(nameMatch) || person == null) return false;
+        nameMatch = nameMatch.NormalizeUnicodeString();
         
         // Each check is a case-insensitive substring match. For the last-first form, commas are
         // stripped from the query, so "Smith, Jane" becomes "Smith Jane" and matches "Smith Jane
@@ -941,7 +942,7 @@ public static class ModelExtensions
     /// <returns></returns>
     public static string GetDisplayStringForRetention(this Retention ret)
     {
-        var appts = ret.GetAppointmentsOnStatusDate();
+        var appts = ret.GetAppointmentsOnStatusDate() ?? Enumerable.Empty<Appointment>();
         return $"{ret.Milestone.Person.GetSortName()} " +
                $"| {appts.Select(x => x.AcademicUnit).GetDepartmentDisplayString()} " +
                $"| {ret.Status} | {string.Join("; ", appts.Select(x => x.AcademicRank.GetShortRank()).Distinct())} | " +

@@ -19,6 +19,7 @@ public static class QueryExtensions
    {
       // An empty search term returns every person. The last clause matches "Last, First" input by
       // dropping commas against "Last First Middle", so "Smith, Jo" finds "Smith Jo Ann".
+      nameMatch = nameMatch.NormalizeUnicodeString();
       return (string.IsNullOrEmpty(nameMatch)) ?
                   source :
                   source.Where(x => x.FullLegalName.NormalizeUnicodeString().Contains(nameMatch, StringComparison.OrdinalIgnoreCase) ||

@@ -85,7 +85,7 @@ public static class StringExtensions
 
    public static string ToQueryString(this string input)
    {
-      return HttpUtility.HtmlEncode(input);
+      return HttpUtility.UrlEncode(input);
    }
 
    /// <summary>

@@ -27,12 +27,8 @@ namespace Porter.Data.Models
 
         public int? ClusterHireId { get; set; }
 
-        /// <summary>
-        /// FallOfYear is an int, so StringLength sets no length on its column.
-        /// </summary>
         public int? FASSearchId { get; set; }
 
-        [StringLength(50)]
         public int? FallOfYear { get; set; }
 
         [Column(TypeName = "date")]

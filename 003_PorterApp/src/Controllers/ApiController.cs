@@ -155,6 +155,7 @@ namespace Porter.App.Controllers
         }
 
         [HttpPost]
+        [Authorize(Policy = "IsAdmin")]
         public async Task<JsonResult> WorkdayCandidateMergeIgnore(int candidatePersonId, int workdayPersonId, string action)
         {
             var success = true;
@@ -259,6 +260,7 @@ namespace Porter.App.Controllers
         }
 
         [HttpPost]
+        [Authorize(Policy = "IsDeveloper")]
         public async Task<IActionResult> DeleteLogEntry(LogType logType, int id)
         {
             var success = await _repo.DeleteLogEntry(logType, id);

@@ -272,6 +272,8 @@ namespace Porter.App.Controllers
             return new ObjectResult(managedPositionToSave.Id) { StatusCode = StatusCodes.Status200OK };
         }
 
+        [ValidateAntiForgeryToken]
+        [Authorize(Policy = PorterRoutePolicies.SearchSave)]
         public async Task<IActionResult> PutSaveForm(string? dataLastUpdated, SearchData? form)
         {
             return await GetSaveForm(dataLastUpdated, form);
@@ -370,9 +372,7 @@ namespace Porter.App.Controllers
                 return Forbid();
             }
             
-            Response.Headers.Add("Content-Disposition", "attachment; filename=" + attachment.FileName);
-
-            return File(attachment.FileData, attachment.ContentType);
+            return File(attachment.FileData, attachment.ContentType, attachment.FileName);
         }
 
         /// <summary>
@@ -380,9 +380,17 @@ namespace Porter.App.Controllers
         /// </summary>
         /// <param name="attachmentId"></param>
         /// <returns></returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [Authorize(Policy = PorterRoutePolicies.UpdatableViewAttachment)]
         public async Task<IActionResult> DeleteSearchAttachment(int attachmentId)
         {
+            var attachment = await _searchQueryService.GetSearchAttachmentByIdAsSelectionAsync(attachmentId);
+            if (!_permissionService.IsAllowedToViewConfidentialSearch(attachment.Search, HttpContextService.GetPID(), await GetCurrentUserRoleAsync()))
+            {
+                return Forbid();
+            }
+
             await _searchService.DeleteSearchAttachment(attachmentId);
             return new ObjectResult("Successfully deleted.") { StatusCode = StatusCodes.Status200OK };
         }
@@ -493,17 +501,17 @@ namespace Porter.App.Controllers
                     searchPagingRequest.RoleFilter = HttpContextService.GetRoleFilterForUser();
 
                 if (source == null)
-                    return Ok(Json(new SearchPagingInfo()));
+                    return Json(new SearchPagingInfo());
 
-                return Ok(Json(new SearchPagingInfo()
+                return Json(new SearchPagingInfo()
                 {
                     CurrentPage = searchPagingRequest.PageNumber,
                     RecordFrom = searchPagingRequest.StartRecord,
                     RecordTo = searchPagingRequest.EndRecord > searchPagingRequest.RecordsPerPage ? searchPagingRequest.RecordsPerPage : searchPagingRequest.EndRecord,
                     TotalRecords = await source.GetCountOfSearch(searchPagingRequest)
-                }));
+                });
             }
-            return Ok(Json(new SearchPagingInfo()));
+            return Json(new SearchPagingInfo());
         }
 
         /// <summary>
@@ -643,6 +651,8 @@ namespace Porter.App.Controllers
         /// <param name="file"></param>
         /// <param name="id"></param>
         /// <returns></returns>
+        [ValidateAntiForgeryToken]
+        [Authorize(Policy = PorterRoutePolicies.UpdatableViewAttachment)]
         public async Task<IActionResult> PutSaveSearchAttachments(IFormFile file, int id)
         {
             return await SaveSearchAttachments(file, id, attachmentNote: null);
@@ -662,6 +672,9 @@ namespace Porter.App.Controllers
             return new ObjectResult(success) { StatusCode = StatusCodes.Status200OK };
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        [Authorize(Policy = PorterRoutePolicies.SearchDelete)]
         public async Task<IActionResult> PostFetchToken()
         {
             return await FetchDeleteToken();
@@ -675,6 +688,8 @@ namespace Porter.App.Controllers
         /// <param name="subject"></param>
         /// <param name="content"></param>
         /// <returns></returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [Authorize(Policy = PorterRoutePolicies.SearchEmail)]
         public async Task<IActionResult> SendSearchEmail(int searchId, List<string> recipientRoleIds, string subject, string content)
         {
@@ -708,7 +723,7 @@ namespace Porter.App.Controllers
             }
 
             // Ensure sort is fresh
-            var sort = (AdpRowDto)ViewData[nameof(SearchDetailViewModel.SearchHeader)];
+            var sort = (AdpRowDto)ViewData[nameof(SearchDetailViewModel.SearchHeader)] ?? new AdpRowDto();
             sort.ADP_ID = (int)(search?.ADP_ID ?? 0);
             
             
@@ -730,6 +745,12 @@ namespace Porter.App.Controllers
         [Route("Searches/GetTenetsGrid/{searchId}/{pageNumber?}")]
         public async Task<IActionResult> GetTenetsGrid(int searchId, bool? showUnscoredTenets, string? userRole, string? tab, int? pageNumber)
         {
+            userRole = await GetCurrentUserRoleAsync();
+            if (!_permissionService.IsAllowedToViewSearch(await _searchQueryService.GetByIdAsync(searchId), HttpContextService.GetPID(), userRole))
+            {
+                return Forbid();
+            }
+
             var (model, viewData) = await CreateTenetViewData(searchId, showUnscoredTenets, userRole, tab);
             viewData[nameof(SearchDetailViewModel.PageNumber)] = pageNumber;
             return PartialView("_TenetGrid", model, viewData);

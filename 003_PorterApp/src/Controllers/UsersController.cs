@@ -157,6 +157,12 @@ namespace Porter.App.Controllers
             HttpContext.Session.SetString("RealUserName", User.Identity.Name);
 
             var userAccount = await _users.GetUserAsync(id);
+            if (userAccount == null)
+            {
+                HttpContext.Session.Remove("RealUserName");
+                return IndexRedirect("User " + id + " not found.", Porter.Data.Models.Constants.MessageType.Error);
+            }
+
             await _signInManager.SignInAsync(userAccount, isPersistent: false);
             return Redirect("/?EmulationStarted");
         }
@@ -188,6 +194,8 @@ namespace Porter.App.Controllers
         #region Deactivate / Reactivate
 
         [Authorize(Policy = "IsAdmin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> Deactivate(int id)
         {
             RepoResult result = await _users.DeactivateAsync(id);
@@ -207,6 +215,8 @@ namespace Porter.App.Controllers
         }
 
         [Authorize(Policy = "IsAdmin")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public async Task<IActionResult> Reactivate(int id)
         {
             RepoResult result = await _users.ReactivateAsync(id);
@@ -232,6 +242,12 @@ namespace Porter.App.Controllers
         [AllowAnonymous]
         public async Task<IActionResult> CreateUsers()
         {
+            //Anyone may seed the first users; after that, only an admin may
+            if (_userManager.Users.Any() && !User.IsInRole("Admin"))
+            {
+                return Forbid();
+            }
+
             string message = "<h2>Adding Users</h2><p>";
             List<ApplicationUser> appUsers = new List<ApplicationUser>
             {
@@ -256,7 +272,7 @@ namespace Porter.App.Controllers
                     {
                         if (appUser.UserName == "usr001")
                         {
-                            await _userManager.AddPasswordAsync(appUser, "<password-placeholder>");
+                            await _userManager.AddPasswordAsync(appUser, _configuration["SeedAdminPassword"]);
                         }
 
                         await _userManager.AddLoginAsync(appUser, new UserLoginInfo("CAS", appUser.UserName, "CAS"));
@@ -296,6 +312,12 @@ namespace Porter.App.Controllers
         [AllowAnonymous]
         public async Task<IActionResult> CreateRoles()
         {
+            //Anyone may seed the first roles; after that, only an admin may
+            if (_roleManager.Roles.Any() && !User.IsInRole("Admin"))
+            {
+                return Forbid();
+            }
+
             var message = "<h2>Adding Roles</h2><p>";
             List<ApplicationRole> roles = new List<ApplicationRole>
             {
