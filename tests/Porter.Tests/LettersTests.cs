@@ -318,4 +318,30 @@ public class LettersTests(PorterApp app)
         Assert.DoesNotContain("Shortlisted", await writer.GetStringAsync($"/Api/GetAvailableOfferStatuses?searchId={searchId}&personId={personId}"));
         Assert.Equal("[]", await writer.GetStringAsync("/Api/GetAvailableOfferStatuses?searchId=0&personId=0"));
     }
+
+    [Fact]
+    public async Task ApiOffersWithdrawalAndCancelForAnOfferOnTheSearch()
+    {
+        var (personId, searchId) = await PersonAndSearchAsync();
+        var writer = await app.SignInAsync("usr003");
+        var milId = await CreateOfferAsync(writer, personId, searchId);
+        var json = await writer.GetStringAsync($"/Api/GetAvailableOfferStatuses?searchId={searchId}&personId={personId}&milestoneId={milId}");
+        Assert.Contains("\"value\":\"Withdrew Before Formal Offer\"", json);
+        Assert.Contains("\"value\":\"Fensania Canceled Offer\"", json);
+    }
+
+    [Fact]
+    public async Task ADeclinedOfferIsNotCountedAsOneOfMultipleOffers()
+    {
+        var (personId, searchId) = await PersonAndSearchAsync();
+        var (otherId, _) = await PersonAndSearchAsync();
+        var writer = await app.SignInAsync("usr003");
+        var declined = await CreateOfferAsync(writer, otherId, searchId);
+        var milId = await CreateOfferAsync(writer, personId, searchId);
+        Task Edit(int id, int person, string status) => writer.PostAsync("/Letters/EditOffer", Form(("Form.Id", $"{id}"), ("Form.PersonId", $"{person}"),
+            ("Form.SearchId", $"{searchId}"), ("Form.OfferStatus", status), ("Form.LetterCount", "1")));
+        await Edit(declined, otherId, "Offer Declined");
+        await Edit(milId, personId, "Offer Out");
+        Assert.Equal("Offer Out", await DbAsync(db => db.Searches.Where(s => s.Id == searchId).Select(s => s.Status).SingleAsync()));
+    }
 }

@@ -121,6 +121,9 @@ public class SearchesTests(PorterApp app)
         Assert.Contains("Algebraic Topology", view);
         Assert.Contains("History (HIST)", view);
         Assert.DoesNotContain("Chemistry (CHEM)", view);
+
+        var gone = await client.PostAsync("/Searches/SearchDetailEdit", SearchForm(999999, await NewFasSearchIdAsync(client), "Topology", [_chemistry]));
+        Assert.Contains("Could not load existing search for save.", await gone.Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -189,6 +192,7 @@ public class SearchesTests(PorterApp app)
         Assert.True((await PostJsonAsync(client, "/Searches/PostSearchCommitteeMember", ("searchId", id.ToString()), ("personId", _ada.ToString()), ("role", "Chair"))).GetProperty("success").GetBoolean());
         var turing = await PostJsonAsync(client, "/Searches/PostSearchCommitteeMember", ("searchId", id.ToString()), ("personId", _alan.ToString()), ("role", "Member"), ("inclusiveSearchDiscussionDate", "2026-09-20"));
         Assert.Equal(["Search Committee Member already exists."], Errors(await PostJsonAsync(client, "/Searches/PostSearchCommitteeMember", ("searchId", id.ToString()), ("personId", _alan.ToString()), ("role", "Member"))));
+        Assert.Equal(["Could not find that ID in the database."], Errors(await PostJsonAsync(client, "/Searches/PostSearchCommitteeMember", ("searchCommitteeMemberId", "999999"), ("searchId", id.ToString()), ("personId", _alan.ToString()), ("role", "Chair"))));
 
         var members = await client.GetStringAsync($"/Searches/SearchCommitteeMembersDetail/{id}");
         Assert.Matches("Ada Lovelace</td>\\s*<td>Chair</td>\\s*<td>10/05/2026</td>", members);

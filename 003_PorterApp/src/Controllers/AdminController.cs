@@ -205,14 +205,14 @@ namespace Porter.App.Controllers
         [HttpPost]
         public async Task<IActionResult> EditLookup(LookupValueIndexViewModel.LookupValue vm)
         {
-            return await JsonRepoResultAsync(_repo.EditLookupAsync(vm));
+            return await JsonRepoResultAsync(() => _repo.EditLookupAsync(vm));
         }
 
         [Authorize(Policy = "IsAdmin")]
         [HttpPost]
         public async Task<IActionResult> DeleteLookup(int id)
         {
-            return await JsonRepoResultAsync(_repo.DeleteLookupAsync(id));
+            return await JsonRepoResultAsync(() => _repo.DeleteLookupAsync(id));
         }
 
         [Authorize(Policy = "IsDeveloper")]

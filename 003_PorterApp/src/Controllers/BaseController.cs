@@ -8,14 +8,14 @@ namespace Porter.App.Controllers
 {
     public class BaseController : Controller
     {
-        protected async Task<IActionResult> JsonRepoResultAsync(Task<RepoResult> task)
+        protected async Task<IActionResult> JsonRepoResultAsync(Func<Task<RepoResult>> task)
         {
-            // Model-state errors are checked before awaiting, so an invalid request returns 400
-            // without observing the repository task's outcome.
+            // Model-state errors are checked before the repository operation starts, so an invalid
+            // request returns 400 without running it.
             if(!ModelState.IsValid)
                 return BadRequest(ModelState);
 
-            var result = await task;
+            var result = await task();
             if(result.Errors.Any())
                 return BadRequest(result.Errors);
 

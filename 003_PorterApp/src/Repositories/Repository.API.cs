@@ -79,9 +79,9 @@ public class ApiRepository(PorterDbContext db) : Repository(db)
         // name.
         if (!String.IsNullOrWhiteSpace(names))
         {
-            // Splitting on single spaces can yield empty words when spaces repeat, and an empty
-            // word is contained in every name, so everything matches.
-            nameList = names.Split(' ').ToList();
+            // Empty words from repeated or edge spaces are dropped, since an empty word is
+            // contained in every name.
+            nameList = names.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         return result
@@ -104,7 +104,7 @@ public class ApiRepository(PorterDbContext db) : Repository(db)
 
         if (!String.IsNullOrWhiteSpace(names))
         {
-            nameList = names.Split(' ').ToList();
+            nameList = names.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         return result
@@ -130,7 +130,7 @@ public class ApiRepository(PorterDbContext db) : Repository(db)
 
         if (!String.IsNullOrWhiteSpace(names))
         {
-            nameList = names.Split(' ').ToList();
+            nameList = names.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         return result
@@ -179,7 +179,7 @@ public class ApiRepository(PorterDbContext db) : Repository(db)
 
         if (!String.IsNullOrWhiteSpace(names))
         {
-            nameList = names.Split(' ').ToList();
+            nameList = names.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         return result
@@ -205,7 +205,7 @@ public class ApiRepository(PorterDbContext db) : Repository(db)
 
         if (!String.IsNullOrWhiteSpace(names))
         {
-            nameList = names.Split(' ').ToList();
+            nameList = names.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         return result
@@ -231,7 +231,7 @@ public class ApiRepository(PorterDbContext db) : Repository(db)
 
         if (!String.IsNullOrWhiteSpace(names))
         {
-            nameList = names.Split(' ').ToList();
+            nameList = names.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         return result

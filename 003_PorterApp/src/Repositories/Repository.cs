@@ -220,11 +220,11 @@ namespace Porter.App.Repositories
             if (mil?.Search != null)
             {
                 var dbSearch = await _db.Searches.Include(x => x.Milestones).FirstOrDefaultAsync(x => x.Id == mil.Search.Id);
-                // This counts every milestone on the search, whatever its offer status, plus one
-                // when the milestone is new (Id 0) and not yet in the database. For example, a
-                // search with one saved milestone and a new one gives 2, which leads to "Multiple
+                // This counts the milestones on the search that are not declined, plus one when the
+                // milestone is new (Id 0) and not yet in the database. For example, a search with
+                // one saved, undeclined milestone and a new one gives 2, which leads to "Multiple
                 // Offers".
-                int nonDeclinedOffersCount = (dbSearch?.Milestones?.Count() ?? 0) + (mil.Id == 0 ? 1 : 0);
+                int nonDeclinedOffersCount = (dbSearch?.Milestones?.Count(x => x.OfferStatus != "Offer Declined") ?? 0) + (mil.Id == 0 ? 1 : 0);
                 if (nonDeclinedOffersCount == 1 && new[] { "Case Under Review", "Pending FSQ", "Drafting Offer", "Offer Out", "Offer Accepted", "Offer Declined" }.Contains(newOfferStatus))
                 {
                     // Only these decision statuses are copied to the search. "Shortlisted" and the
@@ -568,9 +568,9 @@ namespace Porter.App.Repositories
             }
             else if (dbSearch.IsTargetedAppt)
             {
-                // A targeted search uses up an opening with any final outcome: accepted, declined,
-                // withdrawn or cancelled. The result is floored at zero.
-                dbSearch.NumOpeningsRemain = Math.Max((dbSearch?.NumOpenings ?? 0) - (dbSearch?.Milestones?.Count(x => new[] { "Offer Accepted", "Offer Declined", "Withdrew Before Formal Offer", "Fensania Canceled Offer" }.Contains(x.OfferStatus)) ?? 0), 0);
+                // A targeted search uses up an opening with any final outcome: accepted, withdrawn
+                // or cancelled here, and declined below. The result is floored at zero.
+                dbSearch.NumOpeningsRemain = Math.Max((dbSearch?.NumOpenings ?? 0) - (dbSearch?.Milestones?.Count(x => new[] { "Offer Accepted", "Withdrew Before Formal Offer", "Fensania Canceled Offer" }.Contains(x.OfferStatus)) ?? 0), 0);
             }
             else
             {
@@ -581,10 +581,10 @@ namespace Porter.App.Repositories
 
             if (dbSearch.IsTargetedAppt) // for Approved, NumOpeningsRemain should equal NumOpenings(which should be 1 for Targeted) minus any Declined Offers
             {
-                // This runs after the floor above and after the closed-status rule, so the result
-                // can go below zero. For example, a targeted search with 1 opening and 1 declined
-                // offer gives 0 above, then -1 here.
-                dbSearch.NumOpeningsRemain = dbSearch.NumOpeningsRemain - dbSearch.NumOffersDeclined;
+                // Declined offers are taken off only here, floored at zero, so a closed search
+                // stays at 0. For example, a targeted search with 1 opening and 1 declined offer
+                // gives 1 above, then 0 here.
+                dbSearch.NumOpeningsRemain = Math.Max((dbSearch.NumOpeningsRemain ?? 0) - (dbSearch.NumOffersDeclined ?? 0), 0);
             }
         }
         protected async Task<IEnumerable<SelectListItem>> GetCommitteesAsync()
@@ -725,10 +725,10 @@ namespace Porter.App.Repositories
             Milestone mil = null;
             if (milestoneId.HasValue)
             {
-                // The milestone is loaded only when it has no SearchId. A milestone that is
-                // attached to a search comes back null here, so the checks below treat it as
-                // absent.
-                mil = await this._db.Milestones.Include(m => m.Case).Include(m => m.Person.Applicants).Include(m => m.Letters).Include(m => m.Search.SearchApprovals).FirstOrDefaultAsync(x => x.Id == milestoneId && x.SearchId == null);
+                // The milestone is loaded only when it has no SearchId or belongs to this search.
+                // A milestone attached to another search comes back null here, so the checks below
+                // treat it as absent.
+                mil = await this._db.Milestones.Include(m => m.Case).Include(m => m.Person.Applicants).Include(m => m.Letters).Include(m => m.Search.SearchApprovals).FirstOrDefaultAsync(x => x.Id == milestoneId && (x.SearchId == null || x.SearchId == searchId));
             }
 
             return await this.GetAvailableOfferStatuses(search, mil, personId);

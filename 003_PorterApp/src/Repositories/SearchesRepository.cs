@@ -870,6 +870,12 @@ namespace Porter.App.Repositories
                     .Include(x => x.Person)
                     .FirstOrDefaultAsync(m => m.Id == searchCommitteeMemberId);
 
+                if (member == null)
+                {
+                    result.AddError("Could not find that ID in the database.");
+                    return result;
+                }
+
                 member.PersonId = personId;
                 member.SearchId = searchId;
                 member.Role = role;
@@ -960,8 +966,8 @@ namespace Porter.App.Repositories
                 ? GetAvailableSearchStatuses(search)
                 : await GetAvailableSearchStatusesAsync(vm.SearchId);
             // UnionCurrentValue keeps the current status selectable even if it is no longer in the
-            // available list. vm.Form must be non-null here, unlike the lines around it.
-            vm.SearchStatuses = vm.SearchStatuses.UnionCurrentValue(vm.Form.SearchStatus);
+            // available list.
+            vm.SearchStatuses = vm.SearchStatuses.UnionCurrentValue(vm.Form?.SearchStatus);
             vm.WestCampusInstitutes = (await GetLookupSelectListItemsAsync(LookupType.WestCampusInstitute)).UnionCurrentValue(vm.Form?.WestCampusInstitute);
             vm.SearchCommitteeRoles = await GetLookupSelectListItemsAsync(LookupType.SearchCommitteeMemberRole);
         }
