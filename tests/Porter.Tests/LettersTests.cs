@@ -93,6 +93,12 @@ public class LettersTests(PorterApp app)
         var milId = await CreateOfferAsync(writer, personId, searchId);
         var mil = await DbAsync(db => db.Milestones.SingleAsync(m => m.Id == milId));
         Assert.Equal(("Drafting Offer", searchId, "usr003"), (mil.OfferStatus, mil.SearchId, mil.ModifiedBy));
+
+        var (otherPerson, otherSearch) = await PersonAndSearchAsync();
+        var offerOut = await writer.PostAsync("/Letters/CreateOffer", Form(("Form.PersonId", $"{otherPerson}"), ("Form.SearchId", $"{otherSearch}"), ("Form.OfferStatus", "Offer Out")));
+        var outId = await DbAsync(db => db.Milestones.Where(m => m.PersonId == otherPerson).Select(m => m.Id).SingleAsync());
+        Assert.Contains($"milId={outId}", offerOut.RequestMessage!.RequestUri!.Query);
+        Assert.Contains("Create Letter", await offerOut.Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -188,6 +194,34 @@ public class LettersTests(PorterApp app)
         var let = await DbAsync(db => db.Letters.Include(l => l.LetterStakeholders).Include(l => l.LetterFunding).Include(l => l.LetterAppointments).Include(l => l.Milestone).SingleAsync(l => l.MilestoneId == milId));
         Assert.Equal(("Draft Letter", signatoryId, 100000m, "Primary", "Drafting Offer"),
             (let.Status, let.LetterStakeholders.Single().PersonId, let.LetterFunding.Single().Amount!.Value, let.LetterAppointments.Single().ApptType, let.Milestone.OfferStatus));
+    }
+
+    [Fact]
+    public async Task ALetterReferredByAnotherPageOpensItsViewAfterSaving()
+    {
+        var (personId, searchId) = await PersonAndSearchAsync();
+        var admin = await app.SignInAsync("usr001");
+        var milId = await CreateOfferAsync(admin, personId, searchId);
+        var referral = new[] { ("Form.ReferredBy", "Search"), ("Form.ReferralUrl", $"/Searches/{searchId}") };
+
+        var created = await admin.PostAsync("/Letters/Create", Form([.. LetterForm(milId, more: referral)]));
+        var letId = await DbAsync(db => db.Letters.Where(l => l.MilestoneId == milId).Select(l => l.Id).SingleAsync());
+        Assert.Equal($"/Letters/View/{letId}", created.RequestMessage!.RequestUri!.AbsolutePath);
+        var edited = await admin.PostAsync("/Letters/Edit", Form([.. LetterForm(milId, letId, more: referral)]));
+        Assert.Equal($"/Letters/View/{letId}", edited.RequestMessage!.RequestUri!.AbsolutePath);
+    }
+
+    [Fact]
+    public async Task RowsMarkedForDeletionOnTheCreateFormAreNotSaved()
+    {
+        var (personId, searchId) = await PersonAndSearchAsync();
+        var admin = await app.SignInAsync("usr001");
+        var milId = await CreateOfferAsync(admin, personId, searchId);
+        var letId = await CreateLetterAsync(admin, LetterForm(milId, more: [.. Appt(0, 0, "D", unitId, "Assistant Professor", "Primary"), .. Appt(1, 0, "C", unitId, "Assistant Professor", "Fully Joint"),
+            .. Fund(2, 0, "D", "Salary", "80000"), .. Fund(3, 0, "C", "Research Funds", "5000")]));
+
+        var let = await DbAsync(db => db.Letters.Include(l => l.LetterFunding).Include(l => l.LetterAppointments).SingleAsync(l => l.Id == letId));
+        Assert.Equal(("Fully Joint", "Research Funds"), (let.LetterAppointments.Single().ApptType, let.LetterFunding.Single().Type));
     }
 
     [Fact]

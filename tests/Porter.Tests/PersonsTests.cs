@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.RegularExpressions;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Porter.Data;
 using Porter.Data.Lookups;
@@ -134,6 +135,14 @@ public class PersonsTests(PorterApp app)
         using var scope = app.Services.CreateScope();
         Assert.Equal("Case Under Review", scope.ServiceProvider.GetRequiredService<PorterDbContext>().Searches.First(x => x.Id == searchId).Status);
         Assert.Contains("value=\"555-0199\"", await writer.GetStringAsync($"/Persons/Candidate/{candidateId}"));
+
+        // Moved to another search, the candidate's offer status goes to a milestone of that search.
+        var otherSearchId = await DashPersonsData.AddSearchAsync(app, 4107, "DPLG", "Humanities");
+        var milestoneId = Regex.Match(await writer.GetStringAsync($"/Persons/Candidate/{candidateId}"), "name=\"Form.Milestone.Id\" value=\"(\\d+)\"").Groups[1].Value;
+        await DashPersonsData.PostCandidateAsync(writer, "/Persons/Candidate", otherSearchId, "Yuri", "Editwell", "Drafting Offer",
+            ("Form.ApplicantId", candidateId), ("Form.PersonId", personId), ("Form.Milestone.Id", milestoneId));
+        var milestones = scope.ServiceProvider.GetRequiredService<PorterDbContext>().Milestones.AsNoTracking().Where(m => m.PersonId == int.Parse(personId)).OrderBy(m => m.SearchId).ToList();
+        Assert.Equal(new[] { (searchId, "Case Under Review"), (otherSearchId, "Drafting Offer") }, milestones.Select(m => (m.SearchId!.Value, m.OfferStatus)));
     }
 
     [Fact]

@@ -74,13 +74,8 @@ namespace Porter.App.Controllers
                     // own view.
                     if (vm.Form.Milestone.RetentionId.HasValue)
                         return RedirectToAction("View", "Retentions", new { id = vm.Form.Milestone.RetentionId.Value });
-                    else if(!vm.Form.ReferredBy.IsNullOrEmpty())
-                    {
-                        // A ReferredBy value other than "Offer" matches no branch, so control
-                        // drops through to the validation path and redisplays the edit form.
-                        if (vm.Form.ReferredBy == "Offer")
-                            return RedirectToAction("Offer", new { id = vm.Form.ReferralId});
-                    }
+                    else if (vm.Form.ReferredBy == "Offer")
+                        return RedirectToAction("Offer", new { id = vm.Form.ReferralId});
                     else
                         return RedirectToAction("View", new { id = result.NewId.Value });
                 }
@@ -124,11 +119,8 @@ namespace Porter.App.Controllers
                         return Redirect(result.RedirectTo);
                     if (vm?.Form?.Milestone?.RetentionId != null && vm.Form.Milestone.RetentionId != null)
                         return RedirectToAction("View", "Retentions", new { id = vm.Form.Milestone.RetentionId.Value });
-                    else if (!vm.Form.ReferredBy.IsNullOrEmpty())
-                    {
-                        if (vm.Form.ReferredBy == "Offer")
-                            return RedirectToAction("Offer", new { id = vm.Form.ReferralId });
-                    }
+                    else if (vm.Form.ReferredBy == "Offer")
+                        return RedirectToAction("Offer", new { id = vm.Form.ReferralId });
                     else
                         return RedirectToAction("View", new { id = vm.Form.Id });
                 }

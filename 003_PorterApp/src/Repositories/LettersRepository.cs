@@ -133,7 +133,7 @@ public class LettersRepository : Repository {
 		// Funding rows are saved only for users who may write salary data; anyone else creates a
 		// letter with no funding.
 		if (_userService.User.CanWrite("Salary Data")) {
-			foreach (var row in form.LetterFunding) {
+			foreach (var row in form.LetterFunding.Where(x => x.Action != "D")) {
 				var newFund = new LetterFunding {
 					Type = row.Type,
 					Amount = row.Amount,
@@ -148,7 +148,7 @@ public class LettersRepository : Repository {
 			}
 		}
 
-		foreach (var row in form.LetterAppointments) {
+		foreach (var row in form.LetterAppointments.Where(x => x.Action != "D")) {
 			var newAppt = new LetterAppointment {
 				LetterId = form.Id,
 				AcademicUnitId = row.AcademicUnitId,

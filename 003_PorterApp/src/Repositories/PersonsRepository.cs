@@ -205,9 +205,13 @@ namespace Porter.App.Repositories
         public async Task<CandidateViewModel> GetEditCandidateAsync(int applicantId)
         {
             var vm = new CandidateViewModel();
-            // GetApplicantAsync returns null for an unknown id, and the mapping and can.Person
-            // below then depend on it.
             var can = await GetApplicantAsync(applicantId);
+
+            // An unknown id throws a not-found error instead of failing on the null mapping below.
+            if (can == null)
+            {
+                throw new Exception($"Candidate record could not be found for Id [{applicantId}].");
+            }
 
             vm.Form = _mapper.Map<CandidateViewModel.Candidate>(can);
 
@@ -604,7 +608,7 @@ namespace Porter.App.Repositories
             if (form.OfferStatus != "Shortlisted")
             {
                 // Find existing or create new as required
-                var milestone = can.Person?.Milestones.FirstOrDefault(m => m.Id == form.Milestone?.Id || m.SearchId == can.SearchId);
+                var milestone = can.Person?.Milestones.FirstOrDefault(m => m.SearchId == can.SearchId);
 
                 if (milestone == null)
                 {
