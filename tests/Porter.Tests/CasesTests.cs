@@ -49,12 +49,14 @@ public class CasesTests(PorterApp app)
         finally { SeedLock.Release(); }
     }
 
-    private async Task<int> AddPersonAsync(string first, string last)
+    private async Task<int> AddPersonAsync(string first, string last, bool inChemistry = false)
     {
         await SeedAsync();
         using var scope = app.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<PorterDbContext>();
         var person = new Person { FirstName = first, LastName = last, PrefFirstName = first, PrefLastName = last, FullLegalName = $"{first} {last}", Gender = "Female", IsCurrent = true, ModifiedBy = "test", ModifiedOn = DateTime.Now };
+        if (inChemistry)
+            person.Appointments = [new Appointment { AcademicUnitId = chemistryId, IsCurrent = true, ApptType = "Primary", ApptStartDate = new DateTime(2020, 7, 1), AcademicRank = "AP", TrackType = "Tenure Track", TrackTypeCategory = "Ladder" }];
         db.Persons.Add(person);
         await db.SaveChangesAsync();
         return person.Id;
@@ -208,6 +210,19 @@ public class CasesTests(PorterApp app)
 
         var writer = await app.SignInAsync("usr003");
         Assert.Contains("AccessDenied", (await writer.GetAsync($"/Cases/UpdateCaseNextSteps?caseId={promotion}")).RequestMessage!.RequestUri!.ToString());
+    }
+
+    [Fact]
+    public async Task ImportVotesGoPastCasesThatHaveVotesAndTakeThePersonsDepartments()
+    {
+        var admin = await app.SignInAsync("usr001");
+        var personId = await AddPersonAsync("Ida", "Import", inChemistry: true);
+        var voted = await CreateCaseAsync(admin, personId, "AP", "AOPT");
+        var bare = await CreateCaseAsync(admin, personId, "AOPT", "PROF", nextStep: "Finished");
+        Read(db => db.Milestones.Where(m => m.CaseId == voted || m.CaseId == bare).ExecuteUpdate(s => s.SetProperty(m => m.InitiationYear, "2019-20")));
+
+        await admin.GetAsync("/Cases/CreateNewVotesForImport");
+        Assert.Equal(["Chemistry", "PSETAC", "JBPO", "Corporation"], Votes(bare).Select(v => v.VotingBody));
     }
 
     [Fact]

@@ -85,6 +85,24 @@ public class RetentionsTests(PorterApp app)
     }
 
     [Fact]
+    public async Task CreateOpenedByAMilestoneWithoutRetentionSavesOnThatMilestone()
+    {
+        var personId = await DepRetData.PersonAsync(app, "New", "Retainer");
+        var writer = await app.SignInAsync("usr005");
+        var departure = await writer.PostAsync("/Departures/Edit", Form(("Form.Id", "0"), ("Form.PersonId", personId.ToString()), ("Form.PersonName", "Retainer, New"),
+            ("Form.Type", "Resigned"), ("Form.InitiationDate", "2026-09-01"), ("Form.DepartureDate", "2027-06-30")));
+        var milestoneId = Regex.Match(await writer.GetStringAsync(departure.RequestMessage!.RequestUri!.ToString().Replace("View", "Edit")), "name=\"Form.MilestoneId\" value=\"(\\d+)\"").Groups[1].Value;
+
+        var page = await writer.GetStringAsync($"/Retentions/Edit/0?milestoneId={milestoneId}");
+        Assert.Contains("Create Retention", page);
+        Assert.Contains($"name=\"Form.MilestoneId\" value=\"{milestoneId}\"", page);
+        var saved = await writer.PostAsync("/Retentions/Edit", Form(("Form.Id", "0"), ("Form.MilestoneId", milestoneId), ("Form.PersonId", personId.ToString()),
+            ("Form.Status", "Active"), ("Form.StatusDate", "2026-12-01"), ("Form.InitiationDate", "2026-09-01")));
+        var id = int.Parse(Regex.Match(saved.RequestMessage!.RequestUri!.ToString(), "/Retentions/View/(\\d+)$").Groups[1].Value);
+        Assert.Equal(milestoneId, (await MilestoneIdAsync(writer, id)).ToString());
+    }
+
+    [Fact]
     public async Task SavingAsksForALetterOrForTheDepartureOfAnUnsuccessfulRetention()
     {
         var personId = await DepRetData.PersonAsync(app, "Let", "Retainer");

@@ -53,7 +53,7 @@ public class UsersTests(PorterApp app)
         Assert.Contains("newuser1", list);
 
         var id = System.Text.RegularExpressions.Regex.Match(list, "/Users/Deactivate/(\\d+)\"[^>]*>Deactivate</a>\\s*<a href=\"/Users/Emulate/newuser1\"").Groups[1].Value;
-        var edited = await admin.PostAsync("/Users/Edit", Form(("Id", id), ("Username", "newuser1"), ("Email", "new1@university.example"), ("FirstName", "Nia"), ("LastName", "Newer"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Writer")));
+        var edited = await admin.PostAsync("/Users/Edit", Form(("Id", id), ("Username", "NewUser2"), ("Email", "new1@university.example"), ("FirstName", "Nia"), ("LastName", "Newer"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Writer")));
         list = await edited.Content.ReadAsStringAsync();
         Assert.Contains("Newer, Nia", list);
         Assert.Contains("FAS Dean Writer", list);
@@ -63,6 +63,9 @@ public class UsersTests(PorterApp app)
         Assert.Contains($"/Users/Reactivate/{id}", list);
         list = await admin.GetStringAsync($"/Users/Reactivate/{id}");
         Assert.Contains("User Reactivated Successfully.", list);
+
+        var renamed = await app.SignInAsync("newuser2");
+        Assert.Contains("value=\"newuser2\"", await renamed.GetStringAsync("/Identity/Account/Manage"));
     }
 
     [Fact]

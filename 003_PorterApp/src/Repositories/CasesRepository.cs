@@ -1813,18 +1813,19 @@ namespace Porter.App.Repositories
         {
             // For each Case, but this does it for all cases without any votes
             var cases = await _db.Cases
-            .Include(c => c.Milestone.Person)
+            .Include(c => c.Milestone.Person.Appointments).ThenInclude(a => a.AcademicUnit)
             .Include(c => c.Votes).ThenInclude(c => c.AcademicUnit)
             .Where(c => caseId.HasValue && c.Id == caseId.Value || !caseId.HasValue && c.Milestone.InitiationYear == "2019-20")
             .ToListAsync();
 
             foreach (var cas in cases)
             {
-                // A case that already has votes ends the whole run, so the cases after it are not
-                // processed.
-                if (cas.Votes.Any()) { return; }// This case already has votes
+                // A case that already has votes is skipped; the cases after it are still processed.
+                if (cas.Votes.Any()) { continue; }// This case already has votes
 
-                var newDepts = cas.Votes.Where(v => v.VotingBodyType == "Department").Select(v => v.AcademicUnitId.Value).ToList();
+                // The case has no department votes yet, so its departments are the person's
+                // primary appointments.
+                var newDepts = cas.Milestone.Person.GetDepartmentIds()?.ToList() ?? new List<int>();
                 var newVotes = CreateNewVotes(cas.FASTAPSystem, cas.FromRank, cas.ToRank, cas.CaseType, departmentIds: newDepts);
 
                 foreach (var vote in newVotes)

@@ -134,7 +134,8 @@ namespace Porter.App.Repositories
 			await FillEditLookupValues(vm);
 
 			// An id of 0 means create. With a milestone id, the form is mapped from that
-			// milestone's Retention, which may be null. Otherwise defaults are used.
+			// milestone's Retention, or from a new one linked to the milestone. Otherwise defaults
+			// are used.
 			if (id == 0)
 			{
 				if (milestoneId != null && milestoneId != 0)
@@ -184,7 +185,7 @@ namespace Porter.App.Repositories
 			.Include(m => m.AfterInstitution)
 			.SingleAsync(m => m.Id == milestoneId);
 
-			var ret = _mapper.Map<RetentionData>(milestone.Retention);
+			var ret = _mapper.Map<RetentionData>(milestone.Retention ?? new Retention { Milestone = milestone, Priority = "Medium", StatusDate = DateTime.Now.GetDateOnly() });
 
 			return ret;
 		}
@@ -266,10 +267,15 @@ namespace Porter.App.Repositories
 
 			if (res.Errors.Any()) return res;
 
-			// If the id is not found, ret is null and ApplyRetentionValues will fail on it.
 			var ret = await _db.Retentions
 			.Include(r => r.Milestone.Letters)
 			.FirstOrDefaultAsync(r => r.Id == form.Id);
+
+			if (ret == null)
+			{
+				res.AddError("This retention no longer exists.");
+				return res;
+			}
 
 			ApplyRetentionValues(form, ret);
 

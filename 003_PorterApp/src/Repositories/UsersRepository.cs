@@ -174,9 +174,8 @@ public class UsersRepository : SecurityRepository
             {
                 await _userManager.RemoveLoginAsync(user, login.LoginProvider, login.ProviderKey);
             }
-            // The new login key uses vm.Username as typed and is not lower-cased like UserName
-            // below.
-            await _userManager.AddLoginAsync(user, new UserLoginInfo("CAS", vm.Username, "CAS"));
+            // The new login key is the lower-cased username, like UserName below and at creation.
+            await _userManager.AddLoginAsync(user, new UserLoginInfo("CAS", vm.Username.ToLower(), "CAS"));
         }
 
         user.UserName = vm.Username.ToLower();
@@ -195,18 +194,22 @@ public class UsersRepository : SecurityRepository
 
         if (!string.IsNullOrEmpty(vm.Role))
         {
-            await _userManager.AddToRoleAsync(user, vm.Role);
+            result = await _userManager.AddToRoleAsync(user, vm.Role);
+            if (result.Errors.Any())
+            {
+                return HandleIdentityErrors(result.Errors);
+            }
         }
 
         var response = new RepoResult();
-        // Each user claim is deleted and then re-added unless its value is "N". Only the last
-        // step's result is returned, so earlier errors are lost.
+        // Each user claim is deleted and then re-added unless its value is "N". The errors of
+        // every step are gathered into the returned result.
         foreach (var claim in vm.Claims.Where(c => !c.IsRoleClaim))
         {
-            response = await DeleteClaimAsync(user, claim.ClaimType);
+            response.Errors.AddRange((await DeleteClaimAsync(user, claim.ClaimType)).Errors);
             if (claim.Value != "N")
             {
-                response = await AddClaimAsync(user, claim.ClaimType, claim.Value);
+                response.Errors.AddRange((await AddClaimAsync(user, claim.ClaimType, claim.Value)).Errors);
             }
         }
 
