@@ -102,6 +102,9 @@ public class AdminTests(PorterApp app)
         Assert.Equal("The End Date field is required.", Errors(missingEnd));
         var overlap = await Assert.ThrowsAsync<Exception>(() => AuRole(writer, 0, ada.Id, math.Id, "Chair", "2099-01-01", "2099-12-31"));
         Assert.Contains("overlapping", overlap.Message);
+        // An open-ended role overlaps every later one; a unit that is gone fails to save.
+        Assert.Contains("overlapping", (await Assert.ThrowsAsync<Exception>(() => AuRole(writer, 0, alan.Id, math.Id, "Operations Manager", "2099-01-01", ""))).Message);
+        Assert.Contains("Database Error", (await Assert.ThrowsAsync<Exception>(() => AuRole(writer, 0, ada.Id, 999999, "Chair", "2098-07-01", "2099-06-30"))).Message);
 
         // Moving a role to a unit and role the person already holds is refused; otherwise it moves.
         await AuRole(writer, 0, alan.Id, hist.Id, "Chair", "2090-07-01", "2091-06-30");
@@ -141,6 +144,7 @@ public class AdminTests(PorterApp app)
         var alanRow = Members(c).Single(m => m.PersonId == alan.Id);
         await Post(writer, "/Admin/CommitteeMember", Member(alanRow.Id, 2096, alan.Id, c, "Member", "2096-07-01", "2096-12-31"));
         Assert.Equal(new DateTime(2096, 12, 31), Members(c).Single(m => m.PersonId == alan.Id).EndDate);
+        Assert.Contains("Database Error", Errors(await Post(writer, "/Admin/CommitteeMember", Member(alanRow.Id, 2096, alan.Id, 999999, "Member", "2096-07-01", "2096-12-31"))));
         Assert.True((await Post(writer, "/Admin/InitiateNewAcademicYear", ("type", "CommitteeMembers"))).GetProperty("success").GetBoolean());
         Assert.Equal(new DateTime(2098, 6, 30), Members(c).Single(m => m.PersonId == ada.Id).EndDate);
 
@@ -161,19 +165,26 @@ public class AdminTests(PorterApp app)
         var unit = Unit("IcPhysics");
         await AuRole(writer, 0, grace.Id, unit.Id, "Chair", "2080-07-01", "2081-06-30");
         await AuRole(writer, 0, grace.Id, unit.Id, "Chair", "2081-07-01", "2082-06-30");
-        await AuRole(writer, 0, grace.Id, unit.Id, "Chair", "2084-07-01", "2085-06-30");
+        var later = await AuRole(writer, 0, grace.Id, unit.Id, "Chair", "2084-07-01", "2085-06-30");
+        // A role widened over a later one keeps its own end when merged.
+        await AuRole(writer, 0, grace.Id, unit.Id, "Chair", "2087-07-01", "2088-06-30");
+        await AuRole(writer, later, grace.Id, unit.Id, "Chair", "2084-07-01", "2090-06-30");
 
         var cell = $"<td>{grace.Id}</td>\n                <td>{unit.Id}</td>";
-        Assert.Equal(3, (await dev.GetStringAsync("/Admin/AcademicUnitRolesIntegrityCheck")).Split(cell).Length - 1);
+        Assert.Equal(4, (await dev.GetStringAsync("/Admin/AcademicUnitRolesIntegrityCheck")).Split(cell).Length - 1);
         var merged = await (await dev.PostAsync("/Admin/AcademicUnitRolesIntegrityCheck", Form(("id", "0")))).Content.ReadAsStringAsync();
         Assert.Equal(2, merged.Split(cell).Length - 1);
         Assert.Contains("07/01/2080</td>\n                <td>06/30/2082", merged);
+        Assert.Contains("07/01/2084</td>\n                <td>06/30/2090", merged);
 
         var committee = Committee("Ic Tenure");
         await Post(writer, "/Admin/CommitteeMember", Member(0, 2080, grace.Id, committee.Id, "Member", "2080-07-01", "2081-06-30"));
         await Post(writer, "/Admin/CommitteeMember", Member(0, 2083, grace.Id, committee.Id, "Member", "2083-07-01", "2084-06-30"));
+        Add(new CommitteeMember { PersonId = grace.Id, CommitteeId = committee.Id, Role = "Member", StartDate = new DateTime(2086, 7, 1), EndDate = new DateTime(2090, 6, 30) });
+        Add(new CommitteeMember { PersonId = grace.Id, CommitteeId = committee.Id, Role = "Member", StartDate = new DateTime(2087, 7, 1), EndDate = new DateTime(2088, 6, 30) });
         var members = await (await dev.PostAsync("/Admin/CommitteeMembersIntegrityCheck", Form(("id", "0")))).Content.ReadAsStringAsync();
-        Assert.Equal(2, members.Split($"<td>{grace.Id}</td>\n                <td>{committee.Id}</td>").Length - 1);
+        Assert.Equal(3, members.Split($"<td>{grace.Id}</td>\n                <td>{committee.Id}</td>").Length - 1);
+        Assert.Equal(new DateTime(2090, 6, 30), Members(committee.Id).Last().EndDate);
 
         Assert.Contains("AccessDenied", (await writer.GetAsync("/Admin/CommitteeMembersIntegrityCheck")).RequestMessage!.RequestUri!.ToString());
     }

@@ -56,6 +56,7 @@ public class ReportsTests(PorterApp app)
         econ.AcademicUnitRoles.Add(new() { Person = ada, Role = "Chair", StartDate = new DateTime(2020, 7, 1), EndDate = new DateTime(2030, 6, 30) });
         econ.AcademicUnitRoles.Add(new() { Person = bo, Role = "Chair", StartDate = new DateTime(2021, 7, 1) });
         econ.AcademicUnitRoles.Add(new() { Person = cy, Role = "Operations Manager", StartDate = new DateTime(2021, 7, 1) });
+        econ.AcademicUnitRoles.Add(new() { Person = di, Role = "Operations Manager", StartDate = new DateTime(2022, 7, 1) });
         ada.CommitteeMembers.Add(new() { Committee = new() { Name = "Rpt Planning" }, Role = "Member", StartDate = new DateTime(2023, 7, 1) });
 
         var s1 = new Search { Status = "Approved", FASSearchId = 501, IFPositionId = 6001, Level = "Tenure Track", FieldOfSpecialization = "Labor" };
@@ -63,6 +64,11 @@ public class ReportsTests(PorterApp app)
         var s2 = new Search { Status = "Accepting Applications", FASSearchId = 502, IFPositionId = 7777, Level = "Tenured", FieldOfSpecialization = "Optics" };
         s2.SearchesAcademicUnits.Add(new() { AcademicUnit = phys, IsPrimary = true });
         s2.SearchApprovals.Add(new() { SubmissionType = "Initial Search Materials", SubmissionDate = now.AddDays(-3) });
+        // 503 waits for its inclusive search discussion (Search Flow section 6).
+        var s3 = new Search { Status = "Approved", FASSearchId = 503, Level = "Tenure Track", FieldOfSpecialization = "Trade" };
+        s3.SearchesAcademicUnits.Add(new() { AcademicUnit = econ, IsPrimary = true });
+        s3.SearchApprovals.Add(new() { SubmissionType = "Initial Search Materials", SubmissionDate = now.AddDays(-9), ResponseDate = now.AddDays(-8) });
+        s3.SearchApprovals.Add(new() { SubmissionType = "Inclusive Search Discussion" });
 
         // Eve is a candidate matching two Workday persons by name; Gus matches by the position id.
         var eve = P("Eve", "Fox", false);
@@ -75,7 +81,7 @@ public class ReportsTests(PorterApp app)
         var gusWd = P("Gustav", "Hale", true); gusWd.WDIFPositionId = 7777;
 
         db.Persons.AddRange(ada, bo, cy, di, eve, eveWd1, eveWd2, gus, gusWd);
-        db.Searches.AddRange(s1, s2);
+        db.Searches.AddRange(s1, s2, s3);
         // The model's strings are required columns; what a test does not set is stored empty.
         db.ChangeTracker.DetectChanges();
         foreach (var p in db.ChangeTracker.Entries().SelectMany(e => e.Properties))
@@ -124,6 +130,15 @@ public class ReportsTests(PorterApp app)
     }
 
     [Fact]
+    public async Task SearchFlowCountsTheRowsOfEverySection()
+    {
+        await SeedAsync();
+        var page = await (await app.SignInAsync("usr008")).GetStringAsync("/Reports/Validation/SearchFlow");
+        Assert.Contains(">503<", page.Split("6. Inclusive Search Discussion Needed")[1]);
+        Assert.Contains($"&middot; {Regex.Matches(page, "/Searches/Detail/").Count} row(s)", page);
+    }
+
+    [Fact]
     public async Task CasesAndVotesShowsThePostedYear()
     {
         await SeedAsync();
@@ -147,12 +162,13 @@ public class ReportsTests(PorterApp app)
         Assert.Equal("AU Roles Contact Information Export 2024-01-15.xlsx", file.Content.Headers.ContentDisposition!.FileName!.Trim('"'));
         using var book = new XLWorkbook(await file.Content.ReadAsStreamAsync());
         var rows = book.Worksheet(1).RowsUsed().Select(r => r.Cells(1, 15).Select(c => c.GetString()).ToArray()).ToList();
+        Assert.Equal(book.Worksheet(1).Tables.Single().RowCount(), rows.Count);   // no blank rows
         Assert.Equal("Chair", rows[0][6]);
         var econ = rows.Where(r => r[1] == "Rpt Economics").ToList();
-        // Two chairs sorted by last name; the operations manager shares the first row.
+        // Two chairs and two operations managers, each sorted by last name, share two rows.
         Assert.Equal(2, econ.Count);
         Assert.Equal(("Bo Chen", "Cy Diaz", "ada@example.edu"), (econ[0][6], econ[0][11], econ[1][7]));
-        Assert.Equal("", econ[1][11]);
+        Assert.Equal("Di Evans", econ[1][11]);
     }
 
     [Fact]
@@ -168,9 +184,10 @@ public class ReportsTests(PorterApp app)
         var file = await dev.GetAsync("/Reports/CurrentExport");
         using var book = new XLWorkbook(await file.Content.ReadAsStreamAsync());
         var chairs = book.Worksheet("Social Science Chairs").RowsUsed().Select(r => r.Cell(1).GetString() + "|" + r.Cell(5).GetString() + "|" + r.Cell(6).GetString()).ToList();
-        // Only roles with an end date on or after 7/1/2010 are read, so the open-ended chair is left out.
-        Assert.Equal(2, chairs.Count);
-        Assert.Matches("^Lovelace, Ada.*\\|RECON\\|Chair$", chairs[1]);
+        // Roles ending on or after 7/1/2010 are read, and the open-ended chair is still serving.
+        Assert.Equal(3, chairs.Count);
+        Assert.Matches("^Chen, Bo.*\\|RECON\\|Chair$", chairs[1]);
+        Assert.Matches("^Lovelace, Ada.*\\|RECON\\|Chair$", chairs[2]);
         var committees = book.Worksheet("Social Science Committees").RowsUsed().Select(r => r.Cell(1).GetString() + "|" + r.Cell(5).GetString()).ToList();
         Assert.Equal(2, committees.Count);
         Assert.Matches("^Lovelace, Ada.*\\|Rpt Planning$", committees[1]);
@@ -196,7 +213,9 @@ public class ReportsTests(PorterApp app)
         Assert.Contains($"data-can-id=\"{s.EveId}\" data-wd-id=\"{s.EveWd2}\">Un-Ignore</button>", page);
 
         var empty = await admin.PostAsync("/Reports/WorkdayCandidateMerge", Form(("CandidatesToMerge", ""), ("__RequestVerificationToken", Token(page))));
-        Assert.Contains("The CandidatesToMerge field is required.", await empty.Content.ReadAsStringAsync());
+        var emptyHtml = await empty.Content.ReadAsStringAsync();
+        Assert.Contains("The CandidatesToMerge field is required.", emptyHtml);
+        Assert.DoesNotContain("successfully merged", emptyHtml);
 
         // Gus is merged; the second pair names a candidate that does not exist and fails alone.
         var merged = await admin.PostAsync("/Reports/WorkdayCandidateMerge", Form(("CandidatesToMerge", $"[{s.GusId}:{s.GusWd}][999999:{s.EveWd1}]"), ("__RequestVerificationToken", Token(page))));

@@ -70,7 +70,7 @@ namespace Porter.App.Controllers
                 // Added as a Success message even on errors, because some rows may still have
                 // merged.
                 vm.AddMessage(MessageType.Success, "Despite the errors listed below, some Candidates may have been successfully merged. The table below has been updated to reflect this.");
-            } else
+            } else if (ModelState.IsValid)
             {
                 vm.AddMessage(MessageType.Success, "Candidates successfully merged into Workday People.");
             }

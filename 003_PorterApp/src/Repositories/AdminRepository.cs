@@ -124,6 +124,7 @@ namespace Porter.App.Repositories
             var vm = new AURoleCommMembersIntegrityViewModel<AcademicUnitRole>();
 
             var roles = await _db.AcademicUnitRoles
+                .AsNoTracking()
                 .ToListAsync();
 
             // Rows are flagged when a person holds the same role in the same unit two or more
@@ -168,13 +169,17 @@ namespace Porter.App.Repositories
                             if (previousRole != null)
                             {
                                 // Same merge rule as the committee member cleanup. The later role
-                                // inherits the earlier start date and the earlier row is removed,
-                                // so a chain of three adjacent rows collapses into the last one. A
-                                // null EndDate on the earlier row compares false, so it is never
-                                // merged forward.
+                                // inherits the earlier start date, and the earlier end date when that
+                                // is later, and the earlier row is removed, so a chain of three
+                                // adjacent rows collapses into the last one. A null EndDate on the
+                                // earlier row compares false, so it is never merged forward.
                                 if (previousRole.EndDate >= nrRole.StartDate.Value.AddDays(-1))
                                 {
                                     nrRole.StartDate = previousRole.StartDate;
+                                    if (previousRole.EndDate > nrRole.EndDate)
+                                    {
+                                        nrRole.EndDate = previousRole.EndDate;
+                                    }
                                     _db.AcademicUnitRoles.Remove(previousRole);
                                 }
                             }
@@ -330,8 +335,8 @@ namespace Porter.App.Repositories
             // Insert
             if (role.AcademicUnitRoleId == 0)
             {
-                // Check for overlap
-                if (existingRoles.Any(r => r.EndDate >= role.StartDate && r.StartDate <= role.EndDate))
+                // Check for overlap; a missing End Date is open-ended
+                if (existingRoles.Any(r => (!r.EndDate.HasValue || r.EndDate >= role.StartDate) && (!role.EndDate.HasValue || r.StartDate <= role.EndDate)))
                 {
                     role.AddError("This person already has an overlapping Academic Unit Role for this period.");
                     return role;
@@ -349,7 +354,12 @@ namespace Porter.App.Repositories
                 };
                 _db.AcademicUnitRoles.Add(dbRole);
 
-                await UpdateDbAsync();
+                var repoResult = await UpdateDbAsync();
+                if (repoResult.Errors.Any())
+                {
+                    repoResult.Errors.ForEach(e => role.AddError(e.FieldName, e.FieldError));
+                    return role;
+                }
 
                 role.AcademicUnitRoleId = dbRole.Id;
 
@@ -398,7 +408,12 @@ namespace Porter.App.Repositories
 
             dbRole.ModifiedOn = DateTime.Now;
             dbRole.ModifiedBy = _userService.User.Identity.Name;
-            await UpdateDbAsync();
+            var updateResult = await UpdateDbAsync();
+            if (updateResult.Errors.Any())
+            {
+                updateResult.Errors.ForEach(e => role.AddError(e.FieldName, e.FieldError));
+                return role;
+            }
 
             dbRole = await _db.AcademicUnitRoles
                 .Include(aur => aur.Person.Appointments)
@@ -433,6 +448,7 @@ namespace Porter.App.Repositories
             var vm = new AURoleCommMembersIntegrityViewModel<CommitteeMember>();
 
             var roles = await _db.CommitteeMembers
+                .AsNoTracking()
                 .ToListAsync();
 
             foreach (var auRoleGrouping in roles.OrderBy(x => x.PersonId).ThenBy(x => x.CommitteeId).ThenBy(x => x.Role).GroupBy(x => new { x.PersonId, x.CommitteeId, x.Role }).ToList())
@@ -474,12 +490,16 @@ namespace Porter.App.Repositories
                                 // Within one person/committee/role group, sorted by start then end
                                 // date: a row that overlaps the next one, or ends the day before
                                 // it starts, is folded into it. The later row takes the earlier
-                                // start date and the earlier row is deleted. Example:
-                                // 2023-07-01..2024-06-30 followed by 2024-07-01..2025-06-30 leaves
-                                // one row, 2023-07-01..2025-06-30.
+                                // start date, and the earlier end date when that is later, and the
+                                // earlier row is deleted. Example: 2023-07-01..2024-06-30 followed
+                                // by 2024-07-01..2025-06-30 leaves one row, 2023-07-01..2025-06-30.
                                 if (previousRole.EndDate >= nrRole.StartDate.Value.AddDays(-1))
                                 {
                                     nrRole.StartDate = previousRole.StartDate;
+                                    if (previousRole.EndDate > nrRole.EndDate)
+                                    {
+                                        nrRole.EndDate = previousRole.EndDate;
+                                    }
                                     _db.CommitteeMembers.Remove(previousRole);
                                 }
                             }
@@ -661,6 +681,11 @@ namespace Porter.App.Repositories
                 // The merged-into row keeps its original ModifiedBy/ModifiedOn, because only a
                 // brand-new row gets stamped with the current user.
                 var repoResult = await UpdateDbAsync();
+                if (repoResult.Errors.Any())
+                {
+                    repoResult.Errors.ForEach(e => member.AddError(e.FieldName, e.FieldError));
+                    return member;
+                }
 
                 // CommitteeMemberId is still 0 only when a new row was added. After the save it
                 // carries the generated key, which is used to reload the full record.
@@ -798,7 +823,12 @@ namespace Porter.App.Repositories
 
             }
 
-            await UpdateDbAsync();
+            var updateResult = await UpdateDbAsync();
+            if (updateResult.Errors.Any())
+            {
+                updateResult.Errors.ForEach(e => member.AddError(e.FieldName, e.FieldError));
+                return member;
+            }
 
             if (member.CommitteeMemberId == 0)
             {
@@ -911,8 +941,8 @@ namespace Porter.App.Repositories
             var allSearchesToImport = await _db.ImportSearches.ToListAsync();
 
             // Only the newest import batch, by exact CreatedOn, is shown. An empty ImportSearches
-            // table makes Max throw.
-            vm.LatestDate = allSearchesToImport.Max(x => x.CreatedOn);
+            // table gives DateTime.MinValue and no rows.
+            vm.LatestDate = allSearchesToImport.Select(x => x.CreatedOn).DefaultIfEmpty().Max();
 
             var rows = _mapper.Map<IEnumerable<ValidateSearchCommitteeMembersViewModel.SearchRow>>(allSearchesToImport.Where(x => x.CreatedOn == vm.LatestDate));
 
@@ -1264,7 +1294,11 @@ namespace Porter.App.Repositories
         {
             var dbLookup = await _db.LookupValues.FirstOrDefaultAsync(l => l.Id == id);
 
-            // An unknown id gives a null entity to Remove.
+            if (dbLookup == null)
+            {
+                return new RepoResult("Could not find that ID in the database.");
+            }
+
             _db.LookupValues.Remove(dbLookup);
 
             var questionsResult = await UpdateDbAsync();

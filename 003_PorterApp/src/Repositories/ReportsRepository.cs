@@ -312,9 +312,7 @@ public class ReportsRepository : Repository
 
         watch.Stop();
         vm.FasDivisionNameSelects = await GetFASDivisionSelectsAsync();
-        // ReportRows6 is not included in this total, so the reported count covers only sections 1
-        // to 5.
-        FillReportData(vm, watch, vm.ReportRows1.Count + vm.ReportRows2.Count + vm.ReportRows3.Count + vm.ReportRows4.Count + vm.ReportRows5.Count);
+        FillReportData(vm, watch, vm.ReportRows1.Count + vm.ReportRows2.Count + vm.ReportRows3.Count + vm.ReportRows4.Count + vm.ReportRows5.Count + vm.ReportRows6.Count);
 
         return vm;
     }
@@ -645,9 +643,9 @@ public class ReportsRepository : Repository
         dtAdmins.Columns.Add("Lead Administrator's Email");
 
         // Each unit starts with one row. The first holder of each role fills that row; a second
-        // holder of the same role adds another row. Each role change resets to row 0, so, for
-        // example, two Chairs followed by one Operations Manager give row 0 with Chair 1 and the
-        // manager, and row 1 with Chair 2.
+        // holder of the same role goes on the next row, added if missing. Each role change resets
+        // to row 0, so, for example, two Chairs followed by one Operations Manager give row 0 with
+        // Chair 1 and the manager, and row 1 with Chair 2.
         foreach (var div in data.Select(i => i.AcademicUnit.FASDivisionName).Distinct())
         {
             foreach (var au in data.Where(i => i.AcademicUnit.FASDivisionName == div).Select(i => i.AcademicUnit).Distinct())
@@ -674,10 +672,13 @@ public class ReportsRepository : Repository
                     else
                     {
                         rowNum++;
-                        dr.Add(dtAdmins.NewRow());
-                        dr[rowNum][0] = au.FASDivisionCodeOrName;
-                        dr[rowNum][1] = au.AcademicUnitName;
-                        dr[rowNum][2] = au.Code;
+                        if (rowNum == dr.Count)
+                        {
+                            dr.Add(dtAdmins.NewRow());
+                            dr[rowNum][0] = au.FASDivisionCodeOrName;
+                            dr[rowNum][1] = au.AcademicUnitName;
+                            dr[rowNum][2] = au.Code;
+                        }
                     }
 
                     switch (acr.Role)
@@ -726,7 +727,7 @@ public class ReportsRepository : Repository
             .Include(aur => aur.Person.Appointments)
             .ThenInclude(x => x.AcademicUnit)
             .Where(aur => aur.AcademicUnit.PrimaryDivision == "Social Science")
-            .Where(aur => aur.EndDate >= new DateTime(2010, 7, 1))
+            .Where(aur => aur.EndDate == null || aur.EndDate >= new DateTime(2010, 7, 1))
             .Where(aur => new[] { "Acting Chair", "Chair" }.Contains(aur.Role))
             .OrderBy(aur => aur.Person.PrefLastName).ThenBy(aur => aur.Person.PrefFirstName)
             .ToListAsync();
