@@ -199,6 +199,8 @@ public class AdminTests(PorterApp app)
         var empty = await admin.PostAsync("/Admin/EditLookup", Form(("Id", "0"), ("Type", "RetentionPriority"), ("Name", "")));
         Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);
         Assert.Contains("Database Error", await empty.Content.ReadAsStringAsync());
+        var invalid = await admin.PostAsync("/Admin/EditLookup", Form(("Id", "0"), ("Type", "RetentionPriority"), ("Name", "Invalid"), ("SortOrder", "x")));
+        Assert.Equal(HttpStatusCode.BadRequest, invalid.StatusCode);
 
         var page = await admin.GetStringAsync(list);
         var id = Regex.Match(page, "name=\"Id\" value=\"(\\d+)\" /><input type=\"hidden\" name=\"Type\" value=\"RetentionPriority\" /><input name=\"Name\" value=\"Low\"").Groups[1].Value;
@@ -206,6 +208,7 @@ public class AdminTests(PorterApp app)
         page = await admin.GetStringAsync(list);
         Assert.Contains("value=\"High\"", page);
         Assert.Contains("value=\"Lowest\"", page);
+        Assert.DoesNotContain("value=\"Invalid\"", page);
         Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/Admin/DeleteLookup", Form(("id", id)))).StatusCode);
         Assert.DoesNotContain("value=\"Lowest\"", await admin.GetStringAsync(list));
 
@@ -271,6 +274,8 @@ public class AdminTests(PorterApp app)
         Assert.DoesNotContain("admin test start", errors);
         Assert.Contains("admin test import", await dev.GetStringAsync("/Admin/Logs?Filters.ReallyExists=true&Filters.LogType=ImportLog"));
 
+        var reader = await (await app.SignInAsync("usr007")).PostAsync("/Api/DeleteLogEntry", Form(("logType", "AppLog"), ("id", errorId)));
+        Assert.Contains("AccessDenied", reader.RequestMessage!.RequestUri!.ToString());
         Assert.True((await Post(dev, "/Api/DeleteLogEntry", ("logType", "AppLog"), ("id", errorId))).GetProperty("success").GetBoolean());
         Assert.False((await Post(dev, "/Api/DeleteLogEntry", ("logType", "AppLog"), ("id", errorId))).GetProperty("success").GetBoolean());
         Assert.DoesNotContain($"data-id=\"{errorId}\"", await dev.GetStringAsync("/Admin/Logs"));

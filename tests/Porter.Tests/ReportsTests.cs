@@ -209,6 +209,8 @@ public class ReportsTests(PorterApp app)
             var ignored = await admin.PostAsync("/api/WorkdayCandidateMergeIgnore", Form(("candidatePersonId", s.EveId.ToString()), ("workdayPersonId", s.EveWd2.ToString()), ("action", action)));
             Assert.Equal("true", await ignored.Content.ReadAsStringAsync());
         }
+        var reader = await (await app.SignInAsync("usr007")).PostAsync("/api/WorkdayCandidateMergeIgnore", Form(("candidatePersonId", s.EveId.ToString()), ("workdayPersonId", s.EveWd2.ToString()), ("action", "unignore")));
+        Assert.Contains("AccessDenied", reader.RequestMessage!.RequestUri!.ToString());
         page = await admin.GetStringAsync("/Reports/WorkdayCandidateMerge");
         Assert.Contains($"data-can-id=\"{s.EveId}\" data-wd-id=\"{s.EveWd2}\">Un-Ignore</button>", page);
 
