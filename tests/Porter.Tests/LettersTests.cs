@@ -93,6 +93,7 @@ public class LettersTests(PorterApp app)
         var milId = await CreateOfferAsync(writer, personId, searchId);
         var mil = await DbAsync(db => db.Milestones.SingleAsync(m => m.Id == milId));
         Assert.Equal(("Drafting Offer", searchId, "usr003"), (mil.OfferStatus, mil.SearchId, mil.ModifiedBy));
+        Assert.Equal("Drafting Offer", await DbAsync(db => db.Searches.Where(s => s.Id == searchId).Select(s => s.Status).SingleAsync()));
 
         var (otherPerson, otherSearch) = await PersonAndSearchAsync();
         var offerOut = await writer.PostAsync("/Letters/CreateOffer", Form(("Form.PersonId", $"{otherPerson}"), ("Form.SearchId", $"{otherSearch}"), ("Form.OfferStatus", "Offer Out")));

@@ -71,6 +71,8 @@ public class UsersTests(PorterApp app)
         list = await (await admin.PostAsync($"/Users/Reactivate/{id}", Form(("__RequestVerificationToken", Token(list))))).Content.ReadAsStringAsync();
         Assert.Contains("User Reactivated Successfully.", list);
 
+        var taken = await admin.PostAsync("/Users/Edit", Form(("Id", id), ("Username", "usr008"), ("Email", "new1@university.example"), ("FirstName", "Nia"), ("LastName", "Newer"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Writer")));
+        Assert.Contains("is already taken", await taken.Content.ReadAsStringAsync());
         var renamed = await app.SignInAsync("newuser2");
         Assert.Contains("value=\"newuser2\"", await renamed.GetStringAsync("/Identity/Account/Manage"));
     }

@@ -507,7 +507,8 @@ public class LettersRepository : Repository {
 			OfferStatus = form.OfferStatus,
 			ModifiedBy = modBy,
 			ModifiedOn = DateTime.Now,
-			SearchId = form.SearchId
+			SearchId = form.SearchId,
+			Search = form.SearchId.HasValue ? await _db.Searches.FindAsync(form.SearchId.Value) : null
 		};
 
 		_db.Milestones.Add(mil);

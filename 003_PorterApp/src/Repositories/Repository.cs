@@ -221,10 +221,10 @@ namespace Porter.App.Repositories
             {
                 var dbSearch = await _db.Searches.Include(x => x.Milestones).FirstOrDefaultAsync(x => x.Id == mil.Search.Id);
                 // This counts the milestones on the search that are not declined, plus one when the
-                // milestone is new (Id 0) and not yet in the database. For example, a search with
-                // one saved, undeclined milestone and a new one gives 2, which leads to "Multiple
+                // milestone is new (Id 0) and not yet among them. For example, a search with one
+                // saved, undeclined milestone and a new one gives 2, which leads to "Multiple
                 // Offers".
-                int nonDeclinedOffersCount = (dbSearch?.Milestones?.Count(x => x.OfferStatus != "Offer Declined") ?? 0) + (mil.Id == 0 ? 1 : 0);
+                int nonDeclinedOffersCount = (dbSearch?.Milestones?.Count(x => x.OfferStatus != "Offer Declined") ?? 0) + (mil.Id == 0 && dbSearch?.Milestones?.Contains(mil) != true ? 1 : 0);
                 if (nonDeclinedOffersCount == 1 && new[] { "Case Under Review", "Pending FSQ", "Drafting Offer", "Offer Out", "Offer Accepted", "Offer Declined" }.Contains(newOfferStatus))
                 {
                     // Only these decision statuses are copied to the search. "Shortlisted" and the

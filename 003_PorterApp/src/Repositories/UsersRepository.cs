@@ -170,6 +170,14 @@ public class UsersRepository : SecurityRepository
         // also replaces the logins.
         if (user.UserName != vm.Username)
         {
+            // A name that another user holds is refused before the logins are replaced, so the
+            // user keeps the login it has.
+            var holder = await _userManager.FindByNameAsync(vm.Username);
+            if (holder != null && holder.Id != user.Id)
+            {
+                return HandleIdentityErrors(new[] { _userManager.ErrorDescriber.DuplicateUserName(vm.Username) });
+            }
+
             foreach(var login in await _userManager.GetLoginsAsync(user))
             {
                 await _userManager.RemoveLoginAsync(user, login.LoginProvider, login.ProviderKey);
