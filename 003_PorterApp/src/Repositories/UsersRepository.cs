@@ -214,10 +214,10 @@ public class UsersRepository : SecurityRepository
         // every step are gathered into the returned result.
         foreach (var claim in vm.Claims.Where(c => !c.IsRoleClaim))
         {
-            response.Errors.AddRange((await DeleteClaimAsync(user, claim.ClaimType)).Errors);
+            response.AddErrors((await DeleteClaimAsync(user, claim.ClaimType)).Errors);
             if (claim.Value != "N")
             {
-                response.Errors.AddRange((await AddClaimAsync(user, claim.ClaimType, claim.Value)).Errors);
+                response.AddErrors((await AddClaimAsync(user, claim.ClaimType, claim.Value)).Errors);
             }
         }
 
