@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using static Porter.Tests.PorterApp;
 
 namespace Porter.Tests;
@@ -58,17 +59,17 @@ public class UsersTests(PorterApp app)
         Assert.Contains("User Created.", list);
         Assert.Contains("newuser1", list);
 
-        var id = System.Text.RegularExpressions.Regex.Match(list, "/Users/Deactivate/(\\d+)\"[^<]*<button[^>]*>Deactivate</button></form>\\s*<a href=\"/Users/Emulate/newuser1\"").Groups[1].Value;
+        var id = Regex.Match(list, "/Users/Deactivate/(\\d+)\"[^>]*>(?:(?!</form>).)*</form>\\s*<a href=\"/Users/Emulate/newuser1\"").Groups[1].Value;
         var edited = await admin.PostAsync("/Users/Edit", Form(("Id", id), ("Username", "NewUser2"), ("Email", "new1@university.example"), ("FirstName", "Nia"), ("LastName", "Newer"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Writer")));
         list = await edited.Content.ReadAsStringAsync();
         Assert.Contains("Newer, Nia", list);
         Assert.Contains("FAS Dean Writer", list);
 
         Assert.Equal(HttpStatusCode.MethodNotAllowed, (await admin.GetAsync($"/Users/Deactivate/{id}")).StatusCode);
-        list = await (await admin.PostAsync($"/Users/Deactivate/{id}", Form(("__RequestVerificationToken", Token(list))))).Content.ReadAsStringAsync();
+        list = await (await admin.PostAsync($"/Users/Deactivate/{id}", FormFields(list, $"/Users/Deactivate/{id}"))).Content.ReadAsStringAsync();
         Assert.Contains("User Deactivated Successfully.", list);
         Assert.Contains($"/Users/Reactivate/{id}", list);
-        list = await (await admin.PostAsync($"/Users/Reactivate/{id}", Form(("__RequestVerificationToken", Token(list))))).Content.ReadAsStringAsync();
+        list = await (await admin.PostAsync($"/Users/Reactivate/{id}", FormFields(list, $"/Users/Reactivate/{id}"))).Content.ReadAsStringAsync();
         Assert.Contains("User Reactivated Successfully.", list);
 
         var taken = await admin.PostAsync("/Users/Edit", Form(("Id", id), ("Username", "usr008"), ("Email", "new1@university.example"), ("FirstName", "Nia"), ("LastName", "Newer"), ("DefaultHomepage", "FAS"), ("Role", "FAS Dean Writer")));
@@ -107,4 +108,11 @@ public class UsersTests(PorterApp app)
 
         Assert.Contains("HTTP 500", await client.GetStringAsync("/Error/500"));
     }
+
+    /// <summary>
+    /// The fields that a browser posts with the page's form for this action: its hidden inputs.
+    /// </summary>
+    private static FormUrlEncodedContent FormFields(string html, string action) =>
+        Form(Regex.Matches(Regex.Match(html, $"<form[^>]*action=\"{action}\"[^>]*>(.*?)</form>").Groups[1].Value, "<input name=\"([^\"]*)\" type=\"hidden\" value=\"([^\"]*)\"")
+            .Select(m => (m.Groups[1].Value, m.Groups[2].Value)).ToArray());
 }
