@@ -18,7 +18,7 @@ cleanup() { [ -n "$stub_pid" ] && kill "$stub_pid" 2>/dev/null; rm -rf "$WORK"; 
 trap cleanup EXIT
 
 command -v mono >/dev/null || { echo "mono is not installed"; exit 1; }
-dotnet build "$ROOT/004_PorterDataImporter/Porter.DataImporter.csproj" -c "$CONF" -v q -nologo >"$WORK/build.log" 2>&1 &&
+dotnet build "$ROOT/Porter.DataImporter/Porter.DataImporter.csproj" -c "$CONF" -v q -nologo >"$WORK/build.log" 2>&1 &&
 dotnet build "$ROOT/stubs/WorkdayReports/WorkdayReports.csproj" -c "$CONF" -v q -nologo >>"$WORK/build.log" 2>&1 ||
   { cat "$WORK/build.log"; echo "build failed"; exit 1; }
 
@@ -29,7 +29,7 @@ grep -q 'Now listening on' "$WORK/stub.log" || { cat "$WORK/stub.log"; echo "sta
 
 # Two copies of the program: the unattended one with TestMode=false, the menu one as configured.
 for mode in unattended menu; do
-  cp -r "$ROOT/004_PorterDataImporter/bin/$CONF/net48" "$WORK/$mode"
+  cp -r "$ROOT/Porter.DataImporter/bin/$CONF/net48" "$WORK/$mode"
   rm -rf "$WORK/$mode/logs"
 done
 sed -i 's|key="TestMode" value="true"|key="TestMode" value="false"|' "$WORK/unattended/Porter.DataImporter.exe.config"
