@@ -49,8 +49,7 @@ namespace Porter.Data.Extensions
         public static int? GetFallOfYear(this string academicYear)
         {
             if (!rxAcademicYear.IsMatch(academicYear)) return null;
-            int year = int.Parse(academicYear.Substring(0, 4));
-            return year;
+            return int.Parse(academicYear.Substring(0, 4));
         }
 
         public static string GetInitiationYear(this DateTime date)
@@ -78,8 +77,7 @@ namespace Porter.Data.Extensions
         public static string GetAcademicYear(this DateTime? date)
         {
             if (!date.HasValue) return null;
-            int fallOfYear = date.Value.GetFallOfYear();
-            return fallOfYear.GetAcademicYear();
+            return date.Value.GetFallOfYear().GetAcademicYear();
         }
 
         public static DateTime? GetDateOnly(this DateTime? date)
