@@ -599,8 +599,7 @@ public static class ModelExtensions
     
     public static string GetAcademicYearForOffer(this Milestone mil)
     {
-        var stfor = mil.GetAcademicFallOfYearForOffer();
-        return stfor?.GetAcademicYear();
+        return mil.GetAcademicFallOfYearForOffer()?.GetAcademicYear();
     }
     
     public static string GetBeforeInstitutionName(this Milestone mil)
@@ -875,8 +874,7 @@ public static class ModelExtensions
 
     public static string GetTacDisplay(this Case cas)
     {
-        var delim = "; ";
-        return string.Join(delim,
+        return string.Join("; ",
             cas.Votes.Where(x => x.VotingBodyType == "TAC")?.Select(x => x.VotingBody).Distinct());
     }
     
