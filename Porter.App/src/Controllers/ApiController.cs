@@ -221,8 +221,7 @@ namespace Porter.App.Controllers
             var json = new JsonBase { Success = true };
             try
             {
-                var id = await _repo.AddInclusiveSearchDiscussionDateAsync(vm.PersonId, vm.MyDate);
-                json.Id = id;
+                json.Id = await _repo.AddInclusiveSearchDiscussionDateAsync(vm.PersonId, vm.MyDate);
             }
             catch (Exception e)
             {

@@ -8,7 +8,6 @@ using Porter.App.ViewModels.Home;
 using Porter.App.Models.Security;
 using Microsoft.AspNetCore.Identity;
 using Porter.App.Services;
-using System.Security.Claims;
 
 namespace Porter.App.Controllers
 {
@@ -34,8 +33,7 @@ namespace Porter.App.Controllers
 
         public async Task<IActionResult> Index(Message message)
         {
-            ClaimsPrincipal data = _userService.User;
-            var user = await _userManager.GetUserAsync(data);
+            var user = await _userManager.GetUserAsync(_userService.User);
             // A message with text is passed along as route values (MessageType, MessageText,
             // Title) so the target dashboard can bind it; without text the redirect carries
             // nothing extra.

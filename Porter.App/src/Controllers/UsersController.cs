@@ -173,8 +173,7 @@ namespace Porter.App.Controllers
             string? realUser = HttpContext.Session?.GetString("RealUserName");
             if (!string.IsNullOrEmpty(realUser))
             {
-                var iLogger = _logger;
-                iLogger.LogWarning($"Ending User Emulation. {realUser} was emulating {User?.Identity?.Name}.");
+                _logger.LogWarning($"Ending User Emulation. {realUser} was emulating {User?.Identity?.Name}.");
                 var userAccount = await _users.GetUserAsync(realUser);
                 if (userAccount != null)
                 {

@@ -51,11 +51,10 @@ namespace Porter.App.Repositories
 
         public AdminIndexViewModel GetIndex()
         {
-            var vm = new AdminIndexViewModel
+            return new AdminIndexViewModel
             {
                 AppLastModifiedDate = GetAppLastModifiedDate(),
             };
-            return vm;
         }
 
         public async Task<SignatoryLookupViewModel> GetSignatoryLookupAsync()
@@ -96,11 +95,7 @@ namespace Porter.App.Repositories
                 Type = type,
             });
 
-            var r = await UpdateDbAsync();
-
-            result = r;
-
-            return result;
+            return await UpdateDbAsync();
         }
 
         public async Task<bool> DeleteSignatoryLookupAsync(int id)
@@ -276,8 +271,7 @@ namespace Porter.App.Repositories
 
             // Union merges department units with the units that already have roles, so units that
             // are not departments but hold roles still appear. DepartmentComparer sets the order.
-            var slis = departments.Union(aurUnits).OrderBy(x => x, new DepartmentComparer()).Select(au => new SelectListItem(au.DisplayName, au.Id.ToString())).ToList();
-            return slis;
+            return departments.Union(aurUnits).OrderBy(x => x, new DepartmentComparer()).Select(au => new SelectListItem(au.DisplayName, au.Id.ToString())).ToList();
         }
 
         public async Task<AcademicUnitRolesViewModel.AcademicUnitRoleRow> PostAURoleAsync(AcademicUnitRolesViewModel.AcademicUnitRoleRow role)
@@ -1285,9 +1279,7 @@ namespace Porter.App.Repositories
                 dbLookup.Code = lu.Code;
             }
 
-            var questionsResult = await UpdateDbAsync();
-
-            return questionsResult;
+            return await UpdateDbAsync();
         }
 
         public async Task<RepoResult> DeleteLookupAsync(int id)
@@ -1301,9 +1293,7 @@ namespace Porter.App.Repositories
 
             _db.LookupValues.Remove(dbLookup);
 
-            var questionsResult = await UpdateDbAsync();
-
-            return questionsResult;
+            return await UpdateDbAsync();
         }
 
         private IEnumerable<SelectListItem> GetLookupTypes()

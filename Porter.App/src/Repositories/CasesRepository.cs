@@ -1045,9 +1045,7 @@ namespace Porter.App.Repositories
                 vote.ModifiedOn = DateTime.Now;
             }
 
-            var res = await UpdateDbAsync();
-
-            return res;
+            return await UpdateDbAsync();
         }
 
         public async Task<RepoResult> RecordVerdictsAsync(IEnumerable<int> voteIds)
@@ -1139,20 +1137,16 @@ namespace Porter.App.Repositories
 
         protected async Task<IEnumerable<string>> GetPrimaryAreasAsync()
         {
-            var q = await _db.AcademicUnits.Where(a => a.PrimaryArea != null).Select(a => a.PrimaryArea).Distinct().OrderBy(a => a).ToListAsync();
-            return q;
+            return await _db.AcademicUnits.Where(a => a.PrimaryArea != null).Select(a => a.PrimaryArea).Distinct().OrderBy(a => a).ToListAsync();
         }
 
         private async Task<Vote> GetVoteAsync(int id)
         {
-            var q =
-                await _db.Votes
+            return await _db.Votes
                 .Include(v => v.VoteParticipants).ThenInclude(vp => vp.Person)
                 .Include(v => v.Case.Milestone.Search.SearchApprovals)
                 .Include(v => v.Case.Milestone.Person.Appointments).ThenInclude(pa => pa.AcademicUnit)
                 .FirstOrDefaultAsync(v => v.Id == id);
-
-            return q;
         }
 
         /// <summary>
@@ -1213,39 +1207,33 @@ namespace Porter.App.Repositories
         // From Ranks
         private async Task<IEnumerable<SelectListItem>> GetFromRanksAsync()
         {
-            var q = await GetRanksAsync();
-            return q;
+            return await GetRanksAsync();
         }
 
         // To Ranks
         private async Task<IEnumerable<SelectListItem>> GetToRanksAsync()
         {
-            var q = await GetRanksAsync();
-            return q;
+            return await GetRanksAsync();
         }
 
         private async Task<IEnumerable<SelectListItem>> GetCaseTypesAsync()
         {
-            var q = await GetLookupSelectListItemsAsync(Constants.LookupType.CaseType);
-            return q;
+            return await GetLookupSelectListItemsAsync(Constants.LookupType.CaseType);
         }
 
         private async Task<IEnumerable<SelectListItem>> GetCancellationReasonsAsync()
         {
-            var q = await GetLookupSelectListItemsAsync(Constants.LookupType.CancellationReason);
-            return q;
+            return await GetLookupSelectListItemsAsync(Constants.LookupType.CancellationReason);
         }
 
         private async Task<IEnumerable<SelectListItem>> GetVotingBodyTypesAsync()
         {
-            var q = await GetLookupSelectListItemsAsync(Constants.LookupType.VotingBodyType);
-            return q;
+            return await GetLookupSelectListItemsAsync(Constants.LookupType.VotingBodyType);
         }
 
         private async Task<IEnumerable<SelectListItem>> GetVoteParticipantRolesAsync()
         {
-            var q = await GetLookupSelectListItemsAsync(Constants.LookupType.VoteParticipantRole);
-            return q;
+            return await GetLookupSelectListItemsAsync(Constants.LookupType.VoteParticipantRole);
         }
 
         private async Task<IEnumerable<SelectListItem>> GetVotingBodiesAsync(string votingBodyType)
@@ -1254,8 +1242,7 @@ namespace Porter.App.Repositories
 
             if (votingBodyType == "Department")
             {
-                var depts = await GetDepartmentsLOVAsync();
-                return depts;
+                return await GetDepartmentsLOVAsync();
             }
             else if (votingBodyType == "TAC")
             {
@@ -1269,20 +1256,18 @@ namespace Porter.App.Repositories
                 items.Add(votingBodyType);
             }
 
-            var q = items.ToSelectListItems();
-            return q;
+            return items.ToSelectListItems();
         }
 
         private IEnumerable<SelectListItem> GetFinalStatuses()
         {
-            var items = new List<SelectListItem>() {
+            return new List<SelectListItem>() {
                 new SelectListItem("Passed", "Passed"),
                 new SelectListItem("Did Not Pass TAC", "Did Not Pass TAC"),
                 new SelectListItem("Did Not Pass Dept", "Did Not Pass Department"),
                 new SelectListItem("Did Not Pass JBPO", "Did Not Pass JBPO"),
                 new SelectListItem("Canceled", "Canceled")
             };
-            return items;
         }
 
         private IEnumerable<SelectListItem> GetFASTAPSystems(bool include2007 = false)

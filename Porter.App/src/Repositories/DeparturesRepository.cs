@@ -401,10 +401,7 @@ public class DeparturesRepository(PorterDbContext db, IMapper mapper, IUserResol
 	public async Task<IEnumerable<SelectListItem>> GetDepartureTypesAsync()
 	{
 		// Query
-		IEnumerable<SelectListItem> lov = await GetLookupSelectListItemsAsync(Constants.LookupType.DepartureType);
-
-		// Return
-		return lov;
+		return await GetLookupSelectListItemsAsync(Constants.LookupType.DepartureType);
 	}
 
 	/// <summary>

@@ -131,12 +131,11 @@ public class HomeRepository(PorterDbContext db, IMapper mapper, IUserResolverSer
 
         // A case counts as current only if it has a non-canceled TAC vote in the window and an
         // empty cancellation reason.
-        List<Case>? cases = await _db.Cases
+        return await _db.Cases
             .Include(x => x.Votes).ThenInclude(x => x.AcademicUnit)
             .Include(x => x.Milestone.Person.Appointments).ThenInclude(x => x.AcademicUnit)
             .Where(x => x.Votes.Any(v => v.VotingBodyType == "TAC" && v.VoteDate >= dateStart && v.VoteDate <= dateEnd && v.IsCanceled == false) && string.IsNullOrEmpty(x.CancellationReason))
             .ToListAsync();
-        return cases;
     }
 
     private string GetCaseDisplayString(Case cas)

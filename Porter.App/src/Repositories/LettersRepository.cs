@@ -686,13 +686,12 @@ public class LettersRepository : Repository {
 	///<summary>Load the milestone with the data needed to create a new letter.</summary>
 	private async Task<Milestone> GetMilestoneForNewLetter(int milestoneId) {
 
-		var mil = await _db.Milestones.Include(m => m.Letters)
+		return await _db.Milestones.Include(m => m.Letters)
 							.Include(m => m.Retention)
 							.Include(m => m.Case)
 							.Include(m => m.Search)
 							.Include(m => m.Person.Appointments).ThenInclude(a => a.AcademicUnit)
 							.SingleAsync(m => m.Id == milestoneId);
-		return mil;
 	}
 
 	private async Task<LetterData> GetNewLetterByMilestone(Milestone mil) {
@@ -744,7 +743,7 @@ public class LettersRepository : Repository {
 
 	private async Task<Letter> GetLetterAsync(int id) {
 
-		var let = await _db.Letters
+		return await _db.Letters
 				.Include(r => r.Milestone.Person.Appointments).ThenInclude(a => a.AcademicUnit)
 				.Include(r => r.Milestone.Search.SearchApprovals)
 				.Include(r => r.Milestone.Retention)
@@ -753,8 +752,6 @@ public class LettersRepository : Repository {
 				.Include(l => l.LetterStakeholders).ThenInclude(l => l.Person)
 				.Include(l => l.LetterAppointments).ThenInclude(l => l.AcademicUnit)
 				.FirstOrDefaultAsync(r => r.Id == id);
-
-		return let;
 	}
 
 	private IEnumerable<SelectListItem> GetCoursesPerYearOptions() {

@@ -251,7 +251,7 @@ namespace Porter.App.Repositories
             // The includes match what the edit mapping and PostEditCandidateAsync read. That
             // includes Person.Milestones, which the edit uses to find or add the milestone for the
             // search.
-            var can = await _db.Applicants.AsQueryable()
+            return await _db.Applicants.AsQueryable()
                 .Include(x => x.Person)
                         .ThenInclude(p => p.Appointments)
                         .ThenInclude(a => a.AcademicUnit)
@@ -266,8 +266,6 @@ namespace Porter.App.Repositories
                         .ThenInclude(m => m.Case.Votes)
                         .ThenInclude(v => v.AcademicUnit)
                 .FirstOrDefaultAsync(a => a.Id == applicantId);
-
-            return can;
         }
 
         /// <summary>
@@ -277,7 +275,7 @@ namespace Porter.App.Repositories
         {
             // Person, search units, applicants, case and letters are included for the candidate
             // mapping and for GetAvailableOfferStatuses.
-            var mil = await _db.Milestones.AsQueryable()
+            return await _db.Milestones.AsQueryable()
                 .Include(m => m.Person)
                     .ThenInclude(p => p.Appointments)
                     .ThenInclude(a => a.AcademicUnit)
@@ -288,8 +286,6 @@ namespace Porter.App.Repositories
                 .Include(x => x.Case)
                 .Include(x => x.Letters)
                 .FirstOrDefaultAsync(a => a.Id == milestoneId);
-
-            return mil;
         }
 
         /// <summary>
@@ -638,9 +634,7 @@ namespace Porter.App.Repositories
         }
         private RepoResult ValidateCandidateAsync(CandidateViewModel.Candidate form)
         {
-            var res = new RepoResult();
-
-            return res;
+            return new RepoResult();
         }
 
         /// <summary>

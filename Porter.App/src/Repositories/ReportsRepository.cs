@@ -597,14 +597,12 @@ public class ReportsRepository : Repository
 
     public AURolesContactExportViewModel GetAURolesContactExportIndexAsync()
     {
-        var vm = new AURolesContactExportViewModel()
+        return new AURolesContactExportViewModel()
         {
             AsOfDate = DateTime.Now,
             School = "FAS",
             Schools = new List<SelectListItem>() { new SelectListItem("FAS", "FAS"), new SelectListItem("SEAS", "SEAS")}
         };
-
-        return vm;
     }
 
     public async Task<DataSet> GetAURolesContactExportFileAsync(AURolesContactExportViewModel vm)

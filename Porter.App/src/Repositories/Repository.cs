@@ -42,8 +42,7 @@ namespace Porter.App.Repositories
         #region Protected Methods
         protected async Task<RepoResult> UpdateDbAsync()
         {
-            var returnResults = await this.UpdateDbAsync(new RepoResult());
-            return returnResults;
+            return await this.UpdateDbAsync(new RepoResult());
         }
         /// <summary>
         /// Save failures are never thrown to the caller. They are added to the result as errors, so
@@ -265,17 +264,13 @@ namespace Porter.App.Repositories
         #region Public Methods
         public async Task<Person> GetSmallPersonAsync(int personId)
         {
-            var person = await _db.Persons.FirstOrDefaultAsync(p => p.Id == personId);
-
-            return person;
+            return await _db.Persons.FirstOrDefaultAsync(p => p.Id == personId);
         }
         protected async Task<Person> GetPersonAsync(int personId)
         {
             IQueryable<Person> personsQuery = _db.Persons.Include(p => p.Applicants).Include(p => p.Appointments).ThenInclude(a => a.AcademicUnit).Include(p => p.Milestones);
 
-            var person = await personsQuery.FirstOrDefaultAsync(p => p.Id == personId);
-
-            return person;
+            return await personsQuery.FirstOrDefaultAsync(p => p.Id == personId);
         }
         protected async Task<IEnumerable<SelectListItem>> GetAURolesAcademicYearsAsync()
         {
@@ -368,15 +363,13 @@ namespace Porter.App.Repositories
         }
         protected async Task<Case> GetCase(int id)
         {
-            var dbCase = await _db.Cases.Include(c => c.Milestone).ThenInclude(m => m.Search).ThenInclude(s => s.SearchesAcademicUnits).ThenInclude(sa => sa.AcademicUnit)
+            return await _db.Cases.Include(c => c.Milestone).ThenInclude(m => m.Search).ThenInclude(s => s.SearchesAcademicUnits).ThenInclude(sa => sa.AcademicUnit)
                                         .Include(c => c.Milestone).ThenInclude(m => m.Person.Degrees)
                                         .Include(c => c.Milestone).ThenInclude(m => m.Person.Applicants)
                                         .Include(c => c.Milestone).ThenInclude(m => m.Person.Appointments).ThenInclude(p => p.AcademicUnit)
                                         .Include(c => c.Votes).ThenInclude(v => v.VoteParticipants).ThenInclude(vp => vp.Person)
                                         .Include(c => c.Votes).ThenInclude(v => v.AcademicUnit)
                                         .FirstOrDefaultAsync(c => c.Id == id);
-
-            return dbCase;
         }
         /// <summary>
         /// Returns a Departure-entry URL only for unlinked internal promotions and reappointments
@@ -393,8 +386,7 @@ namespace Porter.App.Repositories
                     // already limits CaseType to the two internal types.
                     if (!string.IsNullOrEmpty(cas.CancellationReason) && cas.CaseType != "External Appointment")
                     {
-                        var departureUrl = GetRedirectUrl("/Departures/Edit/0", null, "Due to the cancelation of the Case, please enter a Departure.", new Dictionary<string, string>() { { "milestoneId", cas.Milestone?.Id.ToString() }, { "redirectReason", "CancelledCase" } });
-                        return departureUrl;
+                        return GetRedirectUrl("/Departures/Edit/0", null, "Due to the cancelation of the Case, please enter a Departure.", new Dictionary<string, string>() { { "milestoneId", cas.Milestone?.Id.ToString() }, { "redirectReason", "CancelledCase" } });
                     }
                     else if (cas.Votes.Any(vot => vot.Verdict == false))
                     {
@@ -402,8 +394,7 @@ namespace Porter.App.Repositories
                         // promotion only from AP or AOPN.
                         if (cas.CaseType == "Internal Reappointment" || (cas.CaseType == "Internal Promotion" && new[] { "AP", "AOPN" }.Contains(cas.FromRank)))
                         {
-                            var departureUrl = GetRedirectUrl("/Departures/Edit/0", null, "Due to a verdict of 'No' being entered for the Case, please enter a Departure.", new Dictionary<string, string>() { { "milestoneId", cas.Milestone?.Id.ToString() }, { "redirectReason", "DownVote" } });
-                            return departureUrl;
+                            return GetRedirectUrl("/Departures/Edit/0", null, "Due to a verdict of 'No' being entered for the Case, please enter a Departure.", new Dictionary<string, string>() { { "milestoneId", cas.Milestone?.Id.ToString() }, { "redirectReason", "DownVote" } });
                         }
                     }
                 }
@@ -589,8 +580,7 @@ namespace Porter.App.Repositories
         }
         protected async Task<IEnumerable<SelectListItem>> GetCommitteesAsync()
         {
-            var committees = await _db.Committees.Select(c => new SelectListItem(c.Name, c.Id.ToString())).ToListAsync();
-            return committees;
+            return await _db.Committees.Select(c => new SelectListItem(c.Name, c.Id.ToString())).ToListAsync();
         }
         protected async Task<IEnumerable<SelectListItem>> GetOfferStatusesAsync(bool editableOnly = false)
         {
@@ -606,9 +596,7 @@ namespace Porter.App.Repositories
         }
         protected async Task<IEnumerable<LookupValue>> GetLookupValuesAsync(LookupType lookupType)
         {
-            var returnVals = await this._db.LookupValues.Where(l => l.Type == lookupType.ToString()).OrderBy(l => l.SortOrder).ThenBy(l => l.Name).ToListAsync();
-
-            return returnVals;
+            return await this._db.LookupValues.Where(l => l.Type == lookupType.ToString()).OrderBy(l => l.SortOrder).ThenBy(l => l.Name).ToListAsync();
         }
         protected async Task<IEnumerable<SelectListItem>> GetLookupSelectListItemsAsync(LookupType lookupType)
         {
@@ -991,14 +979,13 @@ namespace Porter.App.Repositories
             var peopleQuery = _db.Persons.Include(p => p.Appointments)
                                          .ThenInclude(a => a.AcademicUnit);
 
-            var tinyPeeps = await peopleQuery.WhereIf(isCurrentOnly == true, p => p.IsCurrent)
+            return await peopleQuery.WhereIf(isCurrentOnly == true, p => p.IsCurrent)
                                              .Where(p => (string.IsNullOrWhiteSpace(names) || p.NetId.Contains(names) || p.PrefLastName.Contains(names) || p.PrefFirstName.Contains(names) || p.PrefMiddleName.Contains(names) || p.FullLegalName.Contains(names)))
                                              .OrderBy(p => p.PrefLastName)
                                              .ThenBy(p => p.PrefFirstName)
                                              .ThenBy(p => p.PrefMiddleName)
                                              .Select(p => new TinyPerson(p.Id, p.GetMassiveName()))
                                              .ToListAsync();
-            return tinyPeeps;
         }
         public async Task<IEnumerable<TinySchool>> GetTinySchoolsAsync(string names, string countryCode)
         {
@@ -1098,12 +1085,10 @@ namespace Porter.App.Repositories
         {
             if (withLongName)
             {
-                var states = _db.States.OrderBy(s => s.StateCode).Select(s => new SelectListItem(s.StateName, s.StateCode)).ToListAsync();
-                return await states;
+                return await _db.States.OrderBy(s => s.StateCode).Select(s => new SelectListItem(s.StateName, s.StateCode)).ToListAsync();
             }
 
-            var shortStates = _db.States.OrderBy(s => s.StateCode).Select(s => new SelectListItem(s.StateCode, s.StateCode)).ToListAsync();
-            return await shortStates;
+            return await _db.States.OrderBy(s => s.StateCode).Select(s => new SelectListItem(s.StateCode, s.StateCode)).ToListAsync();
         }
         #endregion
     }

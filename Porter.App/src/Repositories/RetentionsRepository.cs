@@ -60,12 +60,10 @@ namespace Porter.App.Repositories
 			.ThenInclude(a => a.AcademicUnit)
 			.ToListAsync();
 
-			List<Retention> l = retentions;
-
 			// Division and department filters use the appointments held on the retention's status
 			// date; a retention with no such appointments fails both filters when either one is
 			// set.
-			l = l
+			retentions = retentions
 			.Where(d => filters.Divisions.IsNullOrEmpty() || (d.GetAppointmentsOnStatusDate()?.Any(app => filters.Divisions.Contains(app.AcademicUnit.FASDivisionName)) ?? false))
 			.Where(r => filters.DepartmentIds.IsNullOrEmpty() || (r.GetAppointmentsOnStatusDate()?.Any(app => filters.DepartmentIds.Contains(app.AcademicUnitId)) ?? false))
 			.Where(d => string.IsNullOrEmpty(filters.InitiationDate) || new ViewModels.DateRangeFilter(filters.InitiationDate).Matches(d.InitiationDate))
@@ -77,7 +75,7 @@ namespace Porter.App.Repositories
 			.ToList();
 
 			// transform into the view model
-			vm.Retentions = _mapper.Map<List<Retention>, List<RetentionsIndexViewModel.Retention>>(l);
+			vm.Retentions = _mapper.Map<List<Retention>, List<RetentionsIndexViewModel.Retention>>(retentions);
 
 			// Rank and track are filtered after mapping because they use the mapped display
 			// values, not entity columns. Rank is a substring match, so a selected rank matches
@@ -185,9 +183,7 @@ namespace Porter.App.Repositories
 			.Include(m => m.AfterInstitution)
 			.SingleAsync(m => m.Id == milestoneId);
 
-			var ret = _mapper.Map<RetentionData>(milestone.Retention ?? new Retention { Milestone = milestone, Priority = "Medium", StatusDate = DateTime.Now.GetDateOnly() });
-
-			return ret;
+			return _mapper.Map<RetentionData>(milestone.Retention ?? new Retention { Milestone = milestone, Priority = "Medium", StatusDate = DateTime.Now.GetDateOnly() });
 		}
 
 		private async Task<RetentionData> GetRetentionData(int id)
@@ -207,9 +203,7 @@ namespace Porter.App.Repositories
 			.Include(r => r.Milestone.AfterInstitution)
 			.FirstOrDefaultAsync(r => r.Id == id);
 
-			var ret = _mapper.Map<RetentionData>(retention);
-
-			return ret;
+			return _mapper.Map<RetentionData>(retention);
 		}
 
 		/// <summary>
@@ -445,8 +439,7 @@ namespace Porter.App.Repositories
 		/// <returns></returns>
 		public async Task<IEnumerable<SelectListItem>> GetRetentionStatusesAsync()
 		{
-			var lov = await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.RetentionStatus);
-			return lov;
+			return await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.RetentionStatus);
 		}
 
 		/// <summary>
@@ -455,8 +448,7 @@ namespace Porter.App.Repositories
 		/// <returns></returns>
 		public async Task<IEnumerable<SelectListItem>> GetPrioritiesAsync()
 		{
-			var lov = await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.RetentionPriority);
-			return lov;
+			return await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.RetentionPriority);
 		}
 
 		/// <summary>
@@ -465,8 +457,7 @@ namespace Porter.App.Repositories
 		/// <returns></returns>
 		public async Task<IEnumerable<SelectListItem>> GetConfidenceDegreesAsync()
 		{
-			var lov = await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.RetentionConfidenceDegree);
-			return lov;
+			return await GetLookupSelectListItemsAsync(Porter.Data.Models.Constants.LookupType.RetentionConfidenceDegree);
 		}
 
 		#endregion LOVs

@@ -31,10 +31,7 @@ namespace Porter.App.Repositories
             if (ReferenceEquals(item, null)) return 0;
 
             // Get hash code for the Value field
-            int hashValue = item.Value == null ? 0 : item.Value.GetHashCode();
-
-            // Calculate the hash code for the item.
-            return hashValue;
+            return item.Value == null ? 0 : item.Value.GetHashCode();
         }
     }
 }
