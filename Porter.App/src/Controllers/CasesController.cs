@@ -281,22 +281,22 @@ namespace Porter.App.Controllers
             var vm = await _repo.GetLetterTemplates(caseId);
 
             //Prepend Style to make displayed values inline on the same line
-            var letterHtmlQuipment = $"<style type=\"text/css\">span {{ display: inline; }}</style>";
+            var letterHtml = $"<style type=\"text/css\">span {{ display: inline; }}</style>";
 
             // Each letter becomes one div; label, CC line and subject are added only when present,
             // and recipients are joined with "; ".
             foreach(var letter in vm.Letters)
             {
-                letterHtmlQuipment += $"<div>";
+                letterHtml += $"<div>";
                 if(letter.LetterLabel != null)
-                    letterHtmlQuipment += $"<h4>{letter.LetterLabel}</h4>";
+                    letterHtml += $"<h4>{letter.LetterLabel}</h4>";
                 if(letter.LetterRecipients?.Any() == true)
-                    letterHtmlQuipment += $"<p><strong>CC:</strong> {String.Join("; ", letter.LetterRecipients)}</p>";
+                    letterHtml += $"<p><strong>CC:</strong> {String.Join("; ", letter.LetterRecipients)}</p>";
                 if(letter.LetterSubject != null)
-                    letterHtmlQuipment += $"<p><strong>Subject:</strong> {letter.LetterSubject}</p>";
+                    letterHtml += $"<p><strong>Subject:</strong> {letter.LetterSubject}</p>";
                 // The body is appended as raw HTML so its markup is carried into the document.
-                letterHtmlQuipment += letter.LetterBody;
-                letterHtmlQuipment += $"</div>";
+                letterHtml += letter.LetterBody;
+                letterHtml += $"</div>";
             }
     
             //Build Document
@@ -313,7 +313,7 @@ namespace Porter.App.Controllers
                         new Document(new Body()).Save(mainPart);
                     }
                     var converter = new HtmlConverter(mainPart);
-                    await converter.ParseBody(letterHtmlQuipment);
+                    await converter.ParseBody(letterHtml);
                     mainPart.Document.Save();
                 }
                 // The stream is read after the package is disposed so the saved document contents

@@ -64,8 +64,8 @@ namespace Porter.App.Controllers
                 return;
             // An unknown or missing message type falls back to Warning, and the match ignores
             // case.
-            var types = Enum.TryParse<MessageType>(messageType, true, out MessageType type);
-            vm.AddMessage(types ? type : MessageType.Warning, message);
+            var parsed = Enum.TryParse<MessageType>(messageType, true, out MessageType type);
+            vm.AddMessage(parsed ? type : MessageType.Warning, message);
         }
     }
 }

@@ -24,11 +24,11 @@ namespace Porter.App.Controllers
         {
             // The exception feature is present only when exception handling re-executes to this
             // route; plain status-code errors are not logged here.
-            var statusCodeResult = HttpContext.Features.Get<IExceptionHandlerPathFeature>();
-            if(statusCodeResult != null)
+            var exceptionFeature = HttpContext.Features.Get<IExceptionHandlerPathFeature>();
+            if(exceptionFeature != null)
             {
-                var path = statusCodeResult.Path;
-                var error = statusCodeResult.Error;
+                var path = exceptionFeature.Path;
+                var error = exceptionFeature.Error;
                 try
                 {
                     // A 404 is logged as a warning and everything else as an error.

@@ -159,9 +159,9 @@ namespace Porter.App.Controllers
             // filters in session are reused, so the list keeps its state across visits.
             if (filters?.ReallyExists != true)
             {
-                var tmp = HttpContext.Session.GetObjectFromJson<OffersViewModel.OffersFilters>(CookieKey.OffersIndexFilters.ToString());
-                if (tmp != null && tmp.ReallyExists)
-                    filters = tmp;
+                var sessionFilters = HttpContext.Session.GetObjectFromJson<OffersViewModel.OffersFilters>(CookieKey.OffersIndexFilters.ToString());
+                if (sessionFilters != null && sessionFilters.ReallyExists)
+                    filters = sessionFilters;
             }
             else
             {

@@ -34,9 +34,9 @@ namespace Porter.App.Controllers
             // filters in session are reused, and submitted ones are saved for later.
             if (filters?.ReallyExists != true)
             {
-                var tmp = HttpContext.Session.GetObjectFromJson<CandidatesViewModel.CandidateFilters>(CookieKey.CandidatesIndexFilters.ToString());
-                if (tmp != null && tmp.ReallyExists)
-                    filters = tmp;
+                var sessionFilters = HttpContext.Session.GetObjectFromJson<CandidatesViewModel.CandidateFilters>(CookieKey.CandidatesIndexFilters.ToString());
+                if (sessionFilters != null && sessionFilters.ReallyExists)
+                    filters = sessionFilters;
             }
             else
             {
