@@ -756,13 +756,13 @@ namespace Porter.App.Repositories
                 // Bridge Down
                 if (dbRole.EndDate < member.EndDate)
                 {
-                    var existingRoleStartsTheDayOfter = members.FirstOrDefault(r => r.Id != member.CommitteeMemberId && r.StartDate <= member.EndDate.Value.AddDays(+1) && r.EndDate > member.EndDate.Value.AddDays(+1));
+                    var existingRoleStartsTheDayAfter = members.FirstOrDefault(r => r.Id != member.CommitteeMemberId && r.StartDate <= member.EndDate.Value.AddDays(+1) && r.EndDate > member.EndDate.Value.AddDays(+1));
 
                     // Found one that starts just after this one ends so we can bridge
-                    if (existingRoleStartsTheDayOfter != null)
+                    if (existingRoleStartsTheDayAfter != null)
                     {
-                        dbRole.EndDate = existingRoleStartsTheDayOfter.EndDate;
-                        _db.CommitteeMembers.Remove(existingRoleStartsTheDayOfter);
+                        dbRole.EndDate = existingRoleStartsTheDayAfter.EndDate;
+                        _db.CommitteeMembers.Remove(existingRoleStartsTheDayAfter);
                     }
                     // Just Adjust
                     else

@@ -163,7 +163,7 @@ public class DeparturesRepository(PorterDbContext db, IMapper mapper, IUserResol
 	private async Task<DepartureData> GetDepartureData(int id)
 	{
 		// Get
-		Departure rhs = await _db.Departures
+		Departure dep = await _db.Departures
 			.Include(r => r.Milestone.Person.Appointments)
 			.ThenInclude(a => a.AcademicUnit)
 			.Include(d => d.Milestone.AfterInstitution)
@@ -171,7 +171,7 @@ public class DeparturesRepository(PorterDbContext db, IMapper mapper, IUserResol
 			.SingleAsync();
 
 		// Return
-		return _mapper.Map<DepartureData>(rhs);
+		return _mapper.Map<DepartureData>(dep);
 	}
 
 	public async Task<RepoResult> PostCreateAsync(DepartureData form)

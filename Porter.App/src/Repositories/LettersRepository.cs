@@ -713,8 +713,8 @@ public class LettersRepository : Repository {
 						.FirstOrDefault(l => l.Status != "Superseded");
 
 		if (lastLet != null) {
-			var lastVM = await GetLetterAsync(lastLet.Id);
-			newLet = _mapper.Map<LetterData>(lastVM);
+			var lastLetter = await GetLetterAsync(lastLet.Id);
+			newLet = _mapper.Map<LetterData>(lastLetter);
 			// The copied letter and its child rows are cleared to Id 0 and marked "C" so that
 			// saving inserts new rows rather than moving the originals to the new letter.
 			newLet.Id = 0;

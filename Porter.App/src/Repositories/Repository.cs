@@ -422,28 +422,28 @@ namespace Porter.App.Repositories
                         // extra day logic for j&b po since v-vote is after effective dt
                         if (cas.DueDate.HasValue)
                         {
-                            // "day" is passed as the month argument of the DateTime below. By
+                            // startMonth is the month argument of the DateTime below. By
                             // default the start is therefore July 1.
-                            int day = 7;
-                            var month = cas.DueDate.Value;
-                            var versionDt = cas.Milestone.Person?.Appointments?.Where(x => x.IsActivePrimaryAppointment()).Min(x => x.TrackStartDate);
+                            int startMonth = 7;
+                            var referenceDate = cas.DueDate.Value;
+                            var trackStartDt = cas.Milestone.Person?.Appointments?.Where(x => x.IsActivePrimaryAppointment()).Min(x => x.TrackStartDate);
                             // For a person whose active primary track started on January 1 (and
                             // who is not AOPT), a later JBPO vote date replaces the due date. A
                             // reference date in July or later then gives January 1 of the next
                             // year instead of July 1.
-                            if (cas.FromRank != "AOPT" && versionDt != null && versionDt.Value.ToString("MM/dd") == "01/01")
+                            if (cas.FromRank != "AOPT" && trackStartDt != null && trackStartDt.Value.ToString("MM/dd") == "01/01")
                             {
                                 var jbpo = cas.Votes?.Where(x => x.VotingBodyType == "JBPO" && x.VoteDate != null).Max(x => x.VoteDate);
-                                if (jbpo != null && jbpo > month)
-                                    month = jbpo.Value;
-                                if (month.Month >= 7)
-                                    day = 1;
+                                if (jbpo != null && jbpo > referenceDate)
+                                    referenceDate = jbpo.Value;
+                                if (referenceDate.Month >= 7)
+                                    startMonth = 1;
                             }
                             // The reference month picks the year: before July it is the same year,
                             // otherwise the next. For example, a due date of 2024-03-15 gives
                             // 2024-07-01, and 2024-09-10 gives 2025-07-01, or 2025-01-01 under the
                             // January rule.
-                            cas.FutureApptStartDate = new DateTime(month.Month < 7 ? month.Year : month.Year + 1, day, 1);
+                            cas.FutureApptStartDate = new DateTime(referenceDate.Month < 7 ? referenceDate.Year : referenceDate.Year + 1, startMonth, 1);
                         }
                     }
                 }
@@ -1004,14 +1004,14 @@ namespace Porter.App.Repositories
             // their name order.
             if (string.IsNullOrEmpty(names)) { return returnForm; }
 
-            var txt = new List<TinySchool>();
+            var exactMatchesFirst = new List<TinySchool>();
             if (returnForm.Any())
             {
-                txt.AddRange(returnForm.Where(s => s.Name.ToLower() == names.ToLower()));
-                txt.AddRange(returnForm.Where(s => s.Name.ToLower() != names.ToLower()));
+                exactMatchesFirst.AddRange(returnForm.Where(s => s.Name.ToLower() == names.ToLower()));
+                exactMatchesFirst.AddRange(returnForm.Where(s => s.Name.ToLower() != names.ToLower()));
             }
 
-            return txt;
+            return exactMatchesFirst;
         }
         protected async Task<IEnumerable<SelectListItem>> GetLetterStakeholderLookupsAsync(int type)
         {
@@ -1044,8 +1044,8 @@ namespace Porter.App.Repositories
         }
         private IQueryable<AcademicUnit> GetDepartmentsQuery()
         {
-            var exceptionsCodes = new[] { "Department", "Program", "Academic Center", "Academic Institute", "School" };
-            return _db.AcademicUnits.Where(au => exceptionsCodes.Contains(au.Subtype));
+            var departmentSubtypes = new[] { "Department", "Program", "Academic Center", "Academic Institute", "School" };
+            return _db.AcademicUnits.Where(au => departmentSubtypes.Contains(au.Subtype));
         }
         protected async Task<IEnumerable<AcademicUnit>> GetDepartmentsAsync()
         {

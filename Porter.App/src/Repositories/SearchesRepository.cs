@@ -403,8 +403,8 @@ namespace Porter.App.Repositories
         public async Task ValidateSearchDetail(SearchData form, RepoResult repoResult)
         {
             //FAS Search Id must be unique
-            var orgSearch = await _db.Searches.AnyAsync(x => x.FASSearchId == form.FASSearchId && x.Id != form.Id);
-            if (orgSearch)
+            var fasSearchIdExists = await _db.Searches.AnyAsync(x => x.FASSearchId == form.FASSearchId && x.Id != form.Id);
+            if (fasSearchIdExists)
             {
                 repoResult.AddError("Form.FasSearchId", "This Fensania Search ID already exists in another search.");
             }
@@ -632,12 +632,12 @@ namespace Porter.App.Repositories
 
         public async Task<JsonBase> RemoveLinkedSearchAsync(int primarySearchId, int relatedSearchId)
         {
-            var milestone = await _db.SearchLinks
+            var searchLink = await _db.SearchLinks
                 .FirstOrDefaultAsync(x => x.PrimarySearchId == primarySearchId && x.RelatedSearchId == relatedSearchId);
 
-            if (milestone != null)
+            if (searchLink != null)
             {
-                _db.SearchLinks.Remove(milestone);
+                _db.SearchLinks.Remove(searchLink);
                 var result = await UpdateDbAsync();
                 return _mapper.Map<JsonBase>(result);
             }
@@ -911,12 +911,12 @@ namespace Porter.App.Repositories
 
         public async Task<JsonBase> DeleteSearchCommitteeMemberAsync(int searchCommitteeMemberId)
         {
-            var milestone = await _db.SearchCommitteeMembers
+            var member = await _db.SearchCommitteeMembers
                 .FirstOrDefaultAsync(m => m.Id == searchCommitteeMemberId);
 
-            if (milestone != null)
+            if (member != null)
             {
-                _db.SearchCommitteeMembers.Remove(milestone);
+                _db.SearchCommitteeMembers.Remove(member);
                 var result = await UpdateDbAsync();
                 return _mapper.Map<JsonBase>(result);
             }
