@@ -206,7 +206,7 @@ namespace Porter.App.Controllers
         {
             // The repository call is passed straight to View without an await. The view receives
             // whatever that call returns.
-            return View(_repo.GetAURolesContactExportIndexAsync());
+            return View(_repo.GetAURolesContactExportIndex());
         }
 
         [Authorize("CanReadData")]

@@ -293,7 +293,7 @@ namespace Porter.App.Repositories
         /// </summary>
         public async Task<RepoResult> PostCreateCandidateAsync(CandidateViewModel.Candidate form)
         {
-            var res = ValidateCandidateAsync(form);
+            var res = ValidateCandidate(form);
 
             if (res.Errors.Any())
             {
@@ -518,7 +518,7 @@ namespace Porter.App.Repositories
         /// </summary>
         public async Task<RepoResult> PostEditCandidateAsync(CandidateViewModel.Candidate form)
         {
-            var res = ValidateCandidateAsync(form);
+            var res = ValidateCandidate(form);
 
             if (res.Errors.Any())
             {
@@ -632,7 +632,7 @@ namespace Porter.App.Repositories
 
             return await UpdateDbAsync();
         }
-        private RepoResult ValidateCandidateAsync(CandidateViewModel.Candidate form)
+        private RepoResult ValidateCandidate(CandidateViewModel.Candidate form)
         {
             return new RepoResult();
         }

@@ -595,7 +595,7 @@ public class ReportsRepository : Repository
 
     #region Data Extracts
 
-    public AURolesContactExportViewModel GetAURolesContactExportIndexAsync()
+    public AURolesContactExportViewModel GetAURolesContactExportIndex()
     {
         return new AURolesContactExportViewModel()
         {
