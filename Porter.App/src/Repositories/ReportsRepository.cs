@@ -595,16 +595,14 @@ public class ReportsRepository : Repository
 
     #region Data Extracts
 
-    public AURolesContactExportViewModel GetAURolesContactExportIndexAsync()
+    public AURolesContactExportViewModel GetAURolesContactExportIndex()
     {
-        var vm = new AURolesContactExportViewModel()
+        return new AURolesContactExportViewModel()
         {
             AsOfDate = DateTime.Now,
             School = "FAS",
             Schools = new List<SelectListItem>() { new SelectListItem("FAS", "FAS"), new SelectListItem("SEAS", "SEAS")}
         };
-
-        return vm;
     }
 
     public async Task<DataSet> GetAURolesContactExportFileAsync(AURolesContactExportViewModel vm)

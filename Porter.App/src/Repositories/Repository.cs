@@ -42,8 +42,7 @@ namespace Porter.App.Repositories
         #region Protected Methods
         protected async Task<RepoResult> UpdateDbAsync()
         {
-            var returnResults = await this.UpdateDbAsync(new RepoResult());
-            return returnResults;
+            return await this.UpdateDbAsync(new RepoResult());
         }
         /// <summary>
         /// Save failures are never thrown to the caller. They are added to the result as errors, so
@@ -265,17 +264,13 @@ namespace Porter.App.Repositories
         #region Public Methods
         public async Task<Person> GetSmallPersonAsync(int personId)
         {
-            var person = await _db.Persons.FirstOrDefaultAsync(p => p.Id == personId);
-
-            return person;
+            return await _db.Persons.FirstOrDefaultAsync(p => p.Id == personId);
         }
         protected async Task<Person> GetPersonAsync(int personId)
         {
             IQueryable<Person> personsQuery = _db.Persons.Include(p => p.Applicants).Include(p => p.Appointments).ThenInclude(a => a.AcademicUnit).Include(p => p.Milestones);
 
-            var person = await personsQuery.FirstOrDefaultAsync(p => p.Id == personId);
-
-            return person;
+            return await personsQuery.FirstOrDefaultAsync(p => p.Id == personId);
         }
         protected async Task<IEnumerable<SelectListItem>> GetAURolesAcademicYearsAsync()
         {
@@ -368,15 +363,13 @@ namespace Porter.App.Repositories
         }
         protected async Task<Case> GetCase(int id)
         {
-            var dbCase = await _db.Cases.Include(c => c.Milestone).ThenInclude(m => m.Search).ThenInclude(s => s.SearchesAcademicUnits).ThenInclude(sa => sa.AcademicUnit)
+            return await _db.Cases.Include(c => c.Milestone).ThenInclude(m => m.Search).ThenInclude(s => s.SearchesAcademicUnits).ThenInclude(sa => sa.AcademicUnit)
                                         .Include(c => c.Milestone).ThenInclude(m => m.Person.Degrees)
                                         .Include(c => c.Milestone).ThenInclude(m => m.Person.Applicants)
                                         .Include(c => c.Milestone).ThenInclude(m => m.Person.Appointments).ThenInclude(p => p.AcademicUnit)
                                         .Include(c => c.Votes).ThenInclude(v => v.VoteParticipants).ThenInclude(vp => vp.Person)
                                         .Include(c => c.Votes).ThenInclude(v => v.AcademicUnit)
                                         .FirstOrDefaultAsync(c => c.Id == id);
-
-            return dbCase;
         }
         /// <summary>
         /// Returns a Departure-entry URL only for unlinked internal promotions and reappointments
@@ -393,8 +386,7 @@ namespace Porter.App.Repositories
                     // already limits CaseType to the two internal types.
                     if (!string.IsNullOrEmpty(cas.CancellationReason) && cas.CaseType != "External Appointment")
                     {
-                        var departureUrl = GetRedirectUrl("/Departures/Edit/0", null, "Due to the cancelation of the Case, please enter a Departure.", new Dictionary<string, string>() { { "milestoneId", cas.Milestone?.Id.ToString() }, { "redirectReason", "CancelledCase" } });
-                        return departureUrl;
+                        return GetRedirectUrl("/Departures/Edit/0", null, "Due to the cancelation of the Case, please enter a Departure.", new Dictionary<string, string>() { { "milestoneId", cas.Milestone?.Id.ToString() }, { "redirectReason", "CancelledCase" } });
                     }
                     else if (cas.Votes.Any(vot => vot.Verdict == false))
                     {
@@ -402,8 +394,7 @@ namespace Porter.App.Repositories
                         // promotion only from AP or AOPN.
                         if (cas.CaseType == "Internal Reappointment" || (cas.CaseType == "Internal Promotion" && new[] { "AP", "AOPN" }.Contains(cas.FromRank)))
                         {
-                            var departureUrl = GetRedirectUrl("/Departures/Edit/0", null, "Due to a verdict of 'No' being entered for the Case, please enter a Departure.", new Dictionary<string, string>() { { "milestoneId", cas.Milestone?.Id.ToString() }, { "redirectReason", "DownVote" } });
-                            return departureUrl;
+                            return GetRedirectUrl("/Departures/Edit/0", null, "Due to a verdict of 'No' being entered for the Case, please enter a Departure.", new Dictionary<string, string>() { { "milestoneId", cas.Milestone?.Id.ToString() }, { "redirectReason", "DownVote" } });
                         }
                     }
                 }
@@ -431,28 +422,28 @@ namespace Porter.App.Repositories
                         // extra day logic for j&b po since v-vote is after effective dt
                         if (cas.DueDate.HasValue)
                         {
-                            // "day" is passed as the month argument of the DateTime below. By
+                            // startMonth is the month argument of the DateTime below. By
                             // default the start is therefore July 1.
-                            int day = 7;
-                            var month = cas.DueDate.Value;
-                            var versionDt = cas.Milestone.Person?.Appointments?.Where(x => x.IsActivePrimaryAppointment()).Min(x => x.TrackStartDate);
+                            int startMonth = 7;
+                            var referenceDate = cas.DueDate.Value;
+                            var trackStartDt = cas.Milestone.Person?.Appointments?.Where(x => x.IsActivePrimaryAppointment()).Min(x => x.TrackStartDate);
                             // For a person whose active primary track started on January 1 (and
                             // who is not AOPT), a later JBPO vote date replaces the due date. A
                             // reference date in July or later then gives January 1 of the next
                             // year instead of July 1.
-                            if (cas.FromRank != "AOPT" && versionDt != null && versionDt.Value.ToString("MM/dd") == "01/01")
+                            if (cas.FromRank != "AOPT" && trackStartDt != null && trackStartDt.Value.ToString("MM/dd") == "01/01")
                             {
                                 var jbpo = cas.Votes?.Where(x => x.VotingBodyType == "JBPO" && x.VoteDate != null).Max(x => x.VoteDate);
-                                if (jbpo != null && jbpo > month)
-                                    month = jbpo.Value;
-                                if (month.Month >= 7)
-                                    day = 1;
+                                if (jbpo != null && jbpo > referenceDate)
+                                    referenceDate = jbpo.Value;
+                                if (referenceDate.Month >= 7)
+                                    startMonth = 1;
                             }
                             // The reference month picks the year: before July it is the same year,
                             // otherwise the next. For example, a due date of 2024-03-15 gives
                             // 2024-07-01, and 2024-09-10 gives 2025-07-01, or 2025-01-01 under the
                             // January rule.
-                            cas.FutureApptStartDate = new DateTime(month.Month < 7 ? month.Year : month.Year + 1, day, 1);
+                            cas.FutureApptStartDate = new DateTime(referenceDate.Month < 7 ? referenceDate.Year : referenceDate.Year + 1, startMonth, 1);
                         }
                     }
                 }
@@ -589,8 +580,7 @@ namespace Porter.App.Repositories
         }
         protected async Task<IEnumerable<SelectListItem>> GetCommitteesAsync()
         {
-            var committees = await _db.Committees.Select(c => new SelectListItem(c.Name, c.Id.ToString())).ToListAsync();
-            return committees;
+            return await _db.Committees.Select(c => new SelectListItem(c.Name, c.Id.ToString())).ToListAsync();
         }
         protected async Task<IEnumerable<SelectListItem>> GetOfferStatusesAsync(bool editableOnly = false)
         {
@@ -606,9 +596,7 @@ namespace Porter.App.Repositories
         }
         protected async Task<IEnumerable<LookupValue>> GetLookupValuesAsync(LookupType lookupType)
         {
-            var returnVals = await this._db.LookupValues.Where(l => l.Type == lookupType.ToString()).OrderBy(l => l.SortOrder).ThenBy(l => l.Name).ToListAsync();
-
-            return returnVals;
+            return await this._db.LookupValues.Where(l => l.Type == lookupType.ToString()).OrderBy(l => l.SortOrder).ThenBy(l => l.Name).ToListAsync();
         }
         protected async Task<IEnumerable<SelectListItem>> GetLookupSelectListItemsAsync(LookupType lookupType)
         {
@@ -991,14 +979,13 @@ namespace Porter.App.Repositories
             var peopleQuery = _db.Persons.Include(p => p.Appointments)
                                          .ThenInclude(a => a.AcademicUnit);
 
-            var tinyPeeps = await peopleQuery.WhereIf(isCurrentOnly == true, p => p.IsCurrent)
+            return await peopleQuery.WhereIf(isCurrentOnly == true, p => p.IsCurrent)
                                              .Where(p => (string.IsNullOrWhiteSpace(names) || p.NetId.Contains(names) || p.PrefLastName.Contains(names) || p.PrefFirstName.Contains(names) || p.PrefMiddleName.Contains(names) || p.FullLegalName.Contains(names)))
                                              .OrderBy(p => p.PrefLastName)
                                              .ThenBy(p => p.PrefFirstName)
                                              .ThenBy(p => p.PrefMiddleName)
                                              .Select(p => new TinyPerson(p.Id, p.GetMassiveName()))
                                              .ToListAsync();
-            return tinyPeeps;
         }
         public async Task<IEnumerable<TinySchool>> GetTinySchoolsAsync(string names, string countryCode)
         {
@@ -1017,14 +1004,14 @@ namespace Porter.App.Repositories
             // their name order.
             if (string.IsNullOrEmpty(names)) { return returnForm; }
 
-            var txt = new List<TinySchool>();
+            var exactMatchesFirst = new List<TinySchool>();
             if (returnForm.Any())
             {
-                txt.AddRange(returnForm.Where(s => s.Name.ToLower() == names.ToLower()));
-                txt.AddRange(returnForm.Where(s => s.Name.ToLower() != names.ToLower()));
+                exactMatchesFirst.AddRange(returnForm.Where(s => s.Name.ToLower() == names.ToLower()));
+                exactMatchesFirst.AddRange(returnForm.Where(s => s.Name.ToLower() != names.ToLower()));
             }
 
-            return txt;
+            return exactMatchesFirst;
         }
         protected async Task<IEnumerable<SelectListItem>> GetLetterStakeholderLookupsAsync(int type)
         {
@@ -1057,8 +1044,8 @@ namespace Porter.App.Repositories
         }
         private IQueryable<AcademicUnit> GetDepartmentsQuery()
         {
-            var exceptionsCodes = new[] { "Department", "Program", "Academic Center", "Academic Institute", "School" };
-            return _db.AcademicUnits.Where(au => exceptionsCodes.Contains(au.Subtype));
+            var departmentSubtypes = new[] { "Department", "Program", "Academic Center", "Academic Institute", "School" };
+            return _db.AcademicUnits.Where(au => departmentSubtypes.Contains(au.Subtype));
         }
         protected async Task<IEnumerable<AcademicUnit>> GetDepartmentsAsync()
         {
@@ -1098,12 +1085,10 @@ namespace Porter.App.Repositories
         {
             if (withLongName)
             {
-                var states = _db.States.OrderBy(s => s.StateCode).Select(s => new SelectListItem(s.StateName, s.StateCode)).ToListAsync();
-                return await states;
+                return await _db.States.OrderBy(s => s.StateCode).Select(s => new SelectListItem(s.StateName, s.StateCode)).ToListAsync();
             }
 
-            var shortStates = _db.States.OrderBy(s => s.StateCode).Select(s => new SelectListItem(s.StateCode, s.StateCode)).ToListAsync();
-            return await shortStates;
+            return await _db.States.OrderBy(s => s.StateCode).Select(s => new SelectListItem(s.StateCode, s.StateCode)).ToListAsync();
         }
         #endregion
     }
