@@ -1,759 +1,371 @@
-using System.Data;
-using DocumentFormat.OpenXml.Office2013.Excel;
-using HtmlToOpenXml;
-using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.DataProtection;
-using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Identity;
-using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Rendering;
-using Microsoft.AspNetCore.Mvc.ViewFeatures;
-using Microsoft.EntityFrameworkCore;
 using Porter.App.Extensions;
-using Porter.App.Models;
-using Porter.App.Services.Adp;
-using Porter.App.Services.Distribution;
-using Porter.App.Services.Tenets;
+using Porter.App.Repositories;
+using Porter.App.ViewModels.Json;
 using Porter.App.ViewModels.Searches;
-using Porter.App.ViewModels.Tenets;
-using Porter.Data.Models;
-using Porter.Data.Services;
-using Porter.Data.Services.Paging;
-using Porter.Data.Services.Search;
-using Porter.Data.Services.Security;
-using Porter.Data.Services.Tenets;
+using static Porter.Data.Models.Constants;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
 
-namespace Porter.App.Controllers
-{
+namespace Porter.App.Controllers {
+
     /// <summary>
-    /// This controller handles the retrieval and displaying of a `Search`.
-    /// A `Search` in Interfolio Faculty360 speak is a \"Faculty Opening.\"
-    /// Toggling the status of a search is in the `SearchStatusController.cs`
+    /// Every action requires the read policy. Actions that also carry the write policy must satisfy
+    /// both policies, because ASP.NET Core combines class-level and action-level policies.
     /// </summary>
-    [Authorize]
-    public class SearchesController : BaseController
-    {
-        private readonly ApplicantTrackingQueryService _applicantTrackingQueryService;
-        private readonly SearchService _searchService;
-        private readonly SearchQueryService _searchQueryService;
-        private readonly SearchAttachmentNoteService _searchAttachmentNoteService;
-        
-        private readonly IDataProtector _protector;
+    [Authorize(Policy = AppPolicy.CanReadData)]
+    public class SearchesController : CrudController {
 
-        private readonly EmailDistributionService _emailDistributionService;
-        private readonly IConfiguration _config;
-        private readonly TenetService _tenetService;
-        private readonly TenetQueryService _tenetQueryService;
-        private readonly TenetScoreCardService _tenetScoreCardService;
-        private readonly TenetAuditing _tenetAuditing;
-        private readonly ReportService _reportService;
-        private readonly JobsService _jobsService;
-        private readonly TenetChangeLogService _tenetChangeLogService;
-        private readonly TenetViewConfigurationService _tenetViewConfigurationService;
-        private readonly TenetPrintService _tenetPrintService;
-        private readonly HtmlRenderService _htmlRenderService;
-        private readonly HandlebarsService _handlebarsService;
-        private readonly SearchCloneService _searchCloneService;
-        private readonly InterviewService _interviewService;
-        private readonly IpAddressService _ipAddressService;
-        private readonly PermissionService _permissionService;
-        private readonly AdpAccountService _adpAccountService;
-        private readonly EmailService _emailService;
+        private SearchesRepository _repo;
 
-        public SearchesController(UserManager<IdentityUser> userManager, 
-            ApplicantTrackingQueryService applicantTrackingQueryService, 
-            EmailService emailService, 
-            SearchService searchService,
-            SearchQueryService searchQueryService, 
-            SearchAttachmentNoteService searchAttachmentNoteService, 
-            IDataProtectionProvider dataProtectionProvider, 
-            EmailDistributionService emailDistributionService,
-            IConfiguration config,
-            TenetService tenetService,
-            TenetQueryService tenetQueryService,
-            TenetScoreCardService tenetScoreCardService,
-            TenetAuditing tenetAuditing,
-            ReportService reportService,
-            JobsService jobsService,
-            TenetChangeLogService tenetChangeLogService,
-            TenetViewConfigurationService tenetViewConfigurationService,
-            TenetPrintService tenetPrintService,
-            HtmlRenderService htmlRenderService,
-            HandlebarsService handlebarsService,
-            SearchCloneService searchCloneService,
-            InterviewService interviewService,
-            IpAddressService ipAddressService,
-            PermissionService permissionService,
-            AdpAccountService adpAccountService,
-            HttpContextService httpContextService,
-            IConfiguration configuration) : base(userManager, emailService, httpContextService, configuration)
-        {
-            _applicantTrackingQueryService = applicantTrackingQueryService;
-            _emailService = emailService;
-            _searchService = searchService;
-            _searchQueryService = searchQueryService;
-            _searchAttachmentNoteService = searchAttachmentNoteService;
-            _protector = dataProtectionProvider.CreateProtector(["ConfirmationEmailToken", "ConfirmationUpdateToken", "ConfirmationDeleteToken"]);
-            _emailDistributionService = emailDistributionService;
-            _config = config;
-            _tenetService = tenetService;
-            _tenetQueryService = tenetQueryService;
-            _tenetScoreCardService = tenetScoreCardService;
-            _tenetAuditing = tenetAuditing;
-            _reportService = reportService;
-            _jobsService = jobsService;
-            _tenetChangeLogService = tenetChangeLogService;
-            _tenetViewConfigurationService = tenetViewConfigurationService;
-            _tenetPrintService = tenetPrintService;
-            _htmlRenderService = htmlRenderService;
-            _handlebarsService = handlebarsService;
-            _searchCloneService = searchCloneService;
-            _interviewService = interviewService;
-            _ipAddressService = ipAddressService;
-            _permissionService = permissionService;
-            _adpAccountService = adpAccountService;
+
+        #region CONSTRUCTOR
+
+
+        public SearchesController(SearchesRepository repo) {
+            _repo = repo;
         }
 
-        /// <summary>
-        /// Gets the search detail view model along with all the other models needed to display this page.
-        /// </summary>
-        /// <returns></returns>
-        private async Task<SearchDetailViewModel> GetSearchDetailViewModelAsync()
-        {
-            var searchDetailViewModel = new SearchDetailViewModel();
-            searchDetailViewModel.ManagedPositionTypes = await _searchQueryService.GetManagedPositionTypesReferenceTableAsync();
-            searchDetailViewModel.AcademicUnits = await _searchQueryService.GetAcademicUnitsReferenceTableAsync();
-            searchDetailViewModel.Departments = await _searchQueryService.GetDepartmentsReferenceTableAsync();
-            searchDetailViewModel.AYS = await _searchQueryService.GetAYsReferenceTableAsync();
-            searchDetailViewModel.EmploymentTypes = await _searchQueryService.GetEmploymentTypesReferenceTableAsync();
-            searchDetailViewModel.HiringUnits = await _searchQueryService.GetHireUnitsReferenceTableAsync();
-            searchDetailViewModel.TenetHiringRoles = _tenetQueryService.GetTenetHiringRoles();
-            searchDetailViewModel.HighEducationCodes = await _searchQueryService.GetHighEducationCodesReferenceTableAsync();
-            searchDetailViewModel.LdappUnits = await _searchQueryService.GetLdappUnitsReferenceTableAsync();
-            searchDetailViewModel.HireCategoryCodes = await _searchQueryService.GetHireCategoryCodesReferenceTableAsync();
-            searchDetailViewModel.HiringCodes = await _searchQueryService.GetHiringTypeReferenceTableAsync();
-            
-            // Added 2023-05-19
-            searchDetailViewModel.PositionClassifications = await _searchQueryService.GetPositionClassificationsReferenceTableAsync();
-            searchDetailViewModel.PositionFundingSources = await _searchQueryService.GetPositionFundingSourcesReferenceTableAsync();
 
-            searchDetailViewModel.Authz = await _permissionService.GetUserPermissions(User, HttpContextService);
+        #endregion
 
-            return searchDetailViewModel;
-        }
+
+        #region INDEX METHODS
+
 
         /// <summary>
-        /// Gets the search form for editing a search.
+        /// Filters bound from the query string take priority. Without them, the last filters saved
+        /// in the session are reused, so the list keeps its filtering when the user returns to it.
         /// </summary>
-        /// <param name="id"></param>
-        /// <returns></returns>
-        public async Task<IActionResult> GetEditForm(int? id)
-        {
-            var role = await GetCurrentUserRoleAsync();
-            var pid = HttpContextService.GetPID();
-            if (!_permissionService.IsAllowedToViewSearch(await _searchQueryService.GetByIdAsync(id ?? 0), pid, role))
-            {
-                return Forbid();
-            }
-
-            var searchDetailViewModel = await GetSearchDetailViewModelAsync();
-            if (id == null)
-            {
-                searchDetailViewModel.Form = new SearchData();
-            }
-            else
-            {
-                Search searchDetailModel = await _searchQueryService.GetByIdAsync((int)id);
-                if (searchDetailModel == null)
-                {
-                    return NotFound();
-                }
-
-                searchDetailViewModel.Form = new SearchData(searchDetailModel);
-
-                if (searchDetailModel.TenetHiringRole == null)
-                {
-                    // These searches predate Porter, but we have data that is wrong.
-                    if (searchDetailModel.PositionNumber == null)
-                    {
-                        // This edit will make it required.
-                        ViewData["TenetHiringRoleMissing"] = true;
-                    }
-                    else
-                    {
-                        var positionNumberAsString = searchDetailModel.PositionNumber.ToString();
-                        if (positionNumberAsString.Equals("701"))
-                        {
-                            searchDetailViewModel.Form.TenetHiringRole =
-                                searchDetailViewModel.TenetHiringRoles.Find(t => t.Text == "Tenure-line");
-                        }
-
-                        if (positionNumberAsString.Equals("721"))
-                        {
-                            searchDetailViewModel.Form.TenetHiringRole =
-                                searchDetailViewModel.TenetHiringRoles.Find(t => t.Text == "Administrative");
-                        }
-                    }
+        public async Task<IActionResult> Index(SearchIndexViewModel.SearchFilters filters) {
+            // Try to get filters cookie, which will only have a value if this view has been filtered at some point
+            if (filters?.ReallyExists != true) {
+                // The session key is the enum member's name, so renaming that member drops filters
+                // already stored in existing sessions.
+                var sessionFilters = HttpContext.Session.GetObjectFromJson<SearchIndexViewModel.SearchFilters>(CookieKey.SearchIndexFilters.ToString());
+                // An unfiltered first visit finds nothing in the session, so the default empty
+                // filters are kept and passed on.
+                if (sessionFilters?.ReallyExists == true) {
+                    filters = sessionFilters;
                 }
             }
 
-            // If this is a search created in Interfolio, the AcademicUnit may not be defined.
-            
-            if (searchDetailViewModel.Form.AcademicUnitId == null && searchDetailViewModel.Form.PositionNumber > 0)
-            {
-                var positionData = _adpAccountService.GetPosition((int)searchDetailViewModel.Form.PositionNumber);
-                searchDetailViewModel.Form.AcademicUnitId = positionData.DepartmentId;
+            // Otherwise set it (because the session cookie won't exist on the first hit, either)
+            else {
+                // Only filters that really exist are saved. An unfiltered request therefore never
+                // overwrites filters chosen earlier.
+                HttpContext.Session.SetObjectAsJson(CookieKey.SearchIndexFilters.ToString(), filters);
             }
-            
-            else
-            {
-                searchDetailViewModel.Positions.Add(new SelectListItem()
-                {
-                    Text = $"Search #{searchDetailViewModel.Form.Id}",
-                    Value = "0"
-                });
-            }
-            
 
-            var viewPath = Request.Headers["X-Requested-With"] == "XMLHttpRequest" ? "_SearchDetailEdit" : "Edit";
-
-            // "Searches/Edit / _SearchDetailEdit"
-            return PartialView(viewPath, searchDetailViewModel);
+            // Run the filters
+            var model = await _repo.GetIndexAsync(filters);
+            return View(model);
         }
 
-        /// <summary>
-        /// Gets the ViewComponent for the search detail portion of the Edit view.
-        /// </summary>
-        /// <param name="id"></param>
-        /// <returns></returns>
-        public async Task<IActionResult> EditGetForm(int? id)
-        {
-            return await GetEditForm(id);
+
+        #endregion
+
+
+        #region CREATE METHODS
+
+
+        [HttpGet]
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<IActionResult> Create() {
+            var model = await _repo.GetCreateAsync();
+            return View(model);
         }
 
-        /// <summary>
-        /// Gets the Save Form to potentially create a new Search model.
-        /// </summary>
-        /// <param name="dataLastUpdated"></param>
-        /// <param name="form"></param>
-        /// <returns></returns>
+
         [HttpPost]
-        [ValidateAntiForgeryToken]
-        [Authorize(Policy = PorterRoutePolicies.SearchSave)]
-        public async Task<IActionResult> GetSaveForm(string? dataLastUpdated, SearchData? form)
-        {
-            // Handle the form not getting bound for whatever reason
-            // The UI prvents the creation of empty forms but the URL is still open.
-            // This is a bad request in the business logic sense.
-            if (form == null)
-            {
-                return BadRequest();
-            }
-
-            if (!User.IsInRole(PorterRoutePolicies.Roles.BasicUser) && _tenetService.HasBeenModified(form.Id, dataLastUpdated))
-            {
-                return Conflict();
-            }
-
-            if (form.ADP_ID == null && form.PositionNumber != null)
-            {
-                var positionData = _adpAccountService.GetPosition((int) form.PositionNumber);
-                form.ADP_ID = positionData.Pplan_id;
-            }
-
-            Search managedPositionToSave = await form.ToModelAsync(_searchQueryService);
-
-            await _searchService.SaveSearchAsync(
-                managedPositionToSave,
-                dataLastUpdated,
-                Request.HttpContext.GetEndpoint()?.DisplayName,
-                HttpContextService.GetPID());
-
-            return new ObjectResult(managedPositionToSave.Id) { StatusCode = StatusCodes.Status200OK };
-        }
-
-        [ValidateAntiForgeryToken]
-        [Authorize(Policy = PorterRoutePolicies.SearchSave)]
-        public async Task<IActionResult> PutSaveForm(string? dataLastUpdated, SearchData? form)
-        {
-            return await GetSaveForm(dataLastUpdated, form);
-        }
-
-        /// <summary>
-        /// Gets the details of a Search to populate the Detail view. This is also used with `$.Get()`
-        /// to populate the `<div id="search-detail">`.
-        /// </summary>
-        /// <param name="id"></param>
-        /// <param name="showUnscoredTenets"></param>
-        /// <param name="tab"></param>
-        /// <returns></returns>
-        [Authorize]
-        public async Task<IActionResult> GetDetail(int? id, bool? showUnscoredTenets, string tab)
-        {
-            var search = await _searchQueryService.GetByIdAsync(id ?? 0);
-
-            var pid = HttpContextService.GetPID();
-            var role = await GetCurrentUserRoleAsync();
-            if (!_permissionService.IsAllowedToViewSearch(search, pid, role))
-            {
-                return Forbid();
-            }
-
-            search.ADP_ID = (int)_adpAccountService.GetPosition(search.PositionNumber).Pplan_id;
-
-            var searchDetailViewModel = new SearchDetailViewModel(search);
-
-            ViewData[nameof(SearchDetailViewModel.SearchHeader)] = searchDetailViewModel.SearchHeader;
-
-            ViewData[nameof(SearchDetailViewModel.Tab)] = tab;
-
-            ViewBag.PostingId = searchDetailViewModel.Form.PostingId;
-
-            ViewBag.UserRole = await GetCurrentUserRoleAsync();
-
-            ViewBag.ShowUnscoredTenets = showUnscoredTenets;
-
-            return PartialView("_SearchDetail", searchDetailViewModel);
-        }
-
-        /// <summary>
-        /// Reloads the search detail iff the user has confirmed they want to transition to another state.
-        /// </summary>
-        /// <param name="id"></param>
-        /// <param name="showUnscoredTenets"></param>
-        /// <returns></returns>
-        public async Task<IActionResult> ReloadSearch(int id, bool? showUnscoredTenets)
-        {
-            return await GetDetail(id, showUnscoredTenets, "search");
-        }
-
-        /// <summary>
-        /// Shows the all the attachments on a search.
-        /// </summary>
-        /// <param name="id"></param>
-        /// <returns></returns>
-        public async Task<IActionResult> GetSearchAttachments(int id)
-        {
-            // Fetch the Search
-            var search = await _searchQueryService.GetByIdAsync(id);
-
-            // Check Authz
-            var pid = HttpContextService.GetPID();
-            var role = await GetCurrentUserRoleAsync();
-            if (!_permissionService.IsAllowedToViewSearch(search, pid, role))
-            {
-                return Forbid();
-            }
-
-            // Get sub-view model
-            var model = new SearchAttachmentViewModel(await GetCurrentUserRoleAsync());
-            await model.SetAttachmentModel(search, _searchQueryService);
-
-            // Pass the searchid via viewbag
-            ViewBag.SearchId = id;
-
-            return PartialView("_SearchAttachments", model);
-        }
-
-        /// <summary>
-        /// Downloads a given attachment, given its ID.
-        /// </summary>
-        /// <param name="attachmentId"></param>
-        /// <returns></returns>
-        public async Task<IActionResult> DownloadSearchAttachment(int attachmentId)
-        {
-            var attachment = await _searchQueryService.GetSearchAttachmentByIdAsSelectionAsync(attachmentId);
-
-            // Check the Search's ViewPolicy
-            var pid = HttpContextService.GetPID();
-            var role = await GetCurrentUserRoleAsync();
-            if (!_permissionService.IsAllowedToViewSearch(attachment.Search, pid, role))
-            {
-                return Forbid();
-            }
-            
-            return File(attachment.FileData, attachment.ContentType, attachment.FileName);
-        }
-
-        /// <summary>
-        /// Deletes a given attachment, given its ID.
-        /// </summary>
-        /// <param name="attachmentId"></param>
-        /// <returns></returns>
-        [HttpPost]
-        [ValidateAntiForgeryToken]
-        [Authorize(Policy = PorterRoutePolicies.UpdatableViewAttachment)]
-        public async Task<IActionResult> DeleteSearchAttachment(int attachmentId)
-        {
-            var attachment = await _searchQueryService.GetSearchAttachmentByIdAsSelectionAsync(attachmentId);
-            if (!_permissionService.IsAllowedToViewConfidentialSearch(attachment.Search, HttpContextService.GetPID(), await GetCurrentUserRoleAsync()))
-            {
-                return Forbid();
-            }
-
-            await _searchService.DeleteSearchAttachment(attachmentId);
-            return new ObjectResult("Successfully deleted.") { StatusCode = StatusCodes.Status200OK };
-        }
-
-        /// <summary>
-        /// Shows the admin search attachment page.
-        /// </summary>
-        /// <returns></returns>
-        [Authorize(Policy = PorterRoutePolicies.SearchAttachmentAdmin)]
-        public async Task<IActionResult> AdminSearchAttachments()
-        {
-            return PartialView("_AdminSearchAttachments", await LoadAdminSearchAttatchments());
-        }
-        
-        private async Task<List<Search>> LoadAdminSearchAttatchments()
-        {
-            return (await _searchQueryService.GetAll().ToListAsync())
-                .Where(s => s.SearchAttachment != null).ToList();
-        }
-        /// <summary>
-        /// Shows the admin search attachment page.
-        /// </summary>
-        /// <returns></returns>
-        [Authorize(Policy = PorterRoutePolicies.SearchAttachmentAdmin)]
-        public async Task<IActionResult> AdminSearchAttachmentNotes()
-        {
-            return PartialView("_AdminSearchAttachmentNotes", await LoadAdminSearchAttatchmentNotes());
-        }
-        private async Task<List<Search>> LoadAdminSearchAttatchmentNotes()
-        {
-            return (await _searchQueryService.GetAll().ToListAsync())
-                .Where(s => s.SearchAttachmentNotes != null).ToList();
-        }
-
-        [Route("Searches/GetFacultyGridSearchArchive/{pageNumber?}")]
-        public async Task<IActionResult> GetFacultyGridSearchArchive(int? pageNumber)
-        {
-            List<SearchDetailWithPosition> cit;
-            try
-            {
-                // search for positions in CIT´s DB
-                var employees = await GetEmployeeList();
-                var positions = employees.Select(e => e.PositionNumber);
-                cit = await _searchQueryService.GetSearchArchiveFromPositions(positions, pageNumber);
-                var managedPositions = await _searchService.GetSearchDetailsFromPageNumber(pageNumber);
-                if (managedPositions.Any())
-                    cit.AddRange(managedPositions);
-            }
-            catch(Exception ex)
-            {
-                Console.WriteLine($"Exception: {ex.Message}");
-                return new ObjectResult(null) { StatusCode = StatusCodes.Status500InternalServerError };
-            }
-            // build view model
-            var model = new SearchArchiveViewModel();
-            model.SearchArchiveEntryList = _searchQueryService.BootstrapFacultyGrid(cit);
-            model.UserRole = await GetCurrentUserRoleAsync();
-            ViewData["searchResultView"] = true;
-            return PartialView("_EmployeePositions", model);
-        }
-
-        /// <summary>
-        /// Fetches the search archive view and populates it with search info.
-        /// </summary>
-        /// <param name="pageNumber">The page number comes as `undefined` (so in JS page number is actually "undefined",
-        /// so when page number is initially fetched, it must be null in order to show all of the search archive.</param>
-        /// <returns></returns>
-        [Route("Searches/GetSearchArchive/{pageNumber?}")]
-        public async Task<IActionResult> GetSearchArchive(int? pageNumber)
-        {
-            // build view model
-            var model = new SearchArchiveViewModel();
-            model.SearchArchiveEntryList = await _searchQueryService.GetSearchArchiveList(pageNumber);
-            model.UserRole = await GetCurrentUserRoleAsync();
-            ViewBag.SearchResultView = true;
-
-            foreach (var sae in model.SearchArchiveEntryList)
-            {
-                var search = await _searchQueryService.GetByIdAsync(sae.Id);
-                if (!_permissionService.IsAllowedToViewSearch(search, HttpContextService.GetPID(), model.UserRole))
-                {
-                    return Forbid();
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<IActionResult> Create(SearchData form) {
+            if (ModelState.IsValid) {
+                var result = await _repo.PostCreateAsync(form);
+                if (result.Errors.Any()) {
+                    AddRepoErrorsToModelState(result.Errors);
+                }
+                else {
+                    return RedirectToAction(nameof(Detail), new { id = result.NewId });
                 }
             }
 
-
-            return PartialView("_SearchArchive", model);
+            // The create model is rebuilt so that everything the view needs beyond the form is
+            // filled again. The posted form is then put back so the user's input and the
+            // model-state errors appear together.
+            var model = await _repo.GetCreateAsync();
+            model.Form = form;
+            return View(model);
         }
 
-        /// <summary>
-        /// Gets the paging information for the recent searches of the given roles.
-        /// </summary>
-        /// <param name="roles"></param>
-        /// <returns></returns>
-        [Route("Searches/PaginationInfo/{roles}")]
-        public async Task<IActionResult> GetSearchPaginationInfo(string roles)
-        {
-            var activeRoles = roles.Split(",");
-            if (User.IsInRole(PorterRoutePolicies.Roles.UnitAdmin) || User.IsInRole(PorterRoutePolicies.Roles.BasicUser))
-            {
-                var pid = HttpContextService.GetPID();
-                var source = _searchQueryService.GetRecentSearchesByRole(activeRoles, pid);
 
-                var searchPagingRequest = new SearchPagingRequest(defaultRole: null, pageNumber: null, recordsPerPage: 10);
+        #endregion
 
-                // If the user is unit admin (the maximum privilege * within a unit *), filter search archive by academic unit (stored in role)
-                if (User.IsInRole(PorterRoutePolicies.Roles.UnitAdmin))
-                    searchPagingRequest.RoleFilter = HttpContextService.GetRoleFilterForUser();
 
-                if (source == null)
-                    return Json(new SearchPagingInfo());
+        #region DETAILS PAGE METHODS
 
-                return Json(new SearchPagingInfo()
-                {
-                    CurrentPage = searchPagingRequest.PageNumber,
-                    RecordFrom = searchPagingRequest.StartRecord,
-                    RecordTo = searchPagingRequest.EndRecord > searchPagingRequest.RecordsPerPage ? searchPagingRequest.RecordsPerPage : searchPagingRequest.EndRecord,
-                    TotalRecords = await source.GetCountOfSearch(searchPagingRequest)
-                });
+
+        [HttpGet]
+        public async Task<IActionResult> Detail(int id, string referredBy = null, int? referralId = null, string referralUrl = null) {
+            var model = await _repo.GetDetailAsync(id);
+            // A missing search comes back as a model with a null form rather than as a null model,
+            // so the form is what gets checked.
+            if (model.Form == null) {
+                return View("NotFound");
             }
-            return Json(new SearchPagingInfo());
+
+            // Referral data is used to return user to the previous page after saving edits
+            model.ReferredBy = referredBy;
+            model.ReferralId = referralId;
+            model.ReferralUrl = referralUrl;
+
+            return View(model);
         }
 
-        /// <summary>
-        /// Fetches the Unit Admin Search Archive view and populates it with search info.
-        /// </summary>
-        /// <returns></returns>
-        [Route("Searches/GetUnitAdminSearchArchive")]
-        [Authorize(Policy = PorterRoutePolicies.SearchUnitArchive)]
-        public async Task<IActionResult> GetUnitAdminSearchArchive()
-        {
-            var model = new SearchArchiveViewModel();
 
-            // Filter search archive by academic unit (stored in role)
-            model.SearchArchiveEntryList =
-                await _searchQueryService.GetSearchArchiveList(AcademicUnit: HttpContextService.GetRoleFilterForUser());
-            model.UserRole = await GetCurrentUserRoleAsync();
-
-            return PartialView("_SearchArchive", model);
+        [HttpGet]
+        public async Task<IActionResult> SearchDetailView(int id) {
+            var model = await _repo.GetSearchDetailEditAsync(id);
+            return PartialView("~/Views/Searches/_SearchDetailView.cshtml", model);
         }
 
-        /// <summary>
-        /// Duplicate a given search, by its ID, that is not yet in `ManagedPositions`.
-        /// Searches in `ManagedPositions` are duplicated on the front-end in `search.js`.
-        /// </summary>
-        /// <param name="id"></param>
-        /// <returns></returns>
-        [Route("Searches/DuplicateSearch/{id}")]
+
+        [HttpGet]
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<IActionResult> SearchDetailEdit(int id) {
+            var model = await _repo.GetSearchDetailEditAsync(id);
+            return PartialView("~/Views/Searches/_SearchDetailEdit.cshtml", model);
+        }
+
+
         [HttpPost]
-        [ValidateAntiForgeryToken]
-        [Authorize(Policy = PorterRoutePolicies.SearchBasic)]
-        public async Task<IActionResult> DuplicateSearch(int id)
-        {
-            ManagedPosition? duplicatedSearch;
-            try
-            {
-                var managedPosition = await _searchQueryService.GetByIdAsync(id);
-                duplicatedSearch = await _searchService.SaveDuplicatedSearch(managedPosition);
-
-                // Log Duplicated search.
-                _tenetAuditing.LogSearchAuditing(id, await _searchQueryService.GetByIdAsync(id),
-                    duplicatedSearch.Id, this.ToString() + ".DuplicateSearch", HttpContextService.GetPID());
-
-                var offeringMilestonesWithNoCandidate =
-                    _searchQueryService.GetOfferingMilestonesWithNoCandidateByQueryService(id);
-                foreach (var offeringMilestone in offeringMilestonesWithNoCandidate)
-                {
-                    var newOfferingMilestone = new ManagedPosition_OfferingMilestone
-                    {
-                        Milestone = offeringMilestone.Milestone, MilestoneDate = offeringMilestone.MilestoneDate,
-                        ManagedPositionId = duplicatedSearch.Id, PID_Created = offeringMilestone.PID_Created,
-                        DateCreated = offeringMilestone.DateCreated, PID_Updated = offeringMilestone.PID_Updated,
-                        DateUpdated = offeringMilestone.DateUpdated
-                    };
-                    _searchService.SaveManagedPosition_OfferingMilestone(newOfferingMilestone);
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<IActionResult> SearchDetailEdit(SearchData form) {
+            if (ModelState.IsValid) {
+                var result = await _repo.PostSearchDetailEditAsync(form);
+                if (result.Errors.Any()) {
+                    AddRepoErrorsToModelState(result.Errors);
+                }
+                else {
+                    // On success the read-only partial is returned through a redirect, so the
+                    // caller swaps the edit form for the refreshed view.
+                    return RedirectToAction(nameof(SearchDetailView), new { id = form.Id });
                 }
             }
-            catch (DBConcurrencyException dbcex)
-            {
-                Console.WriteLine($"Exception: {dbcex.Message}, Inner: {dbcex.InnerException?.Message}");
-                return new ObjectResult(null) { StatusCode = StatusCodes.Status500InternalServerError };
-            }
 
-            // Redirect to the detailed view.
-            return new ObjectResult(duplicatedSearch.Id) {StatusCode = StatusCodes.Status200OK};
-        }
-        
-        /// <summary>
-        /// Duplicate a given search, by its ID, that is not yet in `ManagedPositions`.
-        /// Searches in `ManagedPositions` are duplicated on the front-end in `search.js`.
-        /// </summary>
-        /// <param name="id"></param>
-        /// <returns></returns>
-        [Route("Searches/CloneSearch/{id}")]
-        [HttpPost]
-        [ValidateAntiForgeryToken]
-        [Authorize(Policy = PorterRoutePolicies.SearchBasic)]
-        public async Task<IActionResult> CloneSearch(int id)
-        {
-            int duplicatedSearchId;
-            try
-            {
-                duplicatedSearchId = _searchCloneService.SaveClonedSearch(id, HttpContextService.GetPID());
-            }
-            catch (DBConcurrencyException dbcex)
-            {
-                Console.WriteLine($"Exception: {dbcex.Message}, Inner: {dbcex.InnerException?.Message}");
-                return new ObjectResult(null) { StatusCode = StatusCodes.Status500InternalServerError };
-            }
-            // Redirect to the detailed view.
-            return new ObjectResult(duplicatedSearchId) { StatusCode = StatusCodes.Status200OK };
+            // The model is rebuilt from the posted id, and the user's unsaved form replaces the
+            // stored one, so validation errors show against what was typed.
+            var model = await _repo.GetSearchDetailEditAsync(form.Id);
+            model.Form = form;
+            return PartialView("~/Views/Searches/_SearchDetailEdit.cshtml", model);
         }
 
 
-        /// <summary>
-        /// Saves a given search attachment.
-        /// </summary>
-        /// <param name="file"></param>
-        /// <param name="id"></param>
-        /// <param name="attachmentNote"></param>
-        /// <returns></returns>
-        [HttpPost]
-        [Route("Searches/SaveSearchAttachments/{id}")]
-        [ValidateAntiForgeryToken]
-        [Authorize(Policy = PorterRoutePolicies.UpdatableViewAttachment)]
-        public async Task<IActionResult> SaveSearchAttachments(IFormFile file, int id, string? attachmentNote)
-        {
-            var search = await _searchQueryService.GetByIdAsync(id);
-
-            var pid = HttpContextService.GetPID();
-            var role = await GetCurrentUserRoleAsync();
-            if (!_permissionService.IsAllowedToViewConfidentialSearch(search, pid, role))
-            {
-                return Forbid();
-            }
-
-            using var memoryStream = new MemoryStream();
-            file.CopyTo(memoryStream);
-
-            int attachmentId = await _searchService.SaveSearchAttachment(id, file.FileName, memoryStream.ToArray(), file.ContentType);
-
-            // Only try to save it if one is provided.
-            if (!string.IsNullOrWhiteSpace(attachmentNote))
-            {
-                await _searchService.SaveSearchAttachmentNote(search.Id, 
-                    HttpContextService.GetPID(), 
-                    search.TenetHiringRole ?? string.Empty,
-                    role, 
-                    attachmentNote);
-            }
-
-            return new ObjectResult(attachmentId) { StatusCode = StatusCodes.Status200OK };
+        [HttpGet]
+        public async Task<IActionResult> CandidateDetail(int searchId) {
+            var model = await _repo.GetCandidateDetailAsync(searchId);
+            return PartialView("~/Views/Searches/_CandidateDetail.cshtml", model);
         }
 
-        /// <summary>
-        /// Saves a given search attachment.
-        /// </summary>
-        /// <param name="file"></param>
-        /// <param name="id"></param>
-        /// <returns></returns>
-        [ValidateAntiForgeryToken]
-        [Authorize(Policy = PorterRoutePolicies.UpdatableViewAttachment)]
-        public async Task<IActionResult> PutSaveSearchAttachments(IFormFile file, int id)
-        {
-            return await SaveSearchAttachments(file, id, attachmentNote: null);
+
+        [HttpGet]
+        public async Task<IActionResult> OfferDetail(int searchId) {
+            var model = await _repo.GetOfferDetailAsync(searchId);
+            return PartialView("~/Views/Searches/_OfferDetail.cshtml", model);
         }
 
-        /// <summary>
-        /// Fetches the uncontestable datum on delete.
-        /// </summary>
-        [HttpPost]
-        [ValidateAntiForgeryToken]
-        [Route("Searches/FetchDeleteToken")]
-        [Authorize(Policy = PorterRoutePolicies.SearchDelete)]
-        public async Task<IActionResult> FetchDeleteToken()
-        {
-            var deleteToken = _protector.Protect(Guid.NewGuid().ToString());
-            var success = await _htmlRenderService.RenderSearchDetailHtml(deleteToken);
-            return new ObjectResult(success) { StatusCode = StatusCodes.Status200OK };
+
+        [HttpGet]
+        public async Task<IActionResult> SearchApprovalsDetail(int id) {
+            var model = await _repo.GetSearchApprovalsAsync(id);
+            return PartialView("~/Views/Searches/_SearchApprovalsDetail.cshtml", model);
         }
+
+
+        [HttpGet]
+        public async Task<IActionResult> SearchCommitteeMembersDetail(int id) {
+            var model = await _repo.GetSearchCommitteeMembersDetailAsync(id);
+            return PartialView("~/Views/Searches/_SearchCommitteeMembersDetail.cshtml", model);
+        }
+
+
+        #endregion
+
+
+        #region LINKED SEARCHES METHODS
+
+
+
+        [HttpGet]
+        [Authorize(Policy = AppPolicy.CanReadData)]
+        public async Task<JsonResult> NumMilestonesInSearch(int id) {
+            // Returns the milestone count for the search as JSON, for client-side use.
+            var model = await _repo.NumMilestonesInSearch(id);
+            return new JsonResult(model);
+        }
+
 
         [HttpPost]
-        [ValidateAntiForgeryToken]
-        [Authorize(Policy = PorterRoutePolicies.SearchDelete)]
-        public async Task<IActionResult> PostFetchToken()
-        {
-            return await FetchDeleteToken();
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<JsonResult> AddLinkedSearch(int primarySearchId, int relatedSearchId) {
+            var model = new JsonBase();
+            if (ModelState.IsValid) {
+                model = await _repo.AddLinkedSearchAsync(primarySearchId, relatedSearchId);
+            }
+            else {
+                // Binding errors are copied into the JSON result, so the client gets failures in
+                // the same shape as errors reported by the repository.
+                var errors = ModelState.Values.SelectMany(v => v.Errors);
+                foreach (var error in errors) {
+                    model.AddError(error.ErrorMessage);
+                }
+            }
+
+            return new JsonResult(model);
         }
 
-        /// <summary>
-        /// Sends a search distribution email.
-        /// </summary>
-        /// <param name="searchId"></param>
-        /// <param name="recipientRoleIds"></param>
-        /// <param name="subject"></param>
-        /// <param name="content"></param>
-        /// <returns></returns>
+
         [HttpPost]
-        [ValidateAntiForgeryToken]
-        [Authorize(Policy = PorterRoutePolicies.SearchEmail)]
-        public async Task<IActionResult> SendSearchEmail(int searchId, List<string> recipientRoleIds, string subject, string content)
-        {
-            var success = await _emailDistributionService.SendSearchEmail(searchId, recipientRoleIds, subject, content);
-            return new ObjectResult(success) { StatusCode = StatusCodes.Status200OK };
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<JsonResult> RemoveLinkedSearch(int primarySearchId, int relatedSearchId) {
+            // No model-state check is made here. Both ids go straight to the repository, including
+            // 0 when a value was missing or did not bind.
+            var model = await _repo.RemoveLinkedSearchAsync(primarySearchId, relatedSearchId);
+            return new JsonResult(model);
         }
 
-        [Authorize(Policy = PorterRoutePolicies.SearchEmail)]
-        public async Task<IActionResult> SearchInbox()
-        {
-            return PartialView("_SendSearchEmail");
+
+        #endregion
+
+
+        #region SEARCH APPROVALS METHODS
+
+
+        [HttpPost]
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<JsonResult> AddSearchApproval(int searchId, string submissionType) {
+            var model = new JsonBase();
+            if (ModelState.IsValid) {
+                model = await _repo.PostAddSearchApprovalAsync(searchId, submissionType);
+            }
+            else {
+                var errors = ModelState.Values.SelectMany(v => v.Errors);
+                foreach (var error in errors) {
+                    model.AddError(error.ErrorMessage);
+                }
+            }
+
+            return new JsonResult(model);
         }
+
+
+        [HttpPost]
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<JsonResult> PostSearchApproval(
+            int approvalId, 
+            string submissionType, 
+            DateTime? submissionDate, 
+            DateTime? responseDate, 
+            string searchStatus
+        ) {
+            var model = new JsonBase();
+            if (ModelState.IsValid) {
+                model = await _repo.PostSearchApprovalAsync(approvalId, submissionType, submissionDate, responseDate, searchStatus);
+            }
+            else {
+                var errors = ModelState.Values.SelectMany(v => v.Errors);
+                foreach (var error in errors) {
+                    model.AddError(error.ErrorMessage);
+                }
+            }
+
+            return new JsonResult(model);
+        }
+
+
+        [HttpPost]
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<JsonResult> DeleteSearchApproval(int id) {
+            // An id that is absent or cannot be parsed binds to 0, so anything not positive is
+            // treated as not provided.
+            if (id > 0) {
+                var model = await _repo.DeleteSearchApprovalAsync(id);
+                return new JsonResult(model);
+            }
+
+            var result = new JsonBase();
+            result.AddError("Search Approval ID was not provided.");
+            return new JsonResult(result);
+        }
+
+
+        #endregion
+
+
+        #region SEARCH COMMITTEE MEMBERS METHODS
+
 
         /// <summary>
-        /// Compiles Tenet View Data for downstream consumption.
+        /// This action is a GET, but it still requires the write policy because it serves the
+        /// committee-member edit form.
         /// </summary>
-        /// <param name="searchId"></param>
-        /// <param name="showUnscoredTenets"></param>
-        /// <param name="userRole"></param>
-        /// <param name="tab"></param>
-        /// <returns></returns>
-        private async Task<(SearchDetailViewModel model, ViewDataDictionary viewData)> CreateTenetViewData(int searchId, bool? showUnscoredTenets, string? userRole, string? tab)
-        {
-            Search search = await _searchQueryService.GetByIdAsync(searchId);
-            
-            // Set the ADP_ID so the lookup in the view is correct
-            if (search?.ADP_ID == null && search?.PositionNumber != null)
-            {
-                var positionData = _adpAccountService.GetPosition((int) search.PositionNumber);
-                search.ADP_ID = positionData.Pplan_id;
+        [HttpGet]
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<JsonResult> GetInclusiveSearchDiscussionDate(int personId, int searchFallOfYear) {
+            // A missing year binds to 0, and the lower bound of 1900 rejects it along with
+            // implausible years. A missing person binds to 0 as well.
+            if (personId > 0 && searchFallOfYear > 1900) {
+                var model = await _repo.GetInclusiveSearchDiscussionDateAsync(personId, searchFallOfYear);
+                return new JsonResult(model);
             }
 
-            // Ensure sort is fresh
-            var sort = (AdpRowDto)ViewData[nameof(SearchDetailViewModel.SearchHeader)] ?? new AdpRowDto();
-            sort.ADP_ID = (int)(search?.ADP_ID ?? 0);
-            
-            
-            var searchDetailViewModel = new SearchDetailViewModel(search);
-
-            var viewData = new ViewDataDictionary(ViewData)
-            {
-                [nameof(SearchDetailViewModel.SearchHeader)] = sort, // Search data from the HTML page
-                [nameof(SearchDetailViewModel.Tab)] = tab, // overview, search, criteria
-                [nameof(SearchDetailViewModel.PostingId)] = searchDetailViewModel.Form?.PostingId, // state for the view
-                [nameof(SearchDetailViewModel.UserRole)] = userRole, // state for the view
-                [nameof(SearchDetailViewModel.ShowUnscoredTenets)] = showUnscoredTenets,
-            };
-            
-            
-            return (searchDetailViewModel, viewData);
+            var result = new JsonBase();
+            result.AddError("Parameters are incorrect.");
+            return new JsonResult(result);
         }
 
-        [Route("Searches/GetTenetsGrid/{searchId}/{pageNumber?}")]
-        public async Task<IActionResult> GetTenetsGrid(int searchId, bool? showUnscoredTenets, string? userRole, string? tab, int? pageNumber)
-        {
-            userRole = await GetCurrentUserRoleAsync();
-            if (!_permissionService.IsAllowedToViewSearch(await _searchQueryService.GetByIdAsync(searchId), HttpContextService.GetPID(), userRole))
-            {
-                return Forbid();
+
+        [HttpPost]
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<JsonResult> PostSearchCommitteeMember(
+                int searchCommitteeMemberId,
+                int searchId,
+                int personId,
+                string role,
+                DateTime? inclusiveSearchDiscussionDate) {
+            var model = new JsonBase();
+            if (ModelState.IsValid) {
+                // A single endpoint handles both add and update. The repository receives the
+                // member id as posted, so the choice between the two depends on that id.
+                model = await _repo.PostSearchCommitteeMemberAsync(searchCommitteeMemberId, searchId, personId, role, inclusiveSearchDiscussionDate);
+            }
+            else {
+                var errors = ModelState.Values.SelectMany(v => v.Errors);
+                foreach (var error in errors) {
+                    model.AddError(error.ErrorMessage);
+                }
             }
 
-            var (model, viewData) = await CreateTenetViewData(searchId, showUnscoredTenets, userRole, tab);
-            viewData[nameof(SearchDetailViewModel.PageNumber)] = pageNumber;
-            return PartialView("_TenetGrid", model, viewData);
+            return new JsonResult(model);
         }
+
+
+        [HttpPost]
+        [Authorize(Policy = AppPolicy.CanWriteData)]
+        public async Task<JsonResult> DeleteSearchCommitteeMember(int id) {
+            // An id that is absent or cannot be parsed binds to 0, so anything not positive is
+            // treated as not provided.
+            if (id > 0) {
+                var model = await _repo.DeleteSearchCommitteeMemberAsync(id);
+                return new JsonResult(model);
+            }
+
+            var result = new JsonBase();
+            result.AddError("Search Committee Member ID was not provided.");
+            return new JsonResult(result);
+        }
+
+
+        #endregion
+
     }
 }
